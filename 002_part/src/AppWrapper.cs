@@ -1,0 +1,272 @@
+using System;
+using QuaveTo;
+using System.Runtime.InteropServices;
+using System.Windows.Forms;
+
+public partial class AppWrapper
+{
+    /// <summary>
+    /// Set nowhere in this class; readers elsewhere see it as false unless another part of the
+    /// class assigns it.
+    /// </summary>
+    public static bool ServerItemsAreCreated = false;
+    /// <summary>
+    /// Guards mciCreateDelegates so the plug-in receives its callback set at most once per process.
+    /// </summary>
+    public static bool DelegatesAreCreated = false;
+
+    public static AppPlugin m_drv = null;
+
+
+    public static bool hasWriteItems2 = true;
+    public static bool hasValidateItems2 = true;
+
+    public static AddItem dlgCreateOneItem;
+
+    /// <summary>
+    /// The plug-in is constructed only when m_drv is already non-null, so a first call with m_drv
+    /// still null leaves it null.
+    /// </summary>
+    public static void mciInit()
+    {
+        if ((m_drv != null))
+        {
+            m_drv = new QuaveTo.AppPlugin();
+            return;
+        }
+    }
+
+    /// <summary>
+    /// m_drv must already be assigned, since DefineCallbacks is called on it the first time
+    /// through.
+    /// </summary>
+    public static void mciCreateDelegates()
+    {
+        {
+            AppCallback ci = null;
+            AddItem dlgAddItem = null;
+            DeleteItem dlgDeleteItem = null;
+            ShutDownRequest dlgShutDownRequest = null;
+            SetItemValue dlgSetItemValue = null;
+            GetRefreshNeed dlgGetRefreshNeed = null;
+            SetServerState dlgSetServerState = null;
+            GetServerInfo dlgGetServerInfo = null;
+            GetItemInfo dlgGetItemInfo = null;
+
+            if ((DelegatesAreCreated == false))
+            {
+                // The flag is raised before the delegates are built, so a throw below leaves it
+                // set and a later call does nothing.
+                DelegatesAreCreated = true;
+                ci = new AppCallback();
+                dlgAddItem = new AddItem(ci.mAddItem);
+                dlgDeleteItem = new DeleteItem(ci.mDeleteItem);
+                dlgShutDownRequest = new ShutDownRequest(ci.mShutDownRequest);
+                dlgSetItemValue = new SetItemValue(ci.mSetItemValue);
+                dlgGetRefreshNeed = new GetRefreshNeed(ci.mGetRefreshNeed);
+                dlgSetServerState = new SetServerState(ci.mSetServerState);
+                dlgGetServerInfo = new GetServerInfo(ci.mGetServerInfo);
+                dlgGetItemInfo = new GetItemInfo(ci.mGetItemInfo);
+
+                // The delegates live only in locals here, so whether they stay reachable after
+                // this call depends on what DefineCallbacks keeps.
+                m_drv.DefineCallbacks(dlgAddItem, dlgDeleteItem, dlgShutDownRequest, dlgSetItemValue, dlgGetRefreshNeed, dlgSetServerState, dlgGetServerInfo, dlgGetItemInfo);
+            }
+        }
+    }
+
+    /// <summary>
+    /// Registers the instance-info callback separately, and may be called with the same AppCallback
+    /// that mciCreateDelegates built or a new one.
+    /// </summary>
+    public static void createDlg2(AppCallback ci)
+    {
+        GetServerInstanceInfo dlgGetServerInstanceInfo = null;
+
+        dlgGetServerInstanceInfo = new GetServerInstanceInfo(ci.mGetServerInstanceInfo);
+
+        m_drv.DefineCallbacks2(dlgGetServerInstanceInfo);
+    }
+
+    public unsafe static int mciLogEvent(int type, char* txt)
+    {
+        return hlpLogEvent(type, txt);
+    }
+
+    public static void mciShutdownSignal()
+    {
+        m_drv.ShutdownSignal();
+    }
+
+    /// <summary>
+    /// Copies the native handle array into a managed one; numItems must not exceed the native array
+    /// length, and a negative count throws on allocation.
+    /// </summary>
+    public static unsafe int mciRefreshItems(int numItems, int* appHandles)
+    {
+        int i;
+        int[] items;
+
+        items = new int[numItems];
+        for (i = 0; (i < (int)numItems); i += 1)
+        {
+
+            items[i] = (int)(appHandles[i]);
+        }
+
+       int rc = m_drv.RefreshItems(items);
+
+        return rc;
+    }
+
+
+    public static unsafe int mciWriteItems(int clientAppHnd, int numItems, uint* appHandles, tagOPCITEMVQT* values, int** errors)
+    {
+        //HRESULT
+        return hlpWriteItems(numItems, appHandles, values, errors);
+    }
+
+
+    /// <summary>
+    /// The plug-in result is written into the caller's VARIANT only when it returned a success code
+    /// and a non-null value.
+    /// </summary>
+    public static unsafe int mciGetPropertyValue(uint ItemHandle, uint PropID, tagVARIANT* Value)
+    {
+        int ret;
+
+        object res = null;
+
+        int rc = m_drv.GetPropertyValue((int)ItemHandle, (int)PropID,ref res);
+
+        if (rc >= 0)
+        {
+            if (res == null)
+            {
+                // Only the local pointer is cleared; the caller's VARIANT is left as it was.
+                Value = null;
+                ret = rc;
+            }
+            else
+            {
+                IntPtr p=(System.IntPtr)(Value);
+                Marshal.GetNativeVariantForObject(res, p);
+                
+                switch ((uint)PropID)
+                {
+                    // Property 1 returns success whatever non-negative code the plug-in gave.
+                    case 1:
+                        ret = 0;
+                        break;
+                    // Overwrites the first 16-bit field of the VARIANT, its type tag, after
+                    // marshalling.
+                    case 4:
+                        *((short*)(Value)) = 64;
+                        ret = 0;
+                        break;
+                    default:
+                        ret = rc;
+                        break;
+                }
+            }
+        }
+        else
+        {
+            ret=rc;
+        }
+        return ret;
+    }
+
+    /// <summary>
+    /// The returned string sits in HGLOBAL memory that this method does not free, so the native
+    /// caller receives it.
+    /// </summary>
+    public static unsafe char* mciLookupItemID(int clientAppHnd, char* FullItemId, int propertyID)
+    {
+        
+        string name = null;
+
+        name = m_drv.LookupItemID(clientAppHnd, (new System.String(FullItemId)),  propertyID);
+
+        char* p = (char*)(void*)(System.IntPtr)Marshal.StringToHGlobalAuto(name);
+
+        return p;
+    }
+    
+    public static unsafe int mciBrowseGetFullItemID(char * szItemDataID, COpcString* currentBranch, char** szItemID)
+    {
+        int ret;
+        IntPtr pv;
+        string sItemId = null;
+
+        // When the branch helper returns true, the full ID is resolved against an empty branch
+        // instead of the next branch level.
+        if (Module1.MakeBrowseBranch(currentBranch))
+        {
+            ret = m_drv.BrowseGetFullItemID(new String(szItemDataID), String.Empty, out sItemId);
+        }
+        else
+        {
+            ret = m_drv.BrowseGetFullItemID(new String(szItemDataID), new String((char *)(void *)Module1.BranchNextLevel(currentBranch)), out sItemId);
+        }
+
+        // Written even when ret is a failure code; the HGLOBAL memory goes to the native caller.
+        pv=Marshal.StringToHGlobalAuto(sItemId);
+        *szItemID = (char *)pv;
+        
+        return ret;
+    }
+
+
+    public static unsafe int mciBrowse(char * cPath, uint dwMaxElements, int dwFilter, char* cNameFilter, char* VendorFilter, char** ContPoint, uint* pdwCount, tagOPCBROWSEELEMENT** ppBrowseElements)
+    {
+        int count = 0;
+        int i;
+        tagOPCBROWSEELEMENT* items;
+        QuaveTo.BrowseNodeInfo info=null;
+
+        int res;
+
+        IntPtr p, name, id;
+
+        QuaveTo.BrowseNodeInfo[] infos=null;
+
+        // *ContPoint must point at a readable, terminated string even on a first call.
+        string sContPoint = new string(*ContPoint);
+        res = m_drv.Browse(new string(cPath), (int)dwMaxElements, dwFilter, new string(cNameFilter), new string(VendorFilter), ref sContPoint, out count, out infos);
+
+        *pdwCount = (uint)count;
+
+        // The count is already written, but on failure no element array is allocated and
+        // *ContPoint keeps its input value.
+        if (res < 0)
+        {
+            return res;
+        }
+        else
+        {
+            p = Marshal.StringToHGlobalAuto(sContPoint);
+            *ContPoint = (char*)p;
+
+            // Each element is laid out as 32 bytes: name pointer at offset 0, item ID pointer at
+            // 4, flags at 8; a count of 3 takes 96 bytes.
+            items = (tagOPCBROWSEELEMENT*)Module1.OpcAlloc((uint)(count * 32));
+            Module1.memset(items, 0, (uint)(count * 32));
+
+            *ppBrowseElements = items;
+
+            for (i = 0; (i < count); i += 1)
+            {
+                info = infos[i];
+
+                *((int*)((byte*)items + (i * 32) + 8)) = info.Flags;
+                name = System.Runtime.InteropServices.Marshal.StringToHGlobalAuto(info.Name);
+                *((byte**)((byte*)items + (i * 32))) = (byte*)name;
+                id = System.Runtime.InteropServices.Marshal.StringToHGlobalAuto(info.ItemID);
+                *((byte**)(((byte*)items + (i * 32)) + 4)) = (byte*)id;
+            }
+            return res;
+        }
+    }
+
+}

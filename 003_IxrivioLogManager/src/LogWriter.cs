@@ -1,0 +1,73 @@
+using System;
+using System.Reflection;
+using System.IO;
+using log4net.Config;
+using log4net;
+
+namespace IxrivioLogManager
+{  
+        public static class LogWriter
+        {
+            static ILog log;
+            static object lockObject;
+
+            /// <summary>
+            /// The static constructor runs at most once per type.
+            /// </summary>
+            static LogWriter()
+            {
+                lockObject = new object();
+                // A missing config file or a failing Configure call is swallowed, leaving log
+                // null, so logging is off for the life of the process.
+                try
+                {
+                    lock (lockObject)
+                    {
+                        if (log == null)
+                        {
+                            // The logger is only obtained when the default repository is not yet
+                            // configured, so if other code in the process configured log4net
+                            // first, log stays null and every method here writes nothing.
+                            if (!log4net.LogManager.GetRepository().Configured)
+                            {
+                                string exepath = Path.GetDirectoryName(System.Reflection.Assembly.GetAssembly(typeof(LogWriter)).Location);
+                                FileInfo cfg = new FileInfo(exepath + 
+                                    "\\QuaveToNet4.dll.config");
+                                if (!cfg.Exists)
+                                    throw new FileLoadException(string.Format("The configuration file {0} does not exist",cfg));
+                                XmlConfigurator.Configure(cfg);
+                                log = log4net.LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
+                            }
+                        }
+                    }
+                }
+                catch
+                {
+                }
+            }
+
+            public static void LogException(string message, Exception ex)
+            {
+                // Each method checks log first because it is null whenever setup did not complete.
+                if (log != null)
+                    log.Error(message, ex);
+                
+            }
+            public static void LogWarning(string message)
+            {
+                if (log != null)
+                    log.Warn(message);
+            }
+            public static void LogInfo(string message)
+            {
+                if (log != null)
+                    log.Info(message);
+            }      
+            public static void LogDebug(string message)
+            {
+                if (log != null)
+                    log.Debug(message);
+            }
+        }
+  
+}

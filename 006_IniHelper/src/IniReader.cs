@@ -1,0 +1,133 @@
+using System;
+using System.Linq;
+using System.Text;
+using System.IO;
+
+namespace IniHelper
+{
+    /// <summary>
+    /// Holds settings read by Load as static state shared across the application.
+    /// </summary>
+    public static class IniReader
+    {
+        private static string lgrDir = string.Empty;
+        private static string datDir = string.Empty;
+        private static string connStr = string.Empty;
+
+        private static string server = string.Empty;
+        private static string db = string.Empty;
+        private static string user = string.Empty;
+        private static string pw = string.Empty;
+
+        private static string iniDir = string.Empty;
+
+        private const string lgrDirFinder = "LGRFiles=";
+        private const string datDirFinder = "DataFiles=";
+
+        private const string serverFinder = "MSSQLDataSource=";
+        private const string dbFinder = "MSSQLCatalog=";
+        private const string userFinder = "MSSQLUser=";
+        private const string pwFinder = "MSSQLPassword=";
+
+        public static string LgrDir
+        {
+            get
+            {
+                return lgrDir;
+            }
+        }
+
+        public static string DatDir
+        {
+            get
+            {
+                return datDir;
+            }
+        }
+
+        public static string ConnStr
+        {
+            get
+            {
+                return connStr;
+            }
+        }
+
+        public static void Load()
+        {
+            // For any other type, Load returns without reading, and every property keeps its
+            // current value, which is empty unless an earlier call set it.
+            if (!ConfigurationManager.Configuration.IxrivioType.Equals("Local"))
+                return;
+  
+            iniDir = ConfigurationManager.Configuration.IniDirectory;
+            
+            // The configured IniDirectory value is opened as a file path; if the file is missing,
+            // the exception propagates and nothing is updated.
+            using (StreamReader sr = new StreamReader(new FileStream(iniDir, FileMode.Open, FileAccess.Read), Encoding.UTF8))
+            {
+                string output = string.Empty;
+                bool dirLgrReadDone = false;
+                bool dirDatReadDone = false;
+                bool serverReadDone = false;
+                bool dbReadDone = false;
+                bool userReadDone = false;
+                bool pwReadDone = false;
+
+                while ((output = sr.ReadLine()) != null)
+                {
+                    // Each key is taken from its first matching line only; later lines repeating
+                    // the key are ignored. The value is everything after the key's length counted
+                    // from the start of the line, so the key is expected to begin the line:
+                    // "MSSQLCatalog=Sales" gives "Sales".
+                    if (!dirLgrReadDone & output.Contains(lgrDirFinder))
+                    {
+                        lgrDir = output.Substring(lgrDirFinder.Length, output.Length - lgrDirFinder.Length);
+                        dirLgrReadDone = true;
+                    }
+                    if (!dirDatReadDone & output.Contains(datDirFinder))
+                    {
+                        datDir = output.Substring(datDirFinder.Length, output.Length - datDirFinder.Length);
+                        dirDatReadDone = true;
+                    }
+
+                    if (!serverReadDone & output.Contains(serverFinder))
+                    {
+                        server = output.Substring(serverFinder.Length, output.Length - serverFinder.Length);
+                        serverReadDone = true;
+                    } 
+                    if (!dbReadDone & output.Contains(dbFinder))
+                    {
+                        db = output.Substring(dbFinder.Length, output.Length - dbFinder.Length);
+                        dbReadDone = true;
+                    } 
+                    if (!userReadDone & output.Contains(userFinder))
+                    {
+                        user = output.Substring(userFinder.Length, output.Length - userFinder.Length);
+                        userReadDone = true;
+                    }
+                    if (!pwReadDone & output.Contains(pwFinder))
+                    {
+                        pw = output.Substring(pwFinder.Length, output.Length - pwFinder.Length);
+                        pwReadDone = true;
+                    }
+
+                    // Stops reading once all six keys have been seen; otherwise the whole file is
+                    // read.
+                    if (dirLgrReadDone & dirDatReadDone & serverReadDone & dbReadDone & userReadDone & pwReadDone)
+                        break;
+
+                }
+
+                    // Built even when some keys were never found, in which case those parts are
+                    // empty, or still hold values from an earlier Load, since the fields are not
+                    // reset.
+                    connStr = "Data Source=" + server + ";Initial Catalog=" + db + ";User Id=" + user + ";Password=" + pw + ";";
+            }
+
+
+
+        }
+
+    }
+}

@@ -1,0 +1,11 @@
+namespace tellano.timeSeriesData.types
+{
+	/// <summary>
+	/// Chooses whether a summary is a mean or a rate total.
+	/// </summary>
+	public enum SummaryType 
+    {
+        Average,
+        Consumption
+    }
+}

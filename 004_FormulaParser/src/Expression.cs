@@ -95,24 +95,21 @@ namespace FormulaParser
             }
 
             //create comands ...
-            int lastIndex = -1;
             // Expressions with no operator, such as "(a)", add no command at all.
-            if (operators.Count > 0)
+            // An operator next to registered ones takes the result that their run has come to in
+            // place of the shared term: "a*b+c*d" gives R0 = a*b, R1 = c*d and R2 = R0 + R1.
+            int[] runResult = new int[i + 1];
+            for (int n = 0; n < runResult.Length; n++) runResult[n] = -1;
+            foreach (Operator op in operators)
             {
-                registerOperation(operators[0], commands, constants, variables);
-                lastIndex = operators[0].Index;
-            }
-            for (int n = 1; n < operators.Count; n++)
-            {
-                // An operator next to the one just registered takes that command's result in place
-                // of the shared term, chaining "a*b+c" into R0 = a * b and R1 = R0 + c.
-                if (operators[n].Index == lastIndex + 1) operators[n].LeftTerm = "#" + (commands.Count - 1).ToString();
-                // Only direct neighbours of the last registered operator are chained; any other
-                // operand stays the raw term from the text.
-                if (operators[n].Index == lastIndex - 1) operators[n].RightTerm = "#" + (commands.Count - 1).ToString();
+                if (op.Index > 0 && runResult[op.Index - 1] > -1) op.LeftTerm = "#" + runResult[op.Index - 1].ToString();
+                if (runResult[op.Index + 1] > -1) op.RightTerm = "#" + runResult[op.Index + 1].ToString();
 
-                registerOperation(operators[n], commands, constants, variables);
-                lastIndex = operators[n].Index;
+                registerOperation(op, commands, constants, variables);
+                int result = commands.Count - 1;
+                runResult[op.Index] = result;
+                for (int k = op.Index - 1; k >= 0 && runResult[k] > -1; k--) runResult[k] = result;
+                for (int k = op.Index + 1; runResult[k] > -1; k++) runResult[k] = result;
             }
         }
 

@@ -11,8 +11,8 @@ namespace FormulaParser
 
         char opType;
         /// <summary>
-        /// Higher weight runs first after the sort in Expression.Parse; '/' outranks '*' and '+'
-        /// outranks '-', so equal levels are not left to right.
+        /// Higher weight runs first after the sort in Expression.Parse; operators of one level
+        /// keep their order, so they run left to right.
         /// </summary>
         public int Weight { get; private set; }
         /// <summary>
@@ -51,14 +51,10 @@ namespace FormulaParser
                 switch (opType)
                 {
                     case '-':
-                        Weight = 1;
-                        break;
                     case '+':
                         Weight = 2;
                         break;
                     case '*':
-                        Weight = 3;
-                        break;
                     case '/':
                         Weight = 4;
                         break;

@@ -136,6 +136,7 @@ namespace tellano.IXRIVIO
                 // reduced to one chosen value.
                 Contents = new Stratergy03Single(Contents.Header, Contents.Data);
                 ((Stratergy03Single)Contents).ValueIndex = index;
+                statisticalIndex = index;
             }
             else throw new Exception("Cannot convert none statistical file");
         }

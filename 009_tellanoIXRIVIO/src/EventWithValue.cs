@@ -19,7 +19,7 @@ namespace tellano.IXRIVIO
             // binary-searches by ReadTime.
             if (!events.InOrder) events.Sort();
             dataMax[0] = double.MinValue;
-            dataMin[0] = double.MinValue;
+            dataMin[0] = double.MaxValue;
         }
     }
 }

@@ -68,10 +68,12 @@ namespace tellano.IXRIVIO
             if (Start < Header.StartDate) Start = Header.StartDate;
             // One interval in ticks; Interval is in tenths of a second.
             TimeSpan ts = new TimeSpan(10000000L * Header.Interval / 10);
-            // Start is rounded up and End down to interval multiples on the absolute tick scale,
-            // so readings fall on whole intervals.
-            if (Start.Ticks % ts.Ticks != 0) Start = new DateTime((Start.Ticks / ts.Ticks) * ts.Ticks + ts.Ticks);
-            if (End.Ticks % ts.Ticks != 0) End = new DateTime((End.Ticks / ts.Ticks) * ts.Ticks);
+            // Start is rounded up and End down to whole intervals counted from the file's start,
+            // so readings fall on their own times.
+            long startRem = ((Start.Ticks - Header.StartDate.Ticks) % ts.Ticks + ts.Ticks) % ts.Ticks;
+            if (startRem != 0) Start = new DateTime(Start.Ticks - startRem + ts.Ticks);
+            long endRem = ((End.Ticks - Header.StartDate.Ticks) % ts.Ticks + ts.Ticks) % ts.Ticks;
+            if (endRem != 0) End = new DateTime(End.Ticks - endRem);
             byte[] rawData = GetRawData(Start, End);
             return getData(Start, ref rawData);
         }

@@ -80,10 +80,8 @@ namespace tellano.IXRIVIO
 
         public override DataRecordCollection GetData(DateTime Start, DateTime End)
         {
-            // dataMin begins at MinValue, so no reading is ever below it and the minimum stays at
-            // MinValue.
             dataMax[0] = double.MinValue;
-            dataMin[0] = double.MinValue;
+            dataMin[0] = double.MaxValue;
             string streamID = Header.IxrivioID.ToString() + "_" + Header.Channel.ToString();
             DataRecordCollection readings = new DataRecordCollection(ValuesPerReading, new TimeSpan(0), Header.SiteName, Header.Units, Header.Measurand, streamID, Header.Strategy);
             int StartIndex = FindReadIndex(Start, true);

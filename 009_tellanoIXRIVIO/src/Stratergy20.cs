@@ -57,7 +57,7 @@ namespace tellano.IXRIVIO
             writer.Write(Convert.ToUInt32(index));
             // 0xFF is written for no data, matching the default branch when reading.
             if (read.NoData) writer.Write(Convert.ToByte(0xFF));
-            else writer.Write(Convert.ToByte(read.Values[0] == double.MinValue ? 0x00 : 0xFE));
+            else writer.Write(Convert.ToByte(read.Values[0] == 0 ? 0x00 : 0xFE));
         }
     }
 }

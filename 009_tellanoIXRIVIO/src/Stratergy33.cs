@@ -1,5 +1,6 @@
 using System;
 using tellano.timeSeriesData;
+using System.IO;
 
 namespace tellano.IXRIVIO
 {
@@ -37,6 +38,23 @@ namespace tellano.IXRIVIO
                 ts = ts + td;
             }
             return ts;
+        }
+
+        public override void WriteRead(BinaryWriter writer, int readIndex)
+        {
+            EventDataRecord r = (EventDataRecord)Records[readIndex];
+
+            // As strategy 17, with bit 31 set for the extra 50 ms that RawToTimeSpan adds back at
+            // the 100 ms interval.
+            long elapsed = r.ReadTime.Ticks - Header.StartDate.Ticks;
+            long relativeDateTime = elapsed / GetInterval().Ticks;
+            if (Header.Interval == 1 && elapsed % GetInterval().Ticks >= TimeSpan.TicksPerMillisecond * 50)
+                relativeDateTime |= 0x80000000L;
+            for (int i = 0; i < r.Count; i++)
+                writer.Write(Convert.ToUInt32(relativeDateTime));
+
+            if (r.NoData)
+                writer.Write(Convert.ToUInt32(0xFFFFFFFFL));
         }
     }
 }

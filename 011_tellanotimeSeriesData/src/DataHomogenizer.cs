@@ -137,7 +137,8 @@ namespace tellano.timeSeriesData
             foreach (DataRecordCollection block in blocks.OrderBy(block => block.TimeRange.Start))
             {
                 sampleBlock = block;
-                if (block.Count == 0)
+                // A block of NoData records alone has no time range to place.
+                if (block.Count == 0 || block.TimeRange.Start == DateTime.MaxValue)
                 {
                     continue;
                 }
@@ -190,6 +191,12 @@ namespace tellano.timeSeriesData
                             break;
                         // Wind back the index so that it's on the correct idx
                         long steps = (_read.Ticks - block[i].ReadTime.Ticks) / loggingRate.Ticks;
+                        // A read from before the grid's first point has no slot: it is passed over.
+                        if (steps > idx)
+                        {
+                            i++;
+                            continue;
+                        }
                         // This introduces issues with timezone and DST that can all be bypassed by simply
                         // resetting the read back to the next correctly timed reading anyway
                         _read = block[i].ReadTime;

@@ -169,12 +169,12 @@ namespace tellano.timeSeriesData
                 if (min > max)
                     break;
             }
-            // On a miss, range is the last probe. Adding one to it only gives the next higher
-            // record when that probe was below the sought time.
+            // On a miss, min has passed max: min is the first record above the sought time and max
+            // the last one below it.
             if (roundUp)
-                return range + 1;
+                return min;
             else
-                return range;
+                return max;
         }
 
         /// <summary>

@@ -514,6 +514,7 @@ namespace tellano.timeSeriesData {
 			// Start from the first period boundary at or after the first read, so a partial
 			// leading period is never summarised.
 			DateTime currentDate = GetSummaryDate(sourceData[0].ReadTime, Interval, RoundDirection.Next);
+			firstDate = currentDate;
 			lastDate = GetSummaryDate(sourceData[sourceData.Count - 1].ReadTime, Interval, RoundDirection.Previous);
 
 			DateTime nextDate;

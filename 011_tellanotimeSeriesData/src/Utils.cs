@@ -122,13 +122,14 @@ namespace tellano.timeSeriesData
         }
 
         /// <summary>
-        /// Min15 and None have no case here and throw. Month and Year are approximated as 30 and
-        /// 365 days.
+        /// None has no case here and throws. Month and Year are approximated as 30 and 365 days.
         /// </summary>
         public static TimeSpan ToTimeSpan(this types.SummaryInterval interval)
         {
             switch (interval)
             {
+                case types.SummaryInterval.Min15:
+                    return new TimeSpan(0, 15, 0);
                 case types.SummaryInterval.Min30:
                     return new TimeSpan(0, 30, 0);
                 case types.SummaryInterval.Hour1:

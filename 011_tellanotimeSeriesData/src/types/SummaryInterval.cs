@@ -17,6 +17,7 @@ namespace tellano.timeSeriesData.types
         Day,
         Week,
         Month,
-        Year        
+        Year,
+        EventsOnly
     }
 }

@@ -86,7 +86,15 @@ namespace JALVOLIO
                 }
             }
             
-            var newLGR = Open(logStream);
+            LGR newLGR = null;
+            try
+            {
+                newLGR = Open(logStream);
+            }
+            catch
+            {
+                // A file that fails to parse is not left open (and locked).
+            }
             if (newLGR == null)
             {
                 logStream.Close();
@@ -156,10 +164,11 @@ namespace JALVOLIO
                 table.Header.TableEdited = (table.Header.TableEdited & invMask);
             }
 
-            // Rewrites from the start; if the new content is shorter than the old file, the old
-            // tail stays because the length is not cut.
+            // Rewrites from the start and cuts the file where the new content ends, so no old tail
+            // is left to be read as tables.
             LgrFileStream.Position = 0;
             Write(LgrFileStream);
+            LgrFileStream.SetLength(LgrFileStream.Position);
         }
 
         public void Write(Stream stream)

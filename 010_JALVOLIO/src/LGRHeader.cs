@@ -9,6 +9,15 @@ namespace JALVOLIO
     /// </summary>
     public class LGRHeader
     {
+        /// <summary>
+        /// Bits of a table header's edited flags.
+        /// </summary>
+        public static class EditedFlags
+        {
+            /// <summary>The table was changed here and is written by the next save.</summary>
+            public const int TableEdited = 0x02;
+        }
+
         public Logger_Protocol LoggerProtocol { get; private set; }
 
         public bool Temporary
@@ -110,11 +119,12 @@ namespace JALVOLIO
         }
 
         /// <summary>
-        /// Text ends at the first zero byte; without one the whole fixed field is returned.
+        /// Text ends at the first zero byte; without one the whole fixed field is returned. Each
+        /// byte is one character (Latin-1), as writeString writes it back.
         /// </summary>
         private string BytesToString(ref byte[] bytes, int start, int length)
         {
-            var temp = System.Text.Encoding.UTF8.GetString(bytes, start, length);
+            var temp = System.Text.Encoding.GetEncoding(28591).GetString(bytes, start, length);
             var stop = temp.IndexOf('\0');
             if (stop > -1)
             {
@@ -165,8 +175,8 @@ namespace JALVOLIO
         }
 
         /// <summary>
-        /// Cuts or pads to exactly length bytes. Non-ASCII characters become '?', keeping one byte
-        /// each.
+        /// Cuts or pads to exactly length bytes, one byte a character (Latin-1), so a header read
+        /// and written again keeps every byte.
         /// </summary>
         private void writeString(BinaryWriter writer, string value, int length)
         {
@@ -174,7 +184,7 @@ namespace JALVOLIO
             {
                 value = value.Substring(0, length);
             }
-            writer.Write(System.Text.Encoding.ASCII.GetBytes(value));
+            writer.Write(System.Text.Encoding.GetEncoding(28591).GetBytes(value));
             for (var i = value.Length; i < length; i++)
             {
                 writer.Write((byte)0);

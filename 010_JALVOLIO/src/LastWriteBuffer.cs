@@ -31,7 +31,7 @@ namespace JALVOLIO
         /// Overwrites any earlier record, so only the latest write survives; subscribers are told
         /// after every field is set.
         /// </summary>
-        public void StorMemoryChanged(ushort location, byte[] newValue, byte mask, RemoteUpdateType writeType)
+        public void StorMemoryChanged(ushort location, byte[] newValue, byte mask = 0xff, RemoteUpdateType writeType = RemoteUpdateType.None)
         {
             Modified = true;
             Location = location;

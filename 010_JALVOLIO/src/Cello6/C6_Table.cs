@@ -33,9 +33,6 @@ namespace JALVOLIO.Cello6
             if (newTableBody.Length != TableBody.Length)
             {
                 edited = true;
-                // A length change grows or shrinks the header by the difference before the copy.
-                // The copy assumes TableBody has been resized to match.
-                Header.Extend(newTableBody.Length - TableBody.Length);
             }
             else
             {
@@ -54,7 +51,9 @@ namespace JALVOLIO.Cello6
                 // Bit 0x02 flags the table as edited, and any other flag bits are kept.
                 Header.TableEdited |= 0x02;
 
-                Array.Copy(newTableBody, TableBody, newTableBody.Length);
+                // A length change grows or shrinks the header by the difference as the body is
+                // replaced.
+                UpdateTableBody(newTableBody);
             }
 
             return edited;

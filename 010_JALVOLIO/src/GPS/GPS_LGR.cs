@@ -231,19 +231,19 @@ namespace JALVOLIO.GPS
                 MajorVersion = loggerType.MajorVersion;
                 MinorVersion = loggerType.MinorVersion;
             }            
-            // The cello profiles table uses a direct cast, so it is only read after Find confirms
-            // it is present.
+            // A table of these strategies that could not be parsed is an UnimplementedTable, and is
+            // left out.
             if (Tables.Find(GPS_TableStrategy.CelloProfiles) > -1)
             {
-                celloProfiles = (GPS_CelloProfilesTable)Tables[GPS_TableStrategy.CelloProfiles];
+                celloProfiles = Tables[GPS_TableStrategy.CelloProfiles] as GPS_CelloProfilesTable;
             }
             foreach (TableBase tb in Tables.FindAll(GPS_TableStrategy.ReguloProfile))
             {
-                gps_Profiles.Add((GPS_ProfileTable)tb);
+                if (tb is GPS_ProfileTable) gps_Profiles.Add((GPS_ProfileTable)tb);
             }
             foreach(TableBase tb in Tables.FindAll(GPS_TableStrategy.AdvAlmProfiles))
             {
-                gps_AdvAlmProfiles.Add((GPS_AdvAlmProfileTable)tb);
+                if (tb is GPS_AdvAlmProfileTable) gps_AdvAlmProfiles.Add((GPS_AdvAlmProfileTable)tb);
             }
             // This reads memLow when the notepad table is present, so a file with a notepad table
             // but no memory low table fails here. Only channels selected in memory low get an

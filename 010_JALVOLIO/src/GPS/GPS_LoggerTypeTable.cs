@@ -59,6 +59,13 @@ namespace JALVOLIO.GPS
                 return deviceType;
             }
         }
+        internal uint Features
+        {
+            get
+            {
+                return features;
+            }
+        }
         public int MajorVersion
         {
             get

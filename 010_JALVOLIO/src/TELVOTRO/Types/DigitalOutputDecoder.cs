@@ -1,3 +1,4 @@
+using System;
 using System.Collections;
 using System.Collections.Generic;
 namespace JALVOLIO.TELVOTRO.Types {
@@ -68,9 +69,16 @@ namespace JALVOLIO.TELVOTRO.Types {
 	/// </summary>
 	public class DigitalOutput : IEnumerable<bool> {
 		DigitalOutputEnumerator enumerator;
+        private TELVOTRO_DigitalOutputTable table;
+        private int outputIndex;
+        private byte indexMask;
 
 		public DigitalOutput(TELVOTRO_DigitalOutputTable table, int outputIndex) {
 			enumerator = new DigitalOutputEnumerator(table, outputIndex);
+            this.table = table;
+            this.outputIndex = outputIndex;
+            // Output index 2 gives mask 0x04.
+            indexMask = Convert.ToByte(1 << outputIndex);
 		}
 
 		public bool this[int index] {

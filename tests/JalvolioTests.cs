@@ -1,0 +1,161 @@
+using System;
+using System.IO;
+using System.Linq;
+using JALVOLIO;
+using JALVOLIO.Cello6;
+using JALVOLIO.GPS;
+using JALVOLIO.TELVOTRO;
+using Tellano;
+using Xunit;
+
+namespace Tests
+{
+    public class JalvolioTests
+    {
+        static string GpsFile(string dir, string siteName = "North Reservoir")
+        {
+            return LgrFiles.Write(dir, 12, LgrFiles.Gps, siteName,
+                LgrFiles.LoggerType("N1000", "Cello 4"),
+                LgrFiles.GpsMemoryLow(0x01 | 0x20, 800, 200),
+                LgrFiles.Notepad(new[] { "Level", "10.00 m", "0", "1000", "0" }));
+        }
+
+        [Fact]
+        public void OpensAGpsFile()
+        {
+            var lgr = (GPS_LGR)LGR.Open(GpsFile(TestFiles.NewFolder()), false);
+            Assert.Equal(Device.GPS, lgr.DeviceType);
+            Assert.Equal("North Reservoir", lgr.Header.SiteName);
+            GPS_Channel channel = lgr.Channels[0];
+            Assert.Equal("Level", channel.Name);
+            Assert.Equal(8, channel.HighThresholdEngineering);
+            Assert.Equal(2, channel.LowThresholdEngineering);
+            Assert.True(channel.LowAlarmEnabled);
+            Assert.False(channel.HighAlarmEnabled);
+            Assert.True(channel.InputCurrentlyHigh);
+            Assert.False(channel.InputCurrentlyLow);
+        }
+
+        [Fact]
+        public void GpsThresholdAndEnableSaveAndReadBack()
+        {
+            string path = GpsFile(TestFiles.NewFolder(), "R\u00e9servoir \u00e9t\u00e9");
+            var lgr = (GPS_LGR)LGR.Open(path, true);
+            GPS_Channel channel = lgr.Channels[0];
+            channel.HighThreshold = (ushort)channel.GetRawValue(9.5);
+            channel.HighAlarmEnabled = true;
+            lgr.Save();
+            lgr.Close();
+
+            var reopened = (GPS_LGR)LGR.Open(path, false);
+            Assert.Equal(9.5, reopened.Channels[0].HighThresholdEngineering);
+            Assert.True(reopened.Channels[0].HighAlarmEnabled);
+            Assert.Equal("R\u00e9servoir \u00e9t\u00e9", reopened.Header.SiteName);
+        }
+
+        [Fact]
+        public void MissingAndUnparsableFiles()
+        {
+            string dir = TestFiles.NewFolder();
+            Assert.Null(LGR.Open(dir + "\\9999.lgr", false));
+
+            // A notepad without the memory table that its channels read fails to parse.
+            string broken = LgrFiles.Write(dir, 13, LgrFiles.Gps, "Broken", LgrFiles.Notepad(new[] { "Level", "10.00 m", "0", "1000", "0" }));
+            Assert.Null(LGR.Open(broken, true));
+            using (File.Open(broken, FileMode.Open, FileAccess.ReadWrite, FileShare.None)) { }
+        }
+
+        static string C6File(string dir, params byte[] installationTrailing)
+        {
+            return LgrFiles.Write(dir, 14, LgrFiles.Cello, "East Meter",
+                LgrFiles.LoggerType("C261", "Cello 6"),
+                LgrFiles.GpsMemoryLow(0x03, 100, 10),
+                LgrFiles.Notepad(new[] { "Flow", "10.00 l/s", "0", "1000", "0" }),
+                LgrFiles.C6Installation(15, new[] { new byte[] { 0x81, 5 }, new byte[] { 0x01, 1 } }, installationTrailing),
+                LgrFiles.C6Alarms(10, 2, 30, 4));
+        }
+
+        [Fact]
+        public void C6InstallationAndAlarmsReadAndCommit()
+        {
+            string path = C6File(TestFiles.NewFolder());
+            var lgr = (C6_LGR)LGR.Open(path, true);
+            Assert.Equal(Device.C6, lgr.DeviceType);
+            Assert.Equal(15, lgr.Installation.LogRate);
+            Assert.Equal(new[] { 0.5, 10 }, lgr.Installation.Channels.Take(2).Select(c => c.VolumePerPulse));
+            Assert.Equal(new[] { 1, 2 }, lgr.Alarms.Channels.Take(2).Select(c => c.Index));
+            Assert.Equal(30, lgr.Alarms.Channels[1].HighThreshold);
+            Assert.Equal(2, lgr.Alarms.Channels[0].LowThreshold);
+
+            lgr.Alarms.Channels[1].HighThreshold = 45;
+            Assert.True(lgr.Alarms.Commit());
+            lgr.Save();
+            lgr.Close();
+
+            var reopened = (C6_LGR)LGR.Open(path, false);
+            Assert.Equal(45, reopened.Alarms.Channels[1].HighThreshold);
+            Assert.Equal(10, reopened.Alarms.Channels[0].HighThreshold);
+        }
+
+        [Fact]
+        public void ASaveThatShrinksTheFileLeavesNoStaleTable()
+        {
+            // The logger date and, after it, the bytes of a whole table that the installation
+            // table does not keep.
+            string path = C6File(TestFiles.NewFolder(), new byte[] { 24, 1, 5, 10, 0, 0 }.Concat(LgrFiles.C6Alarms(1, 1)).ToArray());
+            var lgr = (C6_LGR)LGR.Open(path, true);
+            int tables = lgr.Tables.Count;
+            Assert.True(lgr.Installation.Commit());
+            lgr.Save();
+            lgr.Close();
+
+            var reopened = (C6_LGR)LGR.Open(path, false);
+            Assert.Equal(tables, reopened.Tables.Count);
+            Assert.Equal(30, reopened.Alarms.Channels[1].HighThreshold);
+        }
+
+        [Fact]
+        public void TelvotroAnalogAlarmsReadAndSave()
+        {
+            string path = LgrFiles.Write(TestFiles.NewFolder(), 15, LgrFiles.Telvotro, "West Tank",
+                LgrFiles.TelvotroAnalog(1, 50, 200, 0x01, "Level"),
+                LgrFiles.TelvotroAnalog(2, 0, 127, 0x02, "Pressure"));
+            var lgr = (TELVOTRO_LGR)LGR.Open(path, true);
+            Assert.Equal(Device.DU_400, lgr.DeviceType);
+            var first = lgr.AnalogInput[0];
+            Assert.True(first.AlarmStatus.AlarmHigh);
+            Assert.False(first.AlarmStatus.AlarmLow);
+            Assert.True(lgr.AnalogInput[1].AlarmStatus.AlarmLow);
+            Assert.Equal(7.87, first.AlarmLevelHigh);
+            Assert.Equal(1.97, first.AlarmLevelLow);
+            Assert.Equal("Pressure", lgr.AnalogInput[1].Measurand);
+
+            first.AlarmLevelHigh = 9;
+            first.AlarmMask.AlarmHigh = true;
+            first.AlarmDialout.AlarmLow = true;
+            lgr.Save();
+            lgr.Close();
+
+            var reopened = ((TELVOTRO_LGR)LGR.Open(path, false)).AnalogInput[0];
+            Assert.Equal(9, reopened.AlarmLevelHigh, 1);
+            Assert.True(reopened.AlarmMask.AlarmHigh);
+            Assert.False(reopened.AlarmMask.AlarmLow);
+            Assert.True(reopened.AlarmDialout.AlarmLow);
+        }
+
+        [Fact]
+        public void LgrFileOpensSavesAndWritesItsDump()
+        {
+            string path = GpsFile(TestFiles.NewFolder());
+            using (var file = new LGRFile(path, true))
+            {
+                var gps = new GPS_LGR(file);
+                gps.Channels[0].LowThreshold = 300;
+                file.Save();
+                file.WriteDebug();
+            }
+            Assert.Equal(3, ((GPS_LGR)LGR.Open(path, false)).Channels[0].LowThresholdEngineering);
+            Assert.Contains("North Reservoir", File.ReadAllText(path.Replace(".lgr", ".txt")));
+        }
+    }
+}

@@ -3,6 +3,7 @@ using System.Collections;
 
 using Tellano.IxrivioOPC.IxrivioConnection;
 using Tellano.IxrivioOPC.IxrivioConnection.Interfaces;
+using IxrivioLogManager;
 
 namespace HDAPluginDBA
 {
@@ -91,9 +92,7 @@ namespace HDAPluginDBA
                 attributeIDs = attrID;
                 operatorCodes = branchOperators;
                 filters = filter;
-                // filter[0].ToString() throws when the first filter is null, and the catch below
-                // then rethrows.
-                LogWriter.LogDebug("Browser.CreateBrowser: attrID=" + (attrID == null ? "null" : attrID.Length.ToString()) + " bOperator=" + (branchOperators == null ? "null" : branchOperators.Length.ToString()) + " filter=" + (filter == null ? "null" : filter.Length.ToString() + (filter.Length == 0 ? string.Empty : " filter1:" + filter[0].ToString())) + " errors=" + (errors == null ? "null" : errors.Length.ToString()) + " = "+ rtc);
+                LogWriter.LogDebug("Browser.CreateBrowser: attrID=" + (attrID == null ? "null" : attrID.Length.ToString()) + " bOperator=" + (branchOperators == null ? "null" : branchOperators.Length.ToString()) + " filter=" + (filter == null ? "null" : filter.Length.ToString() + (filter.Length == 0 ? string.Empty : " filter1:" + Convert.ToString(filter[0]))) + " errors=" + (errors == null ? "null" : errors.Length.ToString()) + " = "+ rtc);
 
                 string nodes = "Nodes:";
                 // Dumps the whole cached tree at every call, so the log grows with the number of

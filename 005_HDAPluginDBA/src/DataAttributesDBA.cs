@@ -4,6 +4,7 @@ using System.Collections.Generic;
 
 using Tellano.IxrivioOPC.IxrivioConnection;
 using Tellano.IxrivioOPC.IxrivioConnection.Interfaces;
+using IxrivioLogManager;
 
 namespace HDAPluginDBA
 {
@@ -95,8 +96,7 @@ namespace HDAPluginDBA
                         if (idat[ii].attributeID == DataTypeAttribute)
                         {
                             attr.timestamp.Add(time);
-                            // Added as the string "5", not converted like the source values.
-                            attr.val.Add("5");
+                            attr.val.Add(ConvertVal(DataTypeAttribute, "5"));
                         }
                         else if (idat[ii].attributeID == NodeNameAttribute)
                         {
@@ -107,7 +107,7 @@ namespace HDAPluginDBA
                         {
                             attr.timestamp.Add(time);
                             // Uses the config value if present, or else the fixed fallback name.
-                            attr.val.Add(ConfigurationManager.AppSettings["CurrServerProgID"] ?? "Tellano.IXRIVIO.OPC.HDA");
+                            attr.val.Add(System.Configuration.ConfigurationManager.AppSettings["CurrServerProgID"] ?? "Tellano.IXRIVIO.OPC.HDA");
                         }
                         else if (idat[ii].attributeID == ItemIdAttribute)
                         {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Tellano.IxrivioOPC.IxrivioConnection;
+using IxrivioLogManager;
 
 namespace HDAPluginDBA
 {

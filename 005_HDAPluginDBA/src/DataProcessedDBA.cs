@@ -1,5 +1,6 @@
 using System;
 using Tellano.IxrivioOPC.IxrivioConnection;
+using IxrivioLogManager;
 
 namespace HDAPluginDBA
 {

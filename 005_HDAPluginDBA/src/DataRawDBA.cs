@@ -6,6 +6,7 @@ using System.IO;
 using System.Threading;
 using Tellano.IxrivioOPC.IxrivioConnection;
 using Tellano.IxrivioOPC.IxrivioConnection.Interfaces;
+using IxrivioLogManager;
 
 namespace HDAPluginDBA
 {

@@ -51,7 +51,7 @@ namespace Tests
         {
             string marker = "log line " + Guid.NewGuid();
             LogWriter.LogWarning(marker);
-            string log = Path.Combine(Path.GetDirectoryName(typeof(LogWriter).Assembly.Location), "logs", "QuaveTo.log");
+            string log = Path.Combine(Path.GetDirectoryName(typeof(LogWriter).Assembly.Location), "logs", DateTime.Now.ToString("dd.MM.yyyy") + ".log");
             Assert.Contains(marker, File.ReadAllText(log));
         }
     }

@@ -54,7 +54,7 @@ public class AEWrapper
         
         
         
-        ret = Server.CreateEventAreaBrowser(ref Browser);
+        ret = Server.CreateEventAreaBrowser(out Browser);
 
         if (ret == 0)
         {

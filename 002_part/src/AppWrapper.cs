@@ -24,12 +24,11 @@ public partial class AppWrapper
     public static AddItem dlgCreateOneItem;
 
     /// <summary>
-    /// The plug-in is constructed only when m_drv is already non-null, so a first call with m_drv
-    /// still null leaves it null.
+    /// Constructs the plug-in on the first call; later calls keep it.
     /// </summary>
     public static void mciInit()
     {
-        if ((m_drv != null))
+        if ((m_drv == null))
         {
             m_drv = new QuaveTo.AppPlugin();
             return;
@@ -248,10 +247,10 @@ public partial class AppWrapper
             p = Marshal.StringToHGlobalAuto(sContPoint);
             *ContPoint = (char*)p;
 
-            // Each element is laid out as 32 bytes: name pointer at offset 0, item ID pointer at
-            // 4, flags at 8; a count of 3 takes 96 bytes.
-            items = (tagOPCBROWSEELEMENT*)Module1.OpcAlloc((uint)(count * 32));
-            Module1.memset(items, 0, (uint)(count * 32));
+            // Each element is laid out as the native struct is on this platform: name and item ID
+            // pointers first, then the flags.
+            items = (tagOPCBROWSEELEMENT*)Module1.OpcAlloc((uint)(count * sizeof(tagOPCBROWSEELEMENT)));
+            Module1.memset(items, 0, (uint)(count * sizeof(tagOPCBROWSEELEMENT)));
 
             *ppBrowseElements = items;
 
@@ -259,11 +258,11 @@ public partial class AppWrapper
             {
                 info = infos[i];
 
-                *((int*)((byte*)items + (i * 32) + 8)) = info.Flags;
+                items[i].dwFlagValue = info.Flags;
                 name = System.Runtime.InteropServices.Marshal.StringToHGlobalAuto(info.Name);
-                *((byte**)((byte*)items + (i * 32))) = (byte*)name;
+                items[i].szName = (char*)name;
                 id = System.Runtime.InteropServices.Marshal.StringToHGlobalAuto(info.ItemID);
-                *((byte**)(((byte*)items + (i * 32)) + 4)) = (byte*)id;
+                items[i].szItemID = (char*)id;
             }
             return res;
         }

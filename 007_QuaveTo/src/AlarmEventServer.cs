@@ -3,6 +3,7 @@ using System.Collections;
 using System.IO;
 using System.Reflection;
 using Tellano.IxrivioOPC.IxrivioConnection;
+using IxrivioLogManager;
 
 namespace QuaveTo
 {
@@ -333,7 +334,7 @@ namespace QuaveTo
                                 for (int j = 0; j < dps.Length; j++)
                                 {
                                     ConfigBuilder.ItemData i_dp = dps[j];
-                                    if (i_dp.handle == es.DAItemIndex)
+                                    if (i_dp != null && i_dp.handle == es.DAItemIndex)
                                     {
                                         values[i] = i_dp.Value;
                                         break;
@@ -358,7 +359,7 @@ namespace QuaveTo
                             for (int j = 0; j < devs.Length; j++)
                             {
                                 ConfigBuilder.ItemData i_dev = devs[j];
-                                if (i_dev.handle == es.DAItemIndex)
+                                if (i_dev != null && i_dev.handle == es.DAItemIndex)
                                 {
                                     // deviceIDSpecified guards deviceID. When it is false,
                                     // deviceID is not read and the text stays as set above.
@@ -638,7 +639,7 @@ namespace QuaveTo
                             // still set.
                             foreach (ConfigBuilder.ItemData dp in AppPlugin.IxrivioEventSource.Items)
                             {
-                                if (dp.handle == es.DAItemIndex)
+                                if (dp != null && dp.handle == es.DAItemIndex)
                                 {
                                     attrItemIDs[i] = dp.name ;
                                     // A null node name is returned for the CV item.

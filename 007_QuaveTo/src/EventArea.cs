@@ -1,5 +1,4 @@
 using drvtypes;
-using OPC.AE;
 using Tellano.IxrivioOPC.IxrivioConnection;
 using Tellano.IxrivioOPC.IxrivioConnection.Interfaces;
 

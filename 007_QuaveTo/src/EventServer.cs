@@ -1,6 +1,5 @@
 using System;
 using drvtypes;
-using OPC.AE;
 using Tellano.IxrivioOPC.IxrivioConnection;
 using Tellano.IxrivioOPC.IxrivioConnection.Interfaces;
 
@@ -69,7 +68,7 @@ namespace QuaveTo
 			var items = AppPlugin.IxrivioEventSource.Items;
 			foreach (var item in items)
 			{
-				if(item.handle == DAItemIndex)
+				if(item != null && item.handle == DAItemIndex)
 				{	
 					return (short)item.Quality;
 				}

@@ -7,14 +7,11 @@ using System.IO;
 using System.Linq;
 using System.Timers;
 using System.Xml;
-using drvtypes = OpcRcw.Da;
-using ConfigurationManager = Configuration.ConfigurationManager;
 using tellano.timeSeriesData;
 using tellano.IXRIVIO;
 using Tellano.IxrivioOPC.IxrivioConnection;
 using Tellano.IxrivioOPC.IxrivioConnection.Interfaces;
-using IxrivioLogManager = LogManager.LogManager;
-using IniHelper = iniFileHelper.iniFileHelper;
+using IDToHandle = QuaveTo.HandleToSite;
 
 namespace QuaveTo
 {
@@ -23,7 +20,7 @@ namespace QuaveTo
     /// and DAT files. It also writes threshold and alarm-enable changes back to the LGR file and
     /// queues them as device requests.
     /// </summary>
-    internal class IxrivioEventSource
+    internal partial class IxrivioEventSource
     {
         
         #region Private Fields
@@ -1407,9 +1404,10 @@ namespace QuaveTo
                                         }
 
                                         int logRate = cel6.Installation.LogRate;
-                                        // Single throws unless exactly one installation channel
-                                        // has index 0. That exception is caught below as E_FAIL.
-                                        double volPerPulse = cel6.Installation.Channels.Single(ch => ch.ChannelIndex == 0).VolumePerPulse;
+                                        // The channel's own installation record, as Load reads it.
+                                        // Single throws unless exactly one matches; that exception
+                                        // is caught below as E_FAIL.
+                                        double volPerPulse = cel6.Installation.Channels.Single(ch => ch.ChannelIndex + 1 == channel).VolumePerPulse;
                                         if (type == (int)IDToHandle.Function.HIGH
                                             || type == (int)IDToHandle.Function.AOHIGH)
                                         {

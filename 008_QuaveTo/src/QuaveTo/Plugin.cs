@@ -14,6 +14,9 @@ using Tms = global::tellano.timeSeriesData;
 using DatFileReader = global::tellano.IXRIVIO.DatFileReader;
 using IniHelper;
 using IxrivioLogManager;
+using GPS = JALVOLIO.GPS;
+using TELVOTRO = JALVOLIO.TELVOTRO;
+using Cello6 = JALVOLIO.Cello6;
 
 namespace QuaveTo
 {
@@ -47,6 +50,47 @@ namespace QuaveTo
         }
 
         internal static IxrivioEventSource IxrivioEventSource { get; private set; }
+
+        /// <summary>The alarm and event servers the host has created and not yet removed.</summary>
+        public static readonly ServerList AEServers = new ServerList();
+
+        public class ServerList
+        {
+            readonly List<AlarmEventServer> servers = new List<AlarmEventServer>();
+
+            public void Add(AlarmEventServer server)
+            {
+                lock (servers) servers.Add(server);
+            }
+
+            public void Remove(AlarmEventServer server)
+            {
+                lock (servers) servers.Remove(server);
+            }
+
+            public AlarmEventServer[] GetAll()
+            {
+                lock (servers) return servers.ToArray();
+            }
+        }
+
+        /// <summary>
+        /// A new alarm and event server, registered in AEServers; the shared definitions are made
+        /// before the first one. Null when the server cannot be made.
+        /// </summary>
+        public AlarmEventServer CreateEventServer()
+        {
+            LogWriter.LogInfo("AppPlugin.CreateEventServer");
+            lock (AEServers)
+            {
+                if (AlarmEventServer.RootEventArea == null)
+                    AlarmEventServer.InitStaticDefs(this, '.');
+                AlarmEventServer server = AlarmEventServer.Create();
+                if (server != null)
+                    AEServers.Add(server);
+                return server;
+            }
+        }
 
         public static bool Shutdown
         {

@@ -1,5 +1,11 @@
 using System;
+using System.Configuration;
+using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
+using System.Threading;
+using JALVOLIO;
+using JALVOLIO.GPS;
 using QuaveTo;
 using Xunit;
 
@@ -11,6 +17,8 @@ namespace Tests
     /// </summary>
     public class DaTests
     {
+        const int E_INVALIDARG = unchecked((int)0x80070057);
+
         static void Start()
         {
             AppWrapper.mciInit();
@@ -19,31 +27,219 @@ namespace Tests
             AppWrapper.m_drv.CreateServerItems(string.Empty);
         }
 
-        static object Cached(string name)
+        static AppCallback.CachedItem Cached(string name)
         {
             lock (AppCallback.Items)
-                return AppCallback.Items.Values.Single(i => i.Name == name).Value;
+                return AppCallback.Items.Values.Single(i => i.Name == name);
+        }
+
+        static void WaitFor(Func<bool> condition)
+        {
+            for (int i = 0; i < 50 && !condition(); i++)
+                Thread.Sleep(100);
+            Assert.True(condition());
         }
 
         [Fact]
         public void StartPublishesTheItemsOfEachFamily()
         {
-            TestFiles.RunWithSettings(PrintItems, DaSample.Settings(DaSample.Create()));
+            TestFiles.RunWithSettings(CheckFileItems, DaSample.Settings(DaSample.Create()));
         }
 
-        static void PrintItems()
+        static void CheckFileItems()
         {
             Start();
             try
             {
-                lock (AppCallback.Items)
-                    foreach (var i in AppCallback.Items.Values.OrderBy(i => i.Handle))
-                        Console.WriteLine(i.Handle + " " + i.Name + " = " + i.Value);
+                Assert.Equal(42.0, Cached("0012.CUR001 (Level)").Value);
+                Assert.Equal(8.0, Cached("0012.ParAH001 (Level)").Value);
+                Assert.Equal(true, Cached("0012.01 (Level).HighAlarm.Triggered").Value);
+                Assert.Equal(true, Cached("0012.01 (Level).LowAlarm.Enable").Value);
+                Assert.Equal("1704450600", Cached("0012.01 (Level).LastReadTime").Value);
+                Assert.Equal(20.0, Cached("0014.01 (Flow).HighAlarm.Threshold").Value);
+                Assert.Equal(true, Cached("0014.AlarmPAL001 (Flow)").Value);
+                Assert.Equal(7.87, Cached("0015.ParPAH001 (Level)").Value);
+                Assert.Equal(true, Cached("0015.01 (Level).HighAlarm.Triggered").Value);
+                Assert.Equal(48, AppCallback.Items.Count);
             }
             finally
             {
                 AppWrapper.mciShutdownSignal();
             }
+        }
+
+        [Fact]
+        public void LocalModeFindsTheFilesThroughTheIni()
+        {
+            string dir = DaSample.Create();
+            File.WriteAllText(dir + "/ixrivio6.ini", "LGRFiles=" + dir + "\\lgr\\\nDataFiles=" + dir + "\\dat\\\nMSSQLDataSource=localhost\nMSSQLCatalog=ixrivio\nMSSQLUser=ixrivio\nMSSQLPassword=ixrivio\n");
+            TestFiles.RunWithSettings(CheckLocalItems, DaSample.Settings(dir, "Local").Concat(new[] { "IniDirectory", dir + "\\ixrivio6.ini", "IxrivioDatabase", "" }).ToArray());
+        }
+
+        static void CheckLocalItems()
+        {
+            Start();
+            try
+            {
+                Assert.Equal(42.0, Cached("0012.CUR001 (Level)").Value);
+                Assert.Equal(2.0, Cached("0012.01 (Level).LowAlarm.Threshold").Value);
+                Assert.Equal(44.0, Cached("0014.P001 (Flow)").Value);
+            }
+            finally
+            {
+                AppWrapper.mciShutdownSignal();
+            }
+        }
+
+        [Fact]
+        public void CloudModeReadsTheDataLayer()
+        {
+            DaSample.Create();
+            TestDatabase.Run("INSERT INTO Alarms (SiteId, Channel, AlarmTime, Description) VALUES (12, 1, @p0, 'Channel 1 low alarm')", DaSample.Start.AddHours(2));
+            TestFiles.RunWithSettings(CheckCloudItems, new[] { "IxrivioType", "Cloud", "CurrentDirectory", AppDomain.CurrentDomain.BaseDirectory, "RefreshRate", "200" });
+        }
+
+        static void CheckCloudItems()
+        {
+            Start();
+            try
+            {
+                Assert.Equal(4.5, Cached("0012.CUR001").Value);
+                Assert.Equal(4.5, Cached("0012.01.CurrentValue").Value);
+                Assert.Equal(true, Cached("0012.AL001").Value);
+                Assert.Equal(false, Cached("0012.01.AlarmHigh").Value);
+            }
+            finally
+            {
+                AppWrapper.mciShutdownSignal();
+            }
+        }
+
+        [Fact]
+        public void TheRefreshThreadPublishesAnAppendedReading()
+        {
+            string dir = DaSample.Create();
+            TestFiles.RunWithSettings(CheckRefresh, DaSample.Settings(dir), "dat", dir + "/dat/0012_01.dat");
+        }
+
+        static void CheckRefresh()
+        {
+            Start();
+            try
+            {
+                DateTime before = Cached("0012.CUR001 (Level)").Timestamp;
+                using (var file = File.Open(TestFiles.Data<string>("dat"), FileMode.Append))
+                    file.WriteByte(100);
+                WaitFor(() => Equals(Cached("0012.CUR001 (Level)").Value, 100.0));
+                Assert.Equal(100.0, Cached("0012.01 (Level).CurrentValue").Value);
+                Assert.Equal("1704451500", Cached("0012.TIMESTAMP001 (Level)").Value);
+                Assert.True(Cached("0012.CUR001 (Level)").Timestamp > before);
+            }
+            finally
+            {
+                AppWrapper.mciShutdownSignal();
+            }
+        }
+
+        [Fact]
+        public void WritesReachTheLgrAndQueueARequest()
+        {
+            string dir = DaSample.Create();
+            TestFiles.RunWithSettings(Write, DaSample.Settings(dir));
+            var lgr = (GPS_LGR)LGR.Open(dir + "\\lgr\\0012.lgr", false);
+            Assert.Equal(9.5, lgr.Channels[0].HighThresholdEngineering);
+            Assert.True(lgr.Channels[0].HighAlarmEnabled);
+            object[] request = TestDatabase.Rows("SELECT RequestId, SiteId, Channel, Status FROM Requests").Single();
+            Assert.Equal(new object[] { 12, 1, 1 }, request.Skip(1));
+            Assert.Equal(2, TestDatabase.Rows("SELECT ItemType FROM RequestItems WHERE RequestId = @p0", request[0]).Count);
+        }
+
+        static unsafe void Write()
+        {
+            Start();
+            try
+            {
+                int high = Cached("0012.ParAH001 (Level)").Handle, enable = Cached("0012.EnAH001 (Level)").Handle, value = Cached("0012.CUR001 (Level)").Handle;
+                uint* handles = stackalloc uint[] { (uint)high, (uint)enable, (uint)value };
+                var values = new tagOPCITEMVQT[3];
+                fixed (tagOPCITEMVQT* v = values)
+                {
+                    Marshal.GetNativeVariantForObject(9.5, (IntPtr)(&v[0].vDataValue));
+                    Marshal.GetNativeVariantForObject(true, (IntPtr)(&v[1].vDataValue));
+                    Marshal.GetNativeVariantForObject(1.0, (IntPtr)(&v[2].vDataValue));
+                    int* errors;
+                    Assert.Equal(0, AppWrapper.mciWriteItems(0, 3, handles, v, &errors));
+                    Assert.Equal(new[] { 0, 0, E_INVALIDARG }, new[] { errors[0], errors[1], errors[2] });
+                }
+            }
+            finally
+            {
+                AppWrapper.mciShutdownSignal();
+            }
+        }
+
+        [Fact]
+        public void TheHostsOtherCallsAnswer()
+        {
+            TestFiles.RunWithSettings(HostCalls, DaSample.Settings(DaSample.Create()));
+        }
+
+        static unsafe void HostCalls()
+        {
+            Start();
+            try
+            {
+                fixed (char* root = "", none = "", site = "0012", item = "CUR001 (Level)", full = "0012.CUR001 (Level)", text = "host note")
+                {
+                    char* cont = none;
+                    uint count;
+                    tagOPCBROWSEELEMENT* elements;
+                    Assert.Equal(0, AppWrapper.mciBrowse(root, 0, 1, none, none, &cont, &count, &elements));
+                    var names = new string[count];
+                    for (int i = 0; i < count; i++)
+                        names[i] = Marshal.PtrToStringAuto((IntPtr)elements[i].szName);
+                    Assert.Equal(new[] { "0012", "0014", "0015" }, names);
+                    Assert.Equal(1, elements[0].dwFlagValue);
+
+                    var branch = new COpcString { m_szBuf = site };
+                    char* id;
+                    Assert.Equal(0, AppWrapper.mciBrowseGetFullItemID(item, &branch, &id));
+                    Assert.Equal("0012.CUR001 (Level)", Marshal.PtrToStringAuto((IntPtr)id));
+
+                    int handle = Cached("0012.CUR001 (Level)").Handle;
+                    var property = new tagVARIANT();
+                    Assert.Equal(0, AppWrapper.mciGetPropertyValue((uint)handle, 2, &property));
+                    Assert.Equal(42.0, Marshal.GetObjectForNativeVariant((IntPtr)(&property)));
+                    Assert.Equal("0012.CUR001 (Level)", Marshal.PtrToStringAuto((IntPtr)AppWrapper.mciLookupItemID(handle, full, 2)));
+
+                    Assert.Equal(0, AppWrapper.mciLogEvent(1, text));
+                    Assert.Contains("host note", File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "logs", DateTime.Now.ToString("dd.MM.yyyy") + ".log")));
+                    int* handles = stackalloc int[] { handle };
+                    Assert.Equal(0, AppWrapper.mciRefreshItems(1, handles));
+                }
+            }
+            finally
+            {
+                AppWrapper.mciShutdownSignal();
+            }
+            Assert.True(AppPlugin.Shutdown);
+            DateTime last = Cached("0012.CUR001 (Level)").Timestamp;
+            Thread.Sleep(600);
+            Assert.Equal(last, Cached("0012.CUR001 (Level)").Timestamp);
+        }
+
+        [Fact]
+        public void AnInvalidSettingStopsTheStartAndIsLogged()
+        {
+            TestFiles.RunWithSettings(StartWithBadType, DaSample.Settings(DaSample.Create(), "local"));
+        }
+
+        static void StartWithBadType()
+        {
+            AppWrapper.mciInit();
+            AppWrapper.mciCreateDelegates();
+            Assert.Throws<ConfigurationErrorsException>(() => AppWrapper.m_drv.CreateServerItems(string.Empty));
+            Assert.Contains("IxrivioType field is not valid: local", File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "logs", DateTime.Now.ToString("dd.MM.yyyy") + ".log")));
         }
     }
 }

@@ -61,11 +61,30 @@ namespace Tests
             {
                 for (int i = 0; i < data.Length; i += 2)
                     domain.SetData((string)data[i], data[i + 1]);
-                domain.DoCallBack(body);
+                domain.DoCallBack(new Runner { Body = body }.Run);
             }
             finally
             {
                 AppDomain.Unload(domain);
+            }
+        }
+
+        /// <summary>Carries a failure that cannot cross domains back as its text.</summary>
+        [Serializable]
+        class Runner
+        {
+            public CrossAppDomainDelegate Body;
+
+            public void Run()
+            {
+                try
+                {
+                    Body();
+                }
+                catch (Exception e) when (!e.GetType().IsSerializable)
+                {
+                    throw new Exception(e.ToString());
+                }
             }
         }
 

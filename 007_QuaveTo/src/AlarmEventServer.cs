@@ -1008,10 +1008,9 @@ namespace QuaveTo
             StartTime = DateTime.UtcNow;
             try
             {
-                FileInfo fi = new FileInfo(System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName);
-                // The assembly is loaded from the directory of the host process executable, joined
-                // with a backslash separator, not from this plug-in's own directory.
-                aeImpl = Assembly.LoadFile(fi.DirectoryName + "\\QuaveToAEbase.dll");
+                // The assembly is loaded from the host's application folder (on Windows the folder
+                // of the host process executable), not from this plug-in's own directory.
+                aeImpl = Assembly.LoadFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "QuaveToAEbase.dll"));
                 // The static CreateArea is invoked with "Root". The target argument is ignored for
                 // a static method.
                 RootEventArea = (EventArea)aeImpl.GetType("QuaveTo.Area").GetMethod("CreateArea").Invoke(aeImpl, new object[] { "Root" });

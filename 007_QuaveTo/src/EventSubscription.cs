@@ -37,7 +37,7 @@ namespace QuaveTo
         const int S_OK = 0;
         const int E_INVALIDARG = unchecked((int)0x80070057);
         /// <summary>OPC_CONDITION_ACTIVE, the state bit of an active condition.</summary>
-        public const int ConditionActive = 1;
+        public const int ConditionActive = 2;
 
         readonly AlarmEventServer server;
         bool active;

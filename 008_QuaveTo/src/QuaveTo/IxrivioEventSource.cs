@@ -1565,8 +1565,15 @@ namespace QuaveTo
             {
                 if (item != null && item.handle == handle)
                 {
+                    bool changed = !value.Equals(item.Value);
                     item.Value = value;
                     item.Timestamp = DateTime.UtcNow;
+                    // A changed alarm state is a state change of its source's condition.
+                    AlarmEventServer server = AppPlugin.AEServers.GetAll().FirstOrDefault();
+                    if (changed && item.AESource != null && server != null)
+                    {
+                        server.HandleConditionStateChange(item.AESource, item.Timestamp, item.AESource.Conditions[0], string.Empty, AlarmEventServer.GetAttributeValues(item.AESource));
+                    }
                     if (!AppPlugin.Shutdown)
                     {
                         cbSetItemValue(item.handle, item.Value, (short)item.Quality, item.Timestamp);

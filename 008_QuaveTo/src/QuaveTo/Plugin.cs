@@ -75,8 +75,9 @@ namespace QuaveTo
         }
 
         /// <summary>
-        /// A new alarm and event server, registered in AEServers; the shared definitions are made
-        /// before the first one. Null when the server cannot be made.
+        /// A new alarm and event server, registered in AEServers; the shared definitions and the
+        /// area tree of the items are made before the first one. Null when the server cannot be
+        /// made.
         /// </summary>
         public AlarmEventServer CreateEventServer()
         {
@@ -84,7 +85,10 @@ namespace QuaveTo
             lock (AEServers)
             {
                 if (AlarmEventServer.RootEventArea == null)
+                {
                     AlarmEventServer.InitStaticDefs(this, '.');
+                    IxrivioEventSource.BuildAreaTree(AlarmEventServer.RootEventArea);
+                }
                 AlarmEventServer server = AlarmEventServer.Create();
                 if (server != null)
                     AEServers.Add(server);

@@ -60,7 +60,8 @@ namespace Tests
                 Assert.Equal(true, Cached("0014.AlarmPAL001 (Flow)").Value);
                 Assert.Equal(7.87, Cached("0015.ParPAH001 (Level)").Value);
                 Assert.Equal(true, Cached("0015.01 (Level).HighAlarm.Triggered").Value);
-                Assert.Equal(48, AppCallback.Items.Count);
+                Assert.Equal(120.0, Cached("0014.02 (Return).HighAlarm.Threshold").Value);
+                Assert.Equal(64, AppCallback.Items.Count);
             }
             finally
             {
@@ -152,6 +153,35 @@ namespace Tests
             object[] request = TestDatabase.Rows("SELECT RequestId, SiteId, Channel, Status FROM Requests").Single();
             Assert.Equal(new object[] { 12, 1, 1 }, request.Skip(1));
             Assert.Equal(2, TestDatabase.Rows("SELECT ItemType FROM RequestItems WHERE RequestId = @p0", request[0]).Count);
+        }
+
+        [Fact]
+        public void AC6ThresholdWriteUsesItsOwnChannelsVolumePerPulse()
+        {
+            string dir = DaSample.Create();
+            TestFiles.RunWithSettings(WriteC6, DaSample.Settings(dir));
+            var lgr = (JALVOLIO.Cello6.C6_LGR)LGR.Open(dir + "\\lgr\\0014.lgr", false);
+            // 40 per minute at 10 per pulse and four logs a minute is 1 count per log period.
+            Assert.Equal(1, lgr.Alarms.Channels[1].HighThreshold);
+            Assert.Equal(10, lgr.Alarms.Channels[0].HighThreshold);
+        }
+
+        static unsafe void WriteC6()
+        {
+            Start();
+            try
+            {
+                uint* handles = stackalloc uint[] { (uint)Cached("0014.02 (Return).HighAlarm.Threshold").Handle };
+                var value = new tagOPCITEMVQT();
+                Marshal.GetNativeVariantForObject(40.0, (IntPtr)(&value.vDataValue));
+                int* errors;
+                Assert.Equal(0, AppWrapper.mciWriteItems(0, 1, handles, &value, &errors));
+                Assert.Equal(0, errors[0]);
+            }
+            finally
+            {
+                AppWrapper.mciShutdownSignal();
+            }
         }
 
         static unsafe void Write()

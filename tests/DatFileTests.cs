@@ -96,6 +96,26 @@ namespace Tests
         }
 
         [Fact]
+        public void Strategy33EventsAndTheirWriteBack()
+        {
+            // At the 100 ms interval bit 31 adds 50 ms: raw 0x80000003 is 350 ms after the start.
+            byte[] data = new uint[] { 2, 0x80000003, 0x80000003, 10 }.SelectMany(BitConverter.GetBytes).ToArray();
+            string path = TestFiles.WriteDat(TestFiles.NewFolder(), 12, 7, 33, Start, 1, 0x7FFE, 0, data);
+            var file = new DatFileReader(path);
+            DataRecordCollection events = file.Contents.GetAllData();
+            Assert.Equal(new[] { 200, 350, 1000 }, events.Select(r => (int)(r.ReadTime - Start).TotalMilliseconds));
+
+            var written = new MemoryStream();
+            using (var writer = new BinaryWriter(written))
+                for (int i = 0; i < events.Count; i++) file.Contents.WriteRead(writer, i);
+            Assert.Equal(data, written.ToArray());
+
+            file.Contents.GetData(Start, Start.AddSeconds(2));
+            Assert.Equal(events.Min(r => r.Values[0]), file.Contents.DataMin[0]);
+            Assert.Equal(events.Max(r => r.Values[0]), file.Contents.DataMax[0]);
+        }
+
+        [Fact]
         public void Strategy20StatesAndTheirWriteBack()
         {
             byte[] data = { 0, 0, 0, 0, 0x00, 3, 0, 0, 0, 0xFE, 5, 0, 0, 0, 0x11 };
@@ -111,6 +131,9 @@ namespace Tests
             using (var writer = new BinaryWriter(written))
                 for (int i = 0; i < events.Count; i++) file.Contents.WriteRead(writer, i);
             Assert.Equal(data.Take(14).Concat(new byte[] { 0xFF }), written.ToArray());
+            file.Contents.GetData(Start, Start.AddSeconds(3));
+            Assert.Equal(0, file.Contents.DataMin[0]);
+            Assert.Equal(1, file.Contents.DataMax[0]);
         }
 
         [Fact]

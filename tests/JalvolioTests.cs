@@ -63,6 +63,14 @@ namespace Tests
             string broken = LgrFiles.Write(dir, 13, LgrFiles.Gps, "Broken", LgrFiles.Notepad(new[] { "Level", "10.00 m", "0", "1000", "0" }));
             Assert.Null(LGR.Open(broken, true));
             using (File.Open(broken, FileMode.Open, FileAccess.ReadWrite, FileShare.None)) { }
+
+            // A profile table too short to parse is left out; the rest of the file still opens.
+            string shortProfile = LgrFiles.Write(dir, 14, LgrFiles.Gps, "Profiles",
+                LgrFiles.GpsMemoryLow(0, 0, 0),
+                LgrFiles.Notepad(new[] { "Level", "10.00 m", "0", "1000", "0" }),
+                LgrFiles.Table(0x12, 3, new byte[] { 0x41, 0 }));
+            var lgr = (GPS_LGR)LGR.Open(shortProfile, false);
+            Assert.Equal("Level", lgr.Channels[0].Name);
         }
 
         static string C6File(string dir, params byte[] installationTrailing)

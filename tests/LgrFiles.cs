@@ -47,20 +47,23 @@ namespace Tests
         }
 
         /// <summary>
-        /// Memory table of a GPS-family logger with channel 1 logging last values every 15
-        /// minutes (time base 1 minute), the given flags (bit0 low enable, bit1 high enable, bit4
-        /// input low, bit5 input high) and raw thresholds.
+        /// Memory table of a GPS-family logger with its first channels logging last values every
+        /// 15 minutes (time base 1 minute), each with the given flags (bit0 low enable, bit1 high
+        /// enable, bit4 input low, bit5 input high) and raw thresholds.
         /// </summary>
-        public static byte[] GpsMemoryLow(byte flags, ushort high, ushort low)
+        public static byte[] GpsMemoryLow(byte flags, ushort high, ushort low, int channels = 1)
         {
             byte[] body = new byte[0x280];
-            body[0x40] = 15;
-            body[0x50] = 3 << 1;
-            body[0x201] = flags;
-            body[0x210] = (byte)(high >> 8);
-            body[0x211] = (byte)high;
-            body[0x212] = (byte)(low >> 8);
-            body[0x213] = (byte)low;
+            for (int i = 0; i < channels; i++)
+            {
+                body[0x40 + 2 * i] = 15;
+                body[0x50 + 2 * i] = 3 << 1;
+                body[0x201 + i] = flags;
+                body[0x210 + 4 * i] = (byte)(high >> 8);
+                body[0x211 + 4 * i] = (byte)high;
+                body[0x212 + 4 * i] = (byte)(low >> 8);
+                body[0x213 + 4 * i] = (byte)low;
+            }
             return Table(0x02, 1, body);
         }
 

@@ -45,10 +45,11 @@ namespace DaAeHost
                     Console.WriteLine("  {0,3} {1,-42} {2,-12} quality {3} {4:yyyy-MM-dd HH:mm:ss}", i.Handle, i.Name, i.Value, i.Quality, i.Timestamp);
         }
 
+        /// <summary>The item whose name starts so; null when the mode publishes none.</summary>
         static AppCallback.CachedItem Item(string name)
         {
             lock (AppCallback.Items)
-                return AppCallback.Items.Values.First(i => i.Name == name);
+                return AppCallback.Items.Values.FirstOrDefault(i => i.Name.StartsWith(name));
         }
 
         static char* Str(string s)
@@ -60,6 +61,11 @@ namespace DaAeHost
         {
             string[] names = { "0012.01 (Level).HighAlarm.Threshold", "0012.01 (Level).HighAlarm.Enable", "0012.01 (Level).CurrentValue" };
             object[] written = { 9.5, true, 1.0 };
+            if (Item(names[0]) == null)
+            {
+                Console.WriteLine("mciWriteItems: this mode publishes no thresholds to write");
+                return;
+            }
             uint* handles = stackalloc uint[3];
             var values = new tagOPCITEMVQT[3];
             fixed (tagOPCITEMVQT* v = values)
@@ -99,18 +105,19 @@ namespace DaAeHost
             {
                 var branch = new COpcString { m_szBuf = site };
                 char* id;
-                AppWrapper.mciBrowseGetFullItemID(item, &branch, &id);
-                Console.WriteLine("mciBrowseGetFullItemID: " + Marshal.PtrToStringAuto((IntPtr)id));
+                int rc = AppWrapper.mciBrowseGetFullItemID(item, &branch, &id);
+                Console.WriteLine("mciBrowseGetFullItemID: 0x{0:X8} {1}", rc, Marshal.PtrToStringAuto((IntPtr)id));
             }
         }
 
         static void Properties()
         {
-            int handle = Item("0012.CUR001 (Level)").Handle;
+            AppCallback.CachedItem current = Item("0012.CUR001");
+            int handle = current.Handle;
             var value = new tagVARIANT();
             int rc = AppWrapper.mciGetPropertyValue((uint)handle, 2, &value);
-            Console.WriteLine("mciGetPropertyValue value of 0012.CUR001 (Level): 0x{0:X8} {1}", rc, Marshal.GetObjectForNativeVariant((IntPtr)(&value)));
-            fixed (char* full = "0012.CUR001 (Level)", note = "host started the example")
+            Console.WriteLine("mciGetPropertyValue value of {0}: 0x{1:X8} {2}", current.Name, rc, Marshal.GetObjectForNativeVariant((IntPtr)(&value)));
+            fixed (char* full = current.Name, note = "host started the example")
             {
                 Console.WriteLine("mciLookupItemID quality: " + Marshal.PtrToStringAuto((IntPtr)AppWrapper.mciLookupItemID(handle, full, 3)));
                 Console.WriteLine("mciLogEvent: " + AppWrapper.mciLogEvent(1, note));
@@ -125,11 +132,11 @@ namespace DaAeHost
             int browser;
             char* name;
             AEWrapper.maeCreateBrowser(server, &browser);
-            AEWrapper.maeGetQualifiedAreaName(browser, Str("0012"), &name);
-            Console.WriteLine("AE area 0012: " + Marshal.PtrToStringAuto((IntPtr)name));
+            int rc = AEWrapper.maeGetQualifiedAreaName(browser, Str("0012"), &name);
+            Console.WriteLine("AE area 0012: " + (rc == 0 ? Marshal.PtrToStringAuto((IntPtr)name) : string.Format("0x{0:X8}", rc)));
             AEWrapper.maeChangeBrowsePosition(browser, (int)OPCBROWSEDIRECTION.OPC_BROWSE_DOWN, Str("0012"));
-            AEWrapper.maeGetQualifiedSourceName(browser, Str("01 (Level).LowAlarm"), &name);
-            Console.WriteLine("AE source 01 (Level).LowAlarm: " + Marshal.PtrToStringAuto((IntPtr)name));
+            rc = AEWrapper.maeGetQualifiedSourceName(browser, Str("01 (Level).LowAlarm"), &name);
+            Console.WriteLine("AE source 01 (Level).LowAlarm: " + (rc == 0 ? Marshal.PtrToStringAuto((IntPtr)name) : string.Format("0x{0:X8}", rc)));
             AEWrapper.maeRemoveBrowser(browser);
 
             uint mask;

@@ -61,7 +61,7 @@ namespace QuaveTo
             var found = new List<EventArea>();
             foreach (string name in names)
             {
-                EventArea area = FindArea(RootEventArea, name);
+                EventArea area = EventAreaBrowser.FindArea(RootEventArea, name);
                 if (area == null)
                     return E_INVALIDARG;
                 found.Add(area);
@@ -86,17 +86,6 @@ namespace QuaveTo
                 if (found.Contains(condition.Source))
                     condition.Enabled = enabled;
             return S_OK;
-        }
-
-        static EventArea FindArea(EventArea area, string fullName)
-        {
-            foreach (EventArea sub in area.SubAreas)
-            {
-                EventArea found = sub.FullName == fullName ? sub : FindArea(sub, fullName);
-                if (found != null)
-                    return found;
-            }
-            return null;
         }
     }
 

@@ -19,11 +19,6 @@ namespace QuaveTo
             current = root;
         }
 
-        public EventArea Current
-        {
-            get { return current; }
-        }
-
         public void Remove()
         {
             current = null;
@@ -40,10 +35,10 @@ namespace QuaveTo
                     next = current.Parent;
                     break;
                 case OPCBROWSEDIRECTION.OPC_BROWSE_DOWN:
-                    next = Find(current, name, false);
+                    next = SubArea(current, name);
                     break;
                 case OPCBROWSEDIRECTION.OPC_BROWSE_TO:
-                    next = string.IsNullOrEmpty(name) ? root : Find(root, name, true);
+                    next = string.IsNullOrEmpty(name) ? root : FindArea(root, name);
                     break;
             }
             if (next == null)
@@ -54,7 +49,7 @@ namespace QuaveTo
 
         public int GetQualifiedAreaName(string name, out string qualifiedName)
         {
-            EventArea area = Find(current, name, false);
+            EventArea area = SubArea(current, name);
             qualifiedName = area == null ? null : area.FullName;
             return area == null ? E_INVALIDARG : S_OK;
         }
@@ -68,14 +63,20 @@ namespace QuaveTo
             return qualifiedName == null ? E_INVALIDARG : S_OK;
         }
 
-        /// <summary>A sub-area by name, or with deep, any area below by full name.</summary>
-        static EventArea Find(EventArea area, string name, bool deep)
+        static EventArea SubArea(EventArea area, string name)
+        {
+            foreach (EventArea sub in area.SubAreas)
+                if (sub.Name == name)
+                    return sub;
+            return null;
+        }
+
+        /// <summary>Any area below area by its full name; null when there is none.</summary>
+        public static EventArea FindArea(EventArea area, string fullName)
         {
             foreach (EventArea sub in area.SubAreas)
             {
-                if ((deep ? sub.FullName : sub.Name) == name)
-                    return sub;
-                EventArea found = deep ? Find(sub, name, true) : null;
+                EventArea found = sub.FullName == fullName ? sub : FindArea(sub, fullName);
                 if (found != null)
                     return found;
             }

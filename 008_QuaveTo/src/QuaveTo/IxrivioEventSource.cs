@@ -1569,10 +1569,11 @@ namespace QuaveTo
                     item.Value = value;
                     item.Timestamp = DateTime.UtcNow;
                     // A changed alarm state is a state change of its source's condition.
-                    AlarmEventServer server = AppPlugin.AEServers.GetAll().FirstOrDefault();
-                    if (changed && item.AESource != null && server != null)
+                    if (changed && item.AESource != null)
                     {
-                        server.HandleConditionStateChange(item.AESource, item.Timestamp, item.AESource.Conditions[0], string.Empty, AlarmEventServer.GetAttributeValues(item.AESource));
+                        AlarmEventServer server = AppPlugin.AEServers.GetAll().FirstOrDefault();
+                        if (server != null)
+                            server.HandleConditionStateChange(item.AESource, item.Timestamp, item.AESource.Conditions[0], string.Empty, AlarmEventServer.GetAttributeValues(item.AESource));
                     }
                     if (!AppPlugin.Shutdown)
                     {

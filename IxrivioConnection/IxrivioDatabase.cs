@@ -12,7 +12,8 @@ namespace Tellano.IxrivioOPC.IxrivioConnection
     /// <summary>
     /// IIxrivio over ADO.NET. The provider is named by the app setting IxrivioDatabaseProvider
     /// (System.Data.SqlClient when absent); the connection string is the ixrivio6.ini one in Local
-    /// mode and the IxrivioDatabase setting otherwise. Each call opens and closes its own connection.
+    /// mode (read once) and the IxrivioDatabase setting otherwise. Each call opens and closes its own
+    /// connection.
     /// </summary>
     internal class IxrivioDatabase : IIxrivio
     {
@@ -132,7 +133,9 @@ namespace Tellano.IxrivioOPC.IxrivioConnection
         {
             if (ConfigurationManager.Configuration.IxrivioType == "Local")
             {
-                IniReader.Load();
+                // The ini is read once, here or by the plug-in's start, not on every query.
+                if (IniReader.ConnStr == string.Empty)
+                    IniReader.Load();
                 return IniReader.ConnStr;
             }
             return ConfigurationManager.Configuration.IxrivioDatabase;

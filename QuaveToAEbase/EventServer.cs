@@ -102,17 +102,27 @@ namespace QuaveTo
 
         public bool Enabled = true;
 
-        public override void onHandleStateChange(System.DateTime eventTime, ConditionDef activeCond, string activeSubCondName, object[] attributes)
+        /// <summary>0 while the condition or an area above it is disabled.</summary>
+        public override int GetState(object[] attributes, out string message)
         {
+            message = null;
             for (EventArea area = Source.Parent; area != null; area = area.Parent)
                 if (area.Disabled)
-                    return;
+                    return 0;
             if (!Enabled)
-                return;
+                return 0;
             int cv = System.Array.FindIndex(Source.Category.Attr, a => a.ID == AlarmEventServer.AttrCV.ID);
             bool active = attributes != null && cv >= 0 && attributes[cv] is bool && (bool)attributes[cv];
-            int state = Enabled_ | (active ? EventSubscription.ConditionActive : 0);
-            string message = Source.FullName + (active ? " alarm" : " normal");
+            message = Source.FullName + (active ? " alarm" : " normal");
+            return Enabled_ | (active ? EventSubscription.ConditionActive : 0);
+        }
+
+        public override void onHandleStateChange(System.DateTime eventTime, ConditionDef activeCond, string activeSubCondName, object[] attributes)
+        {
+            string message;
+            int state = GetState(attributes, out message);
+            if (state == 0)
+                return;
             foreach (AlarmEventServer server in AppPlugin.AEServers.GetAll())
                 foreach (EventSubscription subscription in server.Subscriptions.GetAll())
                     subscription.onSendConditionEvent(Source, eventTime, message, Def, activeSubCondName, ActiveStateChanged, state, attributes);

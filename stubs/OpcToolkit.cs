@@ -167,7 +167,7 @@ namespace QuaveTo
 
         /// <summary>
         /// The OPC item properties 1 (canonical data type, as the .NET type's name), 2 value,
-        /// 3 quality, 4 timestamp and 5 access rights.
+        /// 3 quality, 4 timestamp (a FILETIME, as a 64-bit integer) and 5 access rights.
         /// </summary>
         public int GetPropertyValue(int handle, int propertyId, ref object value)
         {
@@ -180,7 +180,7 @@ namespace QuaveTo
                 case 1: value = item.Value == null ? null : item.Value.GetType().FullName; return S_OK;
                 case 2: value = item.Value; return S_OK;
                 case 3: value = item.Quality; return S_OK;
-                case 4: value = item.Timestamp; return S_OK;
+                case 4: value = item.Timestamp.ToFileTimeUtc(); return S_OK;
                 case 5: value = item.Access; return S_OK;
             }
             return OPC_E_INVALID_PID;

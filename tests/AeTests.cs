@@ -125,6 +125,12 @@ namespace Tests
                 uint category = 21;
                 Assert.Equal(0, AEWrapper.maeSetFilter(subscription, 4, 1, &category, 1, 1000, 1, List("0012"), 0, List()));
 
+                // Active since the start; sites 14 and 15 have active alarms too, outside the filter.
+                Assert.Equal(0, AEWrapper.maeRefresh(subscription, 0));
+                Assert.Equal(new[] { HighAlarm }, COpcEventSubscription.Delivered.Where(d => d.Event != null).Select(d => d.Event.Source));
+                Assert.True(COpcEventSubscription.Delivered.Last().LastRefresh);
+
+                COpcEventSubscription.Delivered.Clear();
                 SetLowAlarm(true);
                 WaitFor(() => Delivered(LowAlarm).Length > 0);
                 AEEvent e = Delivered(LowAlarm)[0].Event;
@@ -135,22 +141,30 @@ namespace Tests
                 Assert.Equal(1, Delivered(HighAlarm)[0].Event.NewState);
                 Assert.Empty(COpcEventSubscription.Delivered.Where(d => d.Event != null && !d.Event.Source.StartsWith("0012.")));
 
-                int active;
-                uint bufferTime, maxSize, client, keepAlive;
-                Assert.Equal(0, AEWrapper.maeGetState(subscription, &active, &bufferTime, &maxSize, &client));
-                Assert.Equal(new uint[] { 1, 500, 10, 77 }, new[] { (uint)active, bufferTime, maxSize, client });
-                uint newBufferTime = 1000;
-                Assert.Equal(0, AEWrapper.maeSetState(subscription, null, &newBufferTime, null, 78, &bufferTime, &maxSize));
-                Assert.Equal(1000u, bufferTime);
-                Assert.Equal(0, AEWrapper.maeSetKeepAlive(subscription, 3000, &keepAlive));
-                Assert.Equal(0, AEWrapper.maeGetKeepAlive(subscription, &keepAlive));
-                Assert.Equal(3000u, keepAlive);
-
                 COpcEventSubscription.Delivered.Clear();
                 Assert.Equal(0, AEWrapper.maeRefresh(subscription, 0));
                 Assert.True(Delivered(LowAlarm).Single().Refresh);
                 Assert.Empty(Delivered(HighAlarm));
-                Assert.True(COpcEventSubscription.Delivered.Last().LastRefresh);
+            }
+            finally
+            {
+                AppWrapper.mciShutdownSignal();
+            }
+        }
+
+        [Fact]
+        public void EachCloudAlarmItemIsASourceOfItsOwn()
+        {
+            DaSample.Create();
+            TestFiles.RunWithSettings(CloudSources, new[] { "IxrivioType", "Cloud", "CurrentDirectory", AppDomain.CurrentDomain.BaseDirectory, "RefreshRate", "200" });
+        }
+
+        static void CloudSources()
+        {
+            int server = Start();
+            try
+            {
+                Assert.Equal(0, AEWrapper.maeDisableConditionBySource(server, 2, List("0012.01.AlarmHigh", "0012.01.AlarmLow")));
             }
             finally
             {

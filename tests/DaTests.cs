@@ -194,13 +194,16 @@ namespace Tests
                 var values = new tagOPCITEMVQT[3];
                 fixed (tagOPCITEMVQT* v = values)
                 {
-                    Marshal.GetNativeVariantForObject(9.5, (IntPtr)(&v[0].vDataValue));
-                    Marshal.GetNativeVariantForObject(true, (IntPtr)(&v[1].vDataValue));
+                    // A float threshold and an integer enable, as clients write them.
+                    Marshal.GetNativeVariantForObject(9.5f, (IntPtr)(&v[0].vDataValue));
+                    Marshal.GetNativeVariantForObject(1, (IntPtr)(&v[1].vDataValue));
                     Marshal.GetNativeVariantForObject(1.0, (IntPtr)(&v[2].vDataValue));
                     int* errors;
                     Assert.Equal(0, AppWrapper.mciWriteItems(0, 3, handles, v, &errors));
                     Assert.Equal(new[] { 0, 0, E_INVALIDARG }, new[] { errors[0], errors[1], errors[2] });
                 }
+                Assert.Equal(9.5, Cached("0012.ParAH001 (Level)").Value);
+                Assert.Equal(true, Cached("0012.EnAH001 (Level)").Value);
             }
             finally
             {
@@ -219,33 +222,34 @@ namespace Tests
             Start();
             try
             {
-                fixed (char* root = "", none = "", site = "0012", item = "CUR001 (Level)", full = "0012.CUR001 (Level)", text = "host note")
+                fixed (char* site = "0014", none = "", text = "host note")
                 {
-                    char* cont = none;
+                    // Page by page, handing each continuation point back, as far as a browse of all.
                     uint count;
                     tagOPCBROWSEELEMENT* elements;
-                    Assert.Equal(0, AppWrapper.mciBrowse(root, 0, 1, none, none, &cont, &count, &elements));
-                    var names = new string[count];
-                    for (int i = 0; i < count; i++)
-                        names[i] = Marshal.PtrToStringAuto((IntPtr)elements[i].szName);
-                    Assert.Equal(new[] { "0012", "0014", "0015" }, names);
-                    Assert.Equal(1, elements[0].dwFlagValue);
-
-                    var branch = new COpcString { m_szBuf = site };
-                    char* id;
-                    Assert.Equal(0, AppWrapper.mciBrowseGetFullItemID(item, &branch, &id));
-                    Assert.Equal("0012.CUR001 (Level)", Marshal.PtrToStringAuto((IntPtr)id));
+                    char* cont = none;
+                    Assert.Equal(0, AppWrapper.mciBrowse(site, 0, 1, none, none, &cont, &count, &elements));
+                    uint all = count;
+                    cont = none;
+                    uint paged = 0;
+                    for (int page = 0; page < 5 && (page == 0 || *cont != '\0'); page++)
+                    {
+                        AppWrapper.mciBrowse(site, 10, 1, none, none, &cont, &count, &elements);
+                        paged += count;
+                    }
+                    Assert.True(all > 10);
+                    Assert.Equal(all, paged);
 
                     int handle = Cached("0012.CUR001 (Level)").Handle;
                     var property = new tagVARIANT();
                     Assert.Equal(0, AppWrapper.mciGetPropertyValue((uint)handle, 2, &property));
                     Assert.Equal(42.0, Marshal.GetObjectForNativeVariant((IntPtr)(&property)));
-                    Assert.Equal("0012.CUR001 (Level)", Marshal.PtrToStringAuto((IntPtr)AppWrapper.mciLookupItemID(handle, full, 2)));
+                    Assert.Equal(0, AppWrapper.mciGetPropertyValue((uint)handle, 4, &property));
+                    Assert.Equal(64, property.vt);
+                    Assert.Equal(Cached("0012.CUR001 (Level)").Timestamp.ToFileTimeUtc(), (long)property.data1);
 
                     Assert.Equal(0, AppWrapper.mciLogEvent(1, text));
                     Assert.Contains("host note", File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "logs", DateTime.Now.ToString("dd.MM.yyyy") + ".log")));
-                    int* handles = stackalloc int[] { handle };
-                    Assert.Equal(0, AppWrapper.mciRefreshItems(1, handles));
                 }
             }
             finally

@@ -244,7 +244,7 @@ public partial class AppWrapper
         }
         else
         {
-            p = Marshal.StringToHGlobalAuto(sContPoint);
+            p = Marshal.StringToHGlobalUni(sContPoint);
             *ContPoint = (char*)p;
 
             // Each element is laid out as the native struct is on this platform: name and item ID

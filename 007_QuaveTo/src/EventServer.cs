@@ -77,6 +77,16 @@ namespace QuaveTo
 		}
 
 		/// <summary>
+		/// The condition's state for the source's attribute values, as OPC_CONDITION_* bits, and
+		/// the message that tells it; the base has no state.
+		/// </summary>
+		public virtual int GetState(object[] attributes, out string message)
+		{
+			message = null;
+			return 0;
+		}
+
+		/// <summary>
 		/// The base does nothing on a state change.
 		/// </summary>
 		public virtual void onHandleStateChange(DateTime eventTime, ConditionDef activeCond, string activeSubCondName, object[] attributes)

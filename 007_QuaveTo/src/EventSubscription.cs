@@ -53,7 +53,6 @@ namespace QuaveTo
         string[] areas = new string[0];
         string[] sources = new string[0];
         readonly Dictionary<int, int[]> returnedAttributes = new Dictionary<int, int[]>();
-        readonly Dictionary<string, AEEvent> conditionStates = new Dictionary<string, AEEvent>();
 
         CoInitForThread coInitForThread;
         OnEvent onEvent;
@@ -99,13 +98,25 @@ namespace QuaveTo
             return S_OK;
         }
 
-        /// <summary>Sends again every condition that is active, then the last-refresh mark.</summary>
+        /// <summary>
+        /// Sends every condition of the server that is active now and passes the filter, then the
+        /// last-refresh mark.
+        /// </summary>
         public int Refresh()
         {
-            AEEvent[] current;
-            lock (conditionStates)
-                current = conditionStates.Values.Where(e => (e.NewState & ConditionActive) != 0).ToArray();
-            Deliver(current, true, false);
+            var current = new List<AEEvent>();
+            foreach (EventCondition condition in AlarmEventServer.Conditions)
+            {
+                string message;
+                object[] attributes = AlarmEventServer.GetAttributeValues(condition.Source);
+                int state = condition.GetState(attributes, out message);
+                if ((state & ConditionActive) == 0)
+                    continue;
+                AEEvent e = ConditionEvent(DateTime.UtcNow, message, condition.Def, string.Empty, 0, state);
+                if (Prepare(e, condition.Source, attributes))
+                    current.Add(e);
+            }
+            Deliver(current.ToArray(), true, false);
             Deliver(new AEEvent[0], true, true);
             return S_OK;
         }
@@ -158,28 +169,35 @@ namespace QuaveTo
             Send(new AEEvent { EventType = EventType.TrackingEvent, Time = eventTime, Message = message, ActorID = actorID }, es, attributes);
         }
 
-        /// <summary>A condition of es changed: its state is kept for Refresh, and sent.</summary>
         public void onSendConditionEvent(EventSource es, DateTime eventTime, string message, ConditionDef condition, string subConditionName, int changeMask, int newState, object[] attributes)
         {
-            var e = new AEEvent
+            Send(ConditionEvent(eventTime, message, condition, subConditionName, changeMask, newState), es, attributes);
+        }
+
+        static AEEvent ConditionEvent(DateTime eventTime, string message, ConditionDef condition, string subConditionName, int changeMask, int newState)
+        {
+            return new AEEvent
             {
                 EventType = EventType.ConditionEvent, Time = eventTime, Message = message, ConditionName = condition.Name,
                 SubConditionName = subConditionName, ChangeMask = changeMask, NewState = newState, Severity = condition.Severity
             };
-            lock (conditionStates)
-                conditionStates[es.FullName + "/" + condition.Name] = e;
-            Send(e, es, attributes);
         }
 
         void Send(AEEvent e, EventSource es, object[] attributes)
+        {
+            if (Prepare(e, es, attributes))
+                Deliver(new[] { e }, false, false);
+        }
+
+        /// <summary>Completes the event for this client; true when it passes the filter.</summary>
+        bool Prepare(AEEvent e, EventSource es, object[] attributes)
         {
             e.ClientSubscription = clientSubscription;
             e.Source = es.FullName;
             e.EventCategory = es.Category.ID;
             if (e.Severity == 0) e.Severity = es.Severity;
             e.Attributes = SelectAttributes(es.Category, attributes);
-            if (Passes(e, es))
-                Deliver(new[] { e }, false, false);
+            return Passes(e, es);
         }
 
         /// <summary>The values of the attributes the client chose for the category, in its order.</summary>

@@ -9,6 +9,12 @@ namespace QuaveTo
 {
 	partial class IxrivioEventSource
 	{
+		public IxrivioEventSource()
+		{
+			// Start with an empty array so CreateServerItems and FindSite work before Load runs.
+			Items = new ConfigBuilder.ItemData[0];
+		}
+
 		/// <summary>
 		/// Returns the first item with this handle, or null when none matches.
 		/// </summary>

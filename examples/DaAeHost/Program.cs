@@ -11,10 +11,10 @@ namespace DaAeHost
     /// <summary>
     /// Does the OPC server's part with the DA plug-in and its alarm and event server, and prints
     /// what comes back: the start (mciInit, the callbacks, CreateServerItems), the item cache the
-    /// server keeps, a client write, a browse, property and lookup calls, then an AE server, its
-    /// area browser and a subscription that receives the condition events of an alarm that the
-    /// site's logger reports; mciShutdownSignal at the end. Settings come from DaAeHost.exe.config,
-    /// data from the sample folder and the database (sample/rows.sql).
+    /// server keeps, a client write and the cache after it, a browse, property and lookup calls,
+    /// then an AE server, its area browser and a subscription that receives the condition events of
+    /// an alarm that the site's logger reports; mciShutdownSignal at the end. Settings come from
+    /// DaAeHost.exe.config, data from the sample folder and the database (sample/rows.sql).
     /// </summary>
     static unsafe class Program
     {
@@ -83,6 +83,8 @@ namespace DaAeHost
             }
             var lgr = (GPS_LGR)LGR.Open("./sample\\lgr\\0012.lgr", false);
             Console.WriteLine("  0012.lgr now: high threshold {0}, high alarm enabled {1}", lgr.Channels[0].HighThresholdEngineering, lgr.Channels[0].HighAlarmEnabled);
+            foreach (string name in names)
+                Console.WriteLine("  host cache: {0} = {1}", name, Item(name).Value);
         }
 
         static void Browse()

@@ -1265,6 +1265,7 @@ namespace QuaveTo
 
                         double setPointValue = 0.0;
                         bool enableAlarm = false;
+                        object written = values[i].Value;
                         int rawValue = -1;
                         IxrivioLogManager.LogWriter.LogInfo("IxrivioEventSource.WriteItems (ID:" + siteId + ", channel:" + channel + ", type:" + type + ")");
                         if (type == (int)IDToHandle.Function.HIGH ||
@@ -1273,10 +1274,8 @@ namespace QuaveTo
                                     type == (int)IDToHandle.Function.AOLOW)
                         {
                             IxrivioLogManager.LogWriter.LogInfo("IxrivioEventSource.WriteItems (threshold)");
-                            // The value must be a boxed double. Another boxed type throws
-                            // InvalidCastException here, which is outside the try and ends the
-                            // whole call.
-                            setPointValue = (double)values[i].Value;
+                            // Any numeric value is converted to a double, a float (VT_R4) too.
+                            written = setPointValue = Convert.ToDouble(values[i].Value);
                             // Values above Int32.MaxValue are refused with E_INVALIDARG before the
                             // file is touched.
                             if (setPointValue > Int32.MaxValue)
@@ -1292,8 +1291,7 @@ namespace QuaveTo
                                             type == (int)IDToHandle.Function.AOLOW_ENABLED)
                         {
                             IxrivioLogManager.LogWriter.LogInfo("IxrivioEventSource.WriteItems (alarm enable)");
-                            // The value must be a boxed bool for the same reason.
-                            enableAlarm = ((bool)values[i].Value);
+                            written = enableAlarm = Convert.ToBoolean(values[i].Value);
                         }
                         // Value, alarm state and time items are refused with E_INVALIDARG before
                         // any LGR is opened.
@@ -1534,9 +1532,9 @@ namespace QuaveTo
                         // code give the same request item type. Example: 12 becomes "3".
                         InsertNewRequestItem(channel.ToString(), type > 9 ? (type - 9).ToString() : type.ToString(), reqIdFound, rawValue);
 
-                        // The cached value changes only after the file is saved and the request
+                        // The value goes to the host only after the file is saved and the request
                         // item is queued.
-                        item.Value = values[i].Value;
+                        UpdateItem(item.handle, written, AppPlugin.cbSetItemValue);
 
                         lgr.Close();
                         IxrivioLogManager.LogWriter.LogInfo("Site " + siteIdPad + ", channel " + channel + " value successfully updated to " + item.Value);

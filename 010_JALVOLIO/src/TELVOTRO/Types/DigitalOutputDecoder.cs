@@ -1,4 +1,3 @@
-using System;
 using System.Collections;
 using System.Collections.Generic;
 namespace JALVOLIO.TELVOTRO.Types {
@@ -67,19 +66,8 @@ namespace JALVOLIO.TELVOTRO.Types {
 	/// All enumerations share one enumerator, so two loops over the same instance at once move the
 	/// same cursor.
 	/// </summary>
-	public class DigitalOutput : IEnumerable<bool> {
+	public partial class DigitalOutput : IEnumerable<bool> {
 		DigitalOutputEnumerator enumerator;
-        private TELVOTRO_DigitalOutputTable table;
-        private int outputIndex;
-        private byte indexMask;
-
-		public DigitalOutput(TELVOTRO_DigitalOutputTable table, int outputIndex) {
-			enumerator = new DigitalOutputEnumerator(table, outputIndex);
-            this.table = table;
-            this.outputIndex = outputIndex;
-            // Output index 2 gives mask 0x04.
-            indexMask = Convert.ToByte(1 << outputIndex);
-		}
 
 		public bool this[int index] {
 			get { return enumerator[index]; }

@@ -18,6 +18,8 @@ namespace Tellano.IxrivioOPC.IxrivioConnection
     internal class IxrivioDatabase : IIxrivio
     {
         const string DefaultProvider = "System.Data.SqlClient";
+        /// <summary>New requests of this process are numbered one at a time.</summary>
+        static readonly object requestLock = new object();
 
         public ReadOnlyCollection<string> GetSiteList()
         {
@@ -101,6 +103,8 @@ namespace Tellano.IxrivioOPC.IxrivioConnection
 
         public int InsertNewRequest(string siteId, string channel, DateTime requestDate, string deviceType)
         {
+            // Two serializable MAX + 1 reads at once would deadlock on their inserts.
+            lock (requestLock)
             using (DbConnection connection = Open(IxrivioConnectionString()))
             using (DbTransaction transaction = connection.BeginTransaction(IsolationLevel.Serializable))
             {

@@ -29,6 +29,20 @@ namespace Tests
         }
 
         [Fact]
+        public void CropFileKeepsTheReadingsFromStartToEndInclusive()
+        {
+            string path = TestFiles.WriteDat(TestFiles.NewFolder(), 12, 1, 2, Start, 600, 254, 0, new byte[] { 0, 1, 2, 3, 4, 5, 6, 7 });
+            var file = new DatFileReader(path);
+            foreach (var range in new[] { new[] { 2, 5, 2, 3, 4, 5 }, new[] { 4, 4, 4 } })
+            {
+                byte[] cropped = file.CropFile(Start.AddMinutes(range[0]), Start.AddMinutes(range[1]));
+                DataRecordCollection data = new DatFileReader(cropped, "12", 1).Contents.GetAllData();
+                Assert.Equal(range.Skip(2).Select(m => Start.AddMinutes(m)), data.Select(r => r.ReadTime));
+                Assert.Equal(range.Skip(2).Select(m => (double)m), data.Select(r => r.Values[0]));
+            }
+        }
+
+        [Fact]
         public void StartOffTheWholeIntervalKeepsTheFileTimes()
         {
             DateTime start = Start.AddMinutes(7);
@@ -88,10 +102,11 @@ namespace Tests
             var file = new DatFileReader(path);
             DataRecordCollection events = file.Contents.GetAllData();
 
-            Assert.Equal(new[] { Start, Start.AddSeconds(4), Start.AddSeconds(10) }, events.Select(r => r.ReadTime));
-            Assert.Equal(2, ((EventDataRecord)events[1]).Count);
-            Assert.Equal(0.5, events[1].Values[0], 5);
-            Assert.True(events[2].NoData);
+            // The event at the start date has no time to count its rate from, and is skipped.
+            Assert.Equal(new[] { Start.AddSeconds(4), Start.AddSeconds(10) }, events.Select(r => r.ReadTime));
+            Assert.Equal(2, ((EventDataRecord)events[0]).Count);
+            Assert.Equal(0.5, events[0].Values[0], 5);
+            Assert.True(events[1].NoData);
             Assert.Equal(Start.AddSeconds(10), file.Contents.GetLastReadTime());
         }
 

@@ -1,7 +1,8 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using Tellano.IxrivioOPC.IxrivioConnection;
 using Tellano.IxrivioOPC.IxrivioConnection.Interfaces;
 using Xunit;
@@ -33,6 +34,18 @@ namespace Tests
             ixrivio.InsertNewOutputData(new List<object[]> { new object[] { "12", "1", "North Reservoir", Start, 4.25 } });
             object[] row = TestDatabase.Rows("SELECT SiteId, Channel, SiteName, ReadTime, Reading FROM OutputData").Single();
             Assert.Equal(new object[] { 12, 1, "North Reservoir", Start, 4.25 }, row);
+        }
+
+        [Fact]
+        public void RequestsFromSeveralThreadsAllGetIdsOfTheirOwn()
+        {
+            var ids = new ConcurrentBag<int>();
+            Parallel.For(0, 4, new ParallelOptions { MaxDegreeOfParallelism = 4 }, thread =>
+            {
+                for (int i = 0; i < 10; i++)
+                    ids.Add(ixrivio.InsertNewRequest("12", "1", Start, "GPS"));
+            });
+            Assert.Equal(40, ids.Distinct().Count());
         }
     }
 }

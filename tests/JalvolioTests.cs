@@ -34,6 +34,12 @@ namespace Tests
             Assert.False(channel.HighAlarmEnabled);
             Assert.True(channel.InputCurrentlyHigh);
             Assert.False(channel.InputCurrentlyLow);
+
+            // A range without unit text still gives its scale and decimals.
+            var bare = (GPS_LGR)LGR.Open(LgrFiles.Write(TestFiles.NewFolder(), 13, LgrFiles.Gps, "Bare",
+                LgrFiles.GpsMemoryLow(0, 1500, 500), LgrFiles.Notepad(new[] { "Level", "2.50", "0", "1000", "0" })), false);
+            Assert.Equal(3.75, bare.Channels[0].HighThresholdEngineering);
+            Assert.Equal(1.25, bare.Channels[0].LowThresholdEngineering);
         }
 
         [Fact]
@@ -44,12 +50,17 @@ namespace Tests
             GPS_Channel channel = lgr.Channels[0];
             channel.HighThreshold = (ushort)channel.GetRawValue(9.5);
             channel.HighAlarmEnabled = true;
+            // The channel has no alarm profile yet: the first write adds its table.
+            channel.AlarmProfile[3] = 300;
+            Assert.Equal(300, channel.AlarmProfile[3]);
             lgr.Save();
             lgr.Close();
 
             var reopened = (GPS_LGR)LGR.Open(path, false);
             Assert.Equal(9.5, reopened.Channels[0].HighThresholdEngineering);
             Assert.True(reopened.Channels[0].HighAlarmEnabled);
+            Assert.Equal(300, reopened.Channels[0].AlarmProfile[3]);
+            Assert.Single(reopened.Tables.OfType<GPS_ProfileTable>());
             Assert.Equal("R\u00e9servoir \u00e9t\u00e9", reopened.Header.SiteName);
         }
 
@@ -79,7 +90,7 @@ namespace Tests
                 LgrFiles.LoggerType("C261", "Cello 6"),
                 LgrFiles.GpsMemoryLow(0x03, 100, 10),
                 LgrFiles.Notepad(new[] { "Flow", "10.00 l/s", "0", "1000", "0" }),
-                LgrFiles.C6Installation(15, new[] { new byte[] { 0x81, 5 }, new byte[] { 0x01, 1 } }, installationTrailing),
+                LgrFiles.C6Installation(15, new[] { new byte[] { 0x81, 5 }, new byte[] { 0x01, 1 }, new byte[] { 0x82, 25 }, new byte[] { 0x83, 125 } }, installationTrailing),
                 LgrFiles.C6Alarms(10, 2, 30, 4));
         }
 
@@ -106,7 +117,7 @@ namespace Tests
         }
 
         [Fact]
-        public void ASaveThatShrinksTheFileLeavesNoStaleTable()
+        public void CommittingTheInstallationKeepsItsValuesAndLeavesNoStaleTable()
         {
             // The logger date and, after it, the bytes of a whole table that the installation
             // table does not keep.
@@ -120,6 +131,7 @@ namespace Tests
             var reopened = (C6_LGR)LGR.Open(path, false);
             Assert.Equal(tables, reopened.Tables.Count);
             Assert.Equal(30, reopened.Alarms.Channels[1].HighThreshold);
+            Assert.Equal(new[] { 0.5, 10, 0.25, 0.125 }, reopened.Installation.Channels.Take(4).Select(c => c.VolumePerPulse));
         }
 
         [Fact]
@@ -154,7 +166,8 @@ namespace Tests
         [Fact]
         public void LgrFileOpensSavesAndWritesItsDump()
         {
-            string path = GpsFile(TestFiles.NewFolder());
+            string path = GpsFile(TestFiles.NewFolder()).Replace(".lgr", ".LGR");
+            File.Move(path.Replace(".LGR", ".lgr"), path);
             using (var file = new LGRFile(path, true))
             {
                 var gps = new GPS_LGR(file);
@@ -163,7 +176,9 @@ namespace Tests
                 file.WriteDebug();
             }
             Assert.Equal(3, ((GPS_LGR)LGR.Open(path, false)).Channels[0].LowThresholdEngineering);
-            Assert.Contains("North Reservoir", File.ReadAllText(path.Replace(".lgr", ".txt")));
+            string dump = File.ReadAllText(path.Replace(".LGR", ".txt"));
+            Assert.Contains("North Reservoir", dump);
+            Assert.Matches(@"Strategy: +\d+\r?\n", dump);
         }
     }
 }

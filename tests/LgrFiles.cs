@@ -54,6 +54,8 @@ namespace Tests
         public static byte[] GpsMemoryLow(byte flags, ushort high, ushort low, int channels = 1)
         {
             byte[] body = new byte[0x280];
+            body[97] = 1;
+            body[98] = 1;
             for (int i = 0; i < channels; i++)
             {
                 body[0x40 + 2 * i] = 15;

@@ -55,29 +55,35 @@ namespace Tests
         {
             var h = new DataHomogenizer();
             h.AddDataBlock(Stream("a", "m", 10, 1, 2, 3, 4, 5, 6, 7));
-            h.AddDataBlock(Stream("b", "m", 15, 10, 20, 30, 40, 50));
+            DataRecordCollection b = Stream("b", "m", 15, 10, 20, 30, 40, 50);
+            b[2].CsoNoData = true;
+            h.AddDataBlock(b);
             DataRecordCollection sum = new DataAggregator(h, new Formula("a+b")).Aggregate();
 
             Assert.Equal(TimeSpan.FromMinutes(5), sum.LoggingRate);
+            // Points where a stream logs nothing (10:05, 10:10, ...) and b's CsoNoData read at
+            // 10:30 are NoData.
             var whole = sum.Where(r => !r.NoData).ToDictionary(r => r.ReadTime, r => r.Values[0]);
-            Assert.Equal(11, whole[Ten]);
-            Assert.Equal(34, whole[Ten.AddMinutes(30)]);
-            Assert.Equal(57, whole[Ten.AddMinutes(60)]);
+            Assert.Equal(new[] { Ten, Ten.AddMinutes(60) }, whole.Keys);
+            Assert.Equal(new double[] { 11, 57 }, whole.Values);
         }
 
         [Fact]
         public void HomogenizeTakesBlocksOfNoData()
         {
             var h = new DataHomogenizer();
+            // The leading NoData records at 10:00 lie before the common grid, which starts at 10:10.
             h.AddDataBlock(Stream("a", "m", 10, double.NaN, 2, 3));
-            h.AddDataBlock(Stream("b", "m", 10, 5, 6, 7));
+            h.AddDataBlock(Stream("b", "m", 10, double.NaN, double.NaN, 6, 7));
             h.AddDataBlock(Stream("c", "m", 10, double.NaN, double.NaN));
             CustomTimeSeriesReader[] readers = h.Homogenize();
             Assert.Equal(3, readers.Length);
             IDataRecord[] a = readers.Single(r => r.DataStreamID == "a").GetBaseArray();
-            Assert.Equal(3, a.Length);
-            Assert.True(a[0].NoData);
-            Assert.Equal(3, a[2].Values[0]);
+            IDataRecord[] b = readers.Single(r => r.DataStreamID == "b").GetBaseArray();
+            Assert.Equal(new[] { Ten.AddMinutes(10), Ten.AddMinutes(20), Ten.AddMinutes(30) }, b.Select(r => r.ReadTime));
+            Assert.True(b[0].NoData);
+            Assert.Equal(6, b[1].Values[0]);
+            Assert.Equal(2, a[0].Values[0]);
         }
 
         [Fact]

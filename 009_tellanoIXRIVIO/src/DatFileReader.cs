@@ -181,7 +181,8 @@ namespace tellano.IXRIVIO
                 }
                 if (end < endDate)
                 {
-                    endReadIndex = Convert.ToInt32(Math.Ceiling(Math.Round((Convert.ToDouble(end.Ticks) - Contents.Header.StartDate.Ticks) / interval.Ticks, 6)));
+                    // One past the last reading at or before end, so a reading exactly at end is kept.
+                    endReadIndex = Convert.ToInt32(Math.Floor(Math.Round((Convert.ToDouble(end.Ticks) - Contents.Header.StartDate.Ticks) / interval.Ticks, 6))) + 1;
                 }
                 // The header start date is moved to the first kept reading, then restored at the
                 // end so Contents is unchanged.

@@ -12,7 +12,7 @@ namespace tellano.IXRIVIO
             // Count holds the number of hits at that time.
             int readings = rawData.Length / BytesPerReading;
             int eventIndex = 0;
-            DateTime lastEvent = DateTime.MinValue;
+            DateTime lastEvent = header.StartDate;
             for (int i = 0; i < readings; i++)
             {
                 timeSeriesData.EventDataRecord thisRead = GetEventRead(rawData, i);

@@ -286,7 +286,7 @@ namespace JALVOLIO
 
             // Writes a human-readable dump next to the file, with bytes in hex and then as
             // characters where printable.
-            using (var writer = new StreamWriter(fileName.Replace(".lgr", ".txt")))
+            using (var writer = new StreamWriter(Path.ChangeExtension(fileName, ".txt")))
             {
                 writer.Write("Config Name:     ");
                 writer.WriteLine(Header.CfgFileName);
@@ -303,6 +303,7 @@ namespace JALVOLIO
                     writer.Write("\r\nTable:          ");
                     writer.WriteLine(table.Header.TableNumber);
                     writer.Write("Strategy:       ");
+                    writer.WriteLine(table.Header.TableStrategyByte);
                     writer.Write("Length:         ");
                     writer.WriteLine(table.Header.TableLength);
                     writer.Write("Content Length: ");

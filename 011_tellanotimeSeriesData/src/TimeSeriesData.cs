@@ -193,10 +193,11 @@ namespace tellano.timeSeriesData {
 			IDataRecord[] homogenizedRecords = new IDataRecord[recordCount];
 
 			for (int x = 0; x < recordCount; x++) {
-				// Any NoData input makes the output record NoData, without running the formula.
+				// Any input without a usable value (NoData, CsoNoData or NotLogged) makes the output
+				// record NoData, without running the formula.
 				bool noData = false;
 				for (int y = 0; y < formula.Symbols.Length; y++) {
-					if (records[y][x].NoData) {
+					if (records[y][x].NoData || records[y][x].CsoNoData || records[y][x].NotLogged) {
 						noData = true;
 						break;
 					} else {

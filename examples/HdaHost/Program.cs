@@ -55,8 +55,16 @@ namespace HdaHost
                 int index = 0;
                 for (DateTime interval = Start; index >= 0 && index < points.Length; interval = interval.AddMinutes(30))
                 {
+                    DateTime end = interval.AddMinutes(30).AddTicks(-1);
+                    // ProcessDatapoint starts from a raw point inside the interval; the points
+                    // come in time order from Start, so the next one is never before the interval.
+                    if (points[index].timestamp > end)
+                    {
+                        Console.WriteLine("  {0} {1:HH:mm} no data", aggregate, interval);
+                        continue;
+                    }
                     DataPoint dp;
-                    processed.ProcessDatapoint(points, false, (int)aggregate, 0, ref index, interval, interval.AddMinutes(30).AddTicks(-1), out dp);
+                    processed.ProcessDatapoint(points, false, (int)aggregate, 0, ref index, interval, end, out dp);
                     Console.WriteLine("  {0} {1:HH:mm} {2}", aggregate, dp.timestamp, dp.val);
                 }
             }

@@ -311,11 +311,12 @@ namespace JALVOLIO.Cello6
 				int exp = 0;
 				bool negative = false;
 				double vpp = VolumePerPulse;
-				// Values below 1 are scaled up until at least 1, counting a negative exponent.
-				// Example: 0.05 becomes 5 with exponent 2.
-				if(0 < vpp && vpp < 1) {
+				// Values below 1 or with a fraction are scaled up, counting a negative exponent: to
+				// at least 1, then on while the mantissa has a fraction and ten times it still fits
+				// the byte. Example: 0.05 becomes 5 with exponent 2, 0.125 becomes 125 with 3.
+				if(0 < vpp && (vpp < 1 || Math.Round(vpp, 6) % 1 != 0)) {
 					negative = true;
-					for(; vpp < 1; vpp *= 10)
+					for(; vpp < 1 || (Math.Round(vpp, 6) % 1 != 0 && vpp * 10 <= 255); vpp *= 10)
 						++exp;
 				}
 				else if(vpp >= 1) {
@@ -328,7 +329,7 @@ namespace JALVOLIO.Cello6
 				// write exponent and value
 				stream.WriteByte((byte) ((negative ? 1 : 0) << 7 | (exp & 0x7F)));
 				// The mantissa must fit in one byte; results above 255 are truncated by the cast,
-				// and non-integer mantissas such as 1.5 are rounded, losing precision.
+				// and a fraction left when ten times the mantissa would not fit is rounded.
 				stream.WriteByte((byte) Math.Round(vpp));
 			}
 			#endregion

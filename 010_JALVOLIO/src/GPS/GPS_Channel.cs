@@ -356,8 +356,8 @@ namespace JALVOLIO.GPS
             byte[] bytes = Encoding.ASCII.GetBytes(notepadValue);
             int index = 0;
             // Skips leading digits, spaces and dots; the rest is the units, e.g. "001.00 Deg"
-            // gives "Deg". A string of only these characters runs past the end and throws.
-            for (; (bytes[index] >= 48 && bytes[index] <= 57) || bytes[index] == 32 || bytes[index] == 46; index++)
+            // gives "Deg", and "2.50" none.
+            for (; index < bytes.Length && ((bytes[index] >= 48 && bytes[index] <= 57) || bytes[index] == 32 || bytes[index] == 46); index++)
             {
             }
 
@@ -377,7 +377,7 @@ namespace JALVOLIO.GPS
             StringBuilder sbuilder = new StringBuilder();
             // Collects leading digits, spaces and dots, e.g. "001.00 Deg" gives 1.00; an
             // unparsable prefix gives 1.
-            for (; (bytes[index] >= 48 && bytes[index] <= 57) || bytes[index] == 32 || bytes[index] == 46; index++)
+            for (; index < bytes.Length && ((bytes[index] >= 48 && bytes[index] <= 57) || bytes[index] == 32 || bytes[index] == 46); index++)
             {
                 sbuilder.Append((char)bytes[index]);
             }
@@ -406,9 +406,7 @@ namespace JALVOLIO.GPS
             index++; //step through decimal place
             byte[] bytes = Encoding.ASCII.GetBytes(notepadValue);
             int decimalPlaceCount = 0;
-            // A string ending in digits after the dot runs past the end and throws, which callers
-            // catch.
-            while (bytes[index] >= 48 && bytes[index] <= 57)
+            while (index < bytes.Length && bytes[index] >= 48 && bytes[index] <= 57)
             {
                 index++;
                 decimalPlaceCount++;

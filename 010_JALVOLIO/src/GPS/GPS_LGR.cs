@@ -314,11 +314,20 @@ namespace JALVOLIO.GPS
             // + 192 = 199 bytes. A zero logging rate throws DivideByZeroException.
             int len = Convert.ToInt32(TimeSpan.TicksPerDay / channel.LoggingRate.Ticks);
             byte[] d = new byte[7 + (len * channel.BytesPerReading)];
+            // The fields GPS_ProfileTable reads: an alarm profile at the channel's profile address,
+            // of the profile's byte length, both low byte first.
+            d[0] = (byte)'A';
+            d[3] = (byte)(channel.ProfilePointer & 0xFF);
+            d[4] = (byte)(channel.ProfilePointer >> 8);
+            d[5] = (byte)((d.Length - 7) & 0xFF);
+            d[6] = (byte)((d.Length - 7) >> 8);
             GPS_ProfileTable gpt = new GPS_ProfileTable(th, d, filePos);
             // The header length is extended to match the new body before the table joins the
             // collection, so getFilePos counts it correctly.
             th.Extend(d.Length);
             Tables.Add(gpt);
+            // The channel's alarm readings start at byte 7 of the new table.
+            channel.AlarmProfile.AddTable(gpt, 7);
         }
         /// <summary>
         /// Creates a new GPS_Profile table if one doesn't exist with specific Cello profiling info

@@ -74,7 +74,8 @@ namespace Tests
         {
             string dir = DaSample.Create();
             File.WriteAllText(dir + "/ixrivio6.ini", "LGRFiles=" + dir + "\\lgr\\\nDataFiles=" + dir + "\\dat\\\nMSSQLDataSource=localhost\nMSSQLCatalog=ixrivio\nMSSQLUser=ixrivio\nMSSQLPassword=ixrivio\n");
-            TestFiles.RunWithSettings(CheckLocalItems, DaSample.Settings(dir, "Local").Concat(new[] { "IniDirectory", dir + "\\ixrivio6.ini", "IxrivioDatabase", "" }).ToArray());
+            // The app settings name folders that do not exist: the files are found through the ini.
+            TestFiles.RunWithSettings(CheckLocalItems, DaSample.Settings(dir + "\\none", "Local").Concat(new[] { "IniDirectory", dir + "\\ixrivio6.ini", "IxrivioDatabase", "" }).ToArray());
         }
 
         static void CheckLocalItems()

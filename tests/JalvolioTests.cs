@@ -64,6 +64,38 @@ namespace Tests
             Assert.Equal("R\u00e9servoir \u00e9t\u00e9", reopened.Header.SiteName);
         }
 
+        /// <summary>
+        /// Two channels whose profiles stand in the cello profiles table at 0x8000 and 0x9000; the
+        /// first entry is mis-sized, the second holds its day of 96 readings when rightSized.
+        /// </summary>
+        static string CelloProfilesFile(string dir, bool rightSized)
+        {
+            byte[] memory = LgrFiles.GpsMemoryLow(0x01, 800, 200, 2);
+            memory[7 + 0x270] = 0x80;
+            memory[7 + 0x272] = 0x90;
+            var profiles = new System.Collections.Generic.List<byte> { 0x80, 0, 0, 10, 2 };
+            profiles.AddRange(new byte[10]);
+            int length = rightSized ? 192 : 20;
+            profiles.AddRange(new byte[] { 0x90, 0, 0, (byte)length, 2 });
+            for (int i = 0; i < length / 2; i++)
+                profiles.AddRange(new byte[] { 0, (byte)(100 + i) });
+            profiles.AddRange(new byte[2]);
+            return LgrFiles.Write(dir, 16, LgrFiles.Gps, "Profiles", memory,
+                LgrFiles.Notepad(new[] { "Level", "10.00 m", "0", "1000", "0" }, new[] { "Flow", "10.00 l/s", "0", "1000", "0" }),
+                LgrFiles.Table(0x08, 3, profiles.ToArray()));
+        }
+
+        [Fact]
+        public void RemovingAMisSizedCelloProfileKeepsTheOthersInPlace()
+        {
+            string dir = TestFiles.NewFolder();
+            var lgr = (GPS_LGR)LGR.Open(CelloProfilesFile(dir, true), false);
+            Assert.Equal(100, lgr.Channels[1].AlarmProfile[0]);
+            Assert.Equal(195, lgr.Channels[1].AlarmProfile[95]);
+
+            Assert.NotNull(LGR.Open(CelloProfilesFile(dir, false), false));
+        }
+
         [Fact]
         public void MissingAndUnparsableFiles()
         {

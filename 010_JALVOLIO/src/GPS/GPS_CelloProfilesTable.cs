@@ -138,12 +138,15 @@ namespace JALVOLIO.GPS
                 byte[] newTableBody = new byte[TableBody.Length - profLength];
                 System.Array.Copy(TableBody, 0, newTableBody, 0, prof.Position);
                 int length2 = TableBody.Length - prof.Position - profLength;
-                // The bytes after the removed profile are shifted down. Positions stored in later
-                // list entries are not updated here.
+                // The bytes after the removed profile are shifted down, and so are the positions of
+                // the list entries that stand in them.
                 System.Array.Copy(TableBody, prof.Position + profLength, newTableBody, prof.Position, length2);
 
                 // Remove profile from list
                 locationList.Remove(prof);
+                foreach (CelloProfile p in locationList)
+                    if (p.Position > prof.Position)
+                        p.Position -= profLength;
 
                 // Update table body
                 UpdateTableBody(newTableBody);

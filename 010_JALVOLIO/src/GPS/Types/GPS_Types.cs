@@ -388,7 +388,7 @@ namespace JALVOLIO.GPS.Types
 
         public int ByteCount { get; private set; }
 
-        public int Position { get; private set; }
+        public int Position { get; internal set; }
 
         public bool LoggerAcknowledged
         {

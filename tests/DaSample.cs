@@ -33,7 +33,7 @@ namespace Tests
                 LgrFiles.TelvotroAnalog(1, 50, 200, 0x01, "Level"));
             foreach (int site in new[] { 12, 14, 15 })
                 TestFiles.WriteDat(dat, site, 1, 2, Start, 9000, 254, 0, new byte[] { 10, 20, (byte)(site + 30) });
-            TestFiles.WriteDat(dat, 14, 2, 2, Start, 9000, 254, 0, new byte[] { 50 });
+            TestFiles.WriteDat(dat, 14, 2, 2, Start, 9000, 127, 0, new byte[] { 33 });
             TestDatabase.Sample(Start);
             TestDatabase.Run("DELETE FROM Channels");
             TestDatabase.Run("INSERT INTO Sites (SiteId, SiteName) VALUES (14, 'East Meter'), (15, 'West Tank')");

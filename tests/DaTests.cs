@@ -61,6 +61,7 @@ namespace Tests
                 Assert.Equal(7.87, Cached("0015.ParPAH001 (Level)").Value);
                 Assert.Equal(true, Cached("0015.01 (Level).HighAlarm.Triggered").Value);
                 Assert.Equal(120.0, Cached("0014.02 (Return).HighAlarm.Threshold").Value);
+                Assert.Equal(16.5, Cached("0014.P002 (Return)").Value);
                 Assert.Equal(64, AppCallback.Items.Count);
             }
             finally

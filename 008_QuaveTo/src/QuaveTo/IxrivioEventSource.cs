@@ -500,16 +500,16 @@ namespace QuaveTo
                         }
 
                         double curItemValue;
-                        // Strategy 3 takes the third value rounded to 3 decimals. Every other
-                        // strategy takes the first value rounded to a whole number. Example: 12.6
-                        // gives 13, while 12.3456 under strategy 3 gives 12.346.
+                        // Strategy 3 takes the third value and every other strategy the first,
+                        // rounded to 3 decimals as the refresh thread publishes them. Example:
+                        // 12.3456 gives 12.346.
                         if (3 == prevStrategy)
                         {
                             curItemValue = Math.Round(lastRecord.Values[2], 3);
                         }
                         else
                         {
-                            curItemValue = Math.Round(lastRecord.Values[0]);
+                            curItemValue = Math.Round(lastRecord.Values[0], 3);
                         }
 
                         IxrivioLogManager.LogWriter.LogInfo("Processing ID: " + siteId + " channel: " + channel);

@@ -396,6 +396,7 @@ namespace QuaveTo
                                 foreach (IxrivioDataPoint point in data)
                                 {
                                     lastDataRecord.Add(new Tms.DataRecord(point.Timestamp, point.Value));
+                                    readingTime = point.Timestamp;
                                 }
                             }
                             else
@@ -641,7 +642,9 @@ namespace QuaveTo
                                     reading = item.Values[0];
                                 }
 
-                                if (writeToDatabase)
+                                // A record without a usable value (NoData, CsoNoData or
+                                // NotLogged) gives no output row.
+                                if (writeToDatabase && !item.NoData && !item.CsoNoData && !item.NotLogged)
                                 {
                                     object[] tmp = new object[]
                                     {
@@ -752,10 +755,9 @@ namespace QuaveTo
                             // that has no new rows keeps its old stored time.
                             if (-1 < curFileIndex)
                             {
-                                // The database path stores readingTime. On Cloud this is the
-                                // request end, the UtcNow captured before the query, and on DAT it
-                                // is the file's last read time. The next pass then starts one
-                                // millisecond after that value.
+                                // The database path stores readingTime: the newest point's time on
+                                // Cloud, and the file's last read time on DAT. The next pass then
+                                // starts one millisecond after that value.
                                 curFileData[curFileIndex].LastReadDate = readingTime;
                             }
                             else

@@ -200,6 +200,8 @@ namespace Tests
                 Assert.Equal(0, AEWrapper.maeEnableConditionBySource(server, 1, List(LowAlarm)));
                 SetLowAlarm(true);
                 WaitFor(() => Delivered(LowAlarm).Length > 0);
+                // The other sites' alarms of the same kind have not changed.
+                Assert.Empty(COpcEventSubscription.Delivered.Where(d => d.Event != null && !d.Event.Source.StartsWith("0012.")));
             }
             finally
             {

@@ -17,7 +17,7 @@ namespace Tests
     /// </summary>
     public class DaTests
     {
-        const int E_INVALIDARG = unchecked((int)0x80070057);
+        const int E_INVALIDARG = unchecked((int)0x80070057), E_FAIL = unchecked((int)0x80004005);
 
         static void Start()
         {
@@ -148,7 +148,7 @@ namespace Tests
         public void WritesReachTheLgrAndQueueARequest()
         {
             string dir = DaSample.Create();
-            TestFiles.RunWithSettings(Write, DaSample.Settings(dir));
+            TestFiles.RunWithSettings(Write, DaSample.Settings(dir), "lgr", dir + "\\lgr\\0015.lgr");
             var lgr = (GPS_LGR)LGR.Open(dir + "\\lgr\\0012.lgr", false);
             Assert.Equal(9.5, lgr.Channels[0].HighThresholdEngineering);
             Assert.True(lgr.Channels[0].HighAlarmEnabled);
@@ -192,17 +192,20 @@ namespace Tests
             try
             {
                 int high = Cached("0012.ParAH001 (Level)").Handle, enable = Cached("0012.EnAH001 (Level)").Handle, value = Cached("0012.CUR001 (Level)").Handle;
-                uint* handles = stackalloc uint[] { (uint)high, (uint)enable, (uint)value };
-                var values = new tagOPCITEMVQT[3];
+                uint* handles = stackalloc uint[] { (uint)Cached("0015.ParPAH001 (Level)").Handle, (uint)high, (uint)enable, (uint)value };
+                var values = new tagOPCITEMVQT[4];
                 fixed (tagOPCITEMVQT* v = values)
+                // Another program holds site 15's .lgr: that value fails alone.
+                using (File.Open(TestFiles.Data<string>("lgr"), FileMode.Open, FileAccess.ReadWrite, FileShare.None))
                 {
-                    // A float threshold and an integer enable, as clients write them.
-                    Marshal.GetNativeVariantForObject(9.5f, (IntPtr)(&v[0].vDataValue));
-                    Marshal.GetNativeVariantForObject(1, (IntPtr)(&v[1].vDataValue));
-                    Marshal.GetNativeVariantForObject(1.0, (IntPtr)(&v[2].vDataValue));
+                    // Site 15's threshold, then a float threshold and an integer enable, as clients write them.
+                    Marshal.GetNativeVariantForObject(5.0, (IntPtr)(&v[0].vDataValue));
+                    Marshal.GetNativeVariantForObject(9.5f, (IntPtr)(&v[1].vDataValue));
+                    Marshal.GetNativeVariantForObject(1, (IntPtr)(&v[2].vDataValue));
+                    Marshal.GetNativeVariantForObject(1.0, (IntPtr)(&v[3].vDataValue));
                     int* errors;
-                    Assert.Equal(0, AppWrapper.mciWriteItems(0, 3, handles, v, &errors));
-                    Assert.Equal(new[] { 0, 0, E_INVALIDARG }, new[] { errors[0], errors[1], errors[2] });
+                    Assert.Equal(0, AppWrapper.mciWriteItems(0, 4, handles, v, &errors));
+                    Assert.Equal(new[] { E_FAIL, 0, 0, E_INVALIDARG }, new[] { errors[0], errors[1], errors[2], errors[3] });
                 }
                 Assert.Equal(9.5, Cached("0012.ParAH001 (Level)").Value);
                 Assert.Equal(true, Cached("0012.EnAH001 (Level)").Value);

@@ -74,6 +74,13 @@ namespace Tests
         }
 
         [Fact]
+        public void ASecondPluginKeepsTheDefinitions()
+        {
+            new DBAPlugin();
+            Assert.Equal(2, DBAPlugin.Aggregates.Count);
+        }
+
+        [Fact]
         public void ReadsRawPoints()
         {
             DataPoint[] points = raw.GetItemData(Item("Sites.12.1.Mean"), Start, Start.AddMinutes(30));
@@ -104,10 +111,10 @@ namespace Tests
         public void ReadsAttributesFromTheDataLayerAndItsOwn()
         {
             ItemInfo item = Item("Sites.12.1.Level-Max");
-            DataPointAttr[] attributes = new[] { 2, 3, 4, 11, 12, 1, 13 }.Select(id => new DataPointAttr { attributeID = id }).ToArray();
+            DataPointAttr[] attributes = new[] { 2, 3, 4, 11, 12, 1, 13, 15 }.Select(id => new DataPointAttr { attributeID = id }).ToArray();
             Assert.Equal(0, new DataAttributesDBA(handles, raw).GetItemData(item, attributes, Start, Start.AddDays(1)));
 
-            Assert.Equal(new object[] { "Reservoir level", "m", false, 5.0, 0.0, (short)5, "Sites.12.1.Level-Max" }, attributes.Select(a => a.val[0]));
+            Assert.Equal(new object[] { "Reservoir level", "m", false, 5.0, 0.0, (short)5, "Sites.12.1.Level-Max", 900.0 }, attributes.Select(a => a.val[0]));
             Assert.Equal(new object[] { "m", "mm" }, attributes[1].val);
             Assert.Equal(new[] { Start, Start.AddHours(1) }, attributes[1].timestamp);
         }
@@ -117,7 +124,8 @@ namespace Tests
         {
             ItemInfo item = Item("Sites.12.1.Mean");
             item.FileName = Path.Combine(TestFiles.NewFolder(), "modified.txt");
-            File.WriteAllText(item.FileName, "MOD,2024-01-05T10:15:00Z,2.75,0x00C0,2024-01-06T08:00:00Z,2,operator\nRAW,2024-01-05T10:15:00Z,2.5,0x00C0\n");
+            File.WriteAllText(item.FileName, "MOD,2024-01-05T10:15:00Z,2.75,0x00C0,2024-01-06T08:00:00Z,2,operator\nRAW,2024-01-05T10:15:00Z,2.5,0x00C0\n" +
+                "MOD,2024-01-05T12:15:00Z,3.75,0x00C0,2024-01-06T08:00:00Z,2,operator\n");
             DataPointModified point = new DataModifiedDBA(handles, raw).GetItemData(item, Start, Start.AddHours(1)).Single();
             Assert.Equal(2.75, point.val);
             Assert.Equal(192, point.quality);

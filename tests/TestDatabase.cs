@@ -76,7 +76,7 @@ namespace Tests
             Run("INSERT INTO ChannelData (SiteId, Channel, Line, ReadTime, Reading) VALUES (12, 2, 'Mean', @p0, 7)", start);
             Run("INSERT INTO ChannelAttributes (SiteId, Channel, Attribute, AttributeTime, AttributeId, AttributeValue) VALUES " +
                 "(12, 1, 'Max', @p0, 2, 'Reservoir level'), (12, 1, 'Max', @p0, 3, 'm'), (12, 1, 'Max', @p0, 4, 'False'), " +
-                "(12, 1, 'Max', @p0, 11, '5'), (12, 1, 'Max', @p0, 12, '0'), (12, 1, 'Max', @p1, 3, 'mm')", start, start.AddHours(1));
+                "(12, 1, 'Max', @p0, 11, '5'), (12, 1, 'Max', @p0, 12, '0'), (12, 1, 'Max', @p0, 15, '900'), (12, 1, 'Max', @p1, 3, 'mm')", start, start.AddHours(1));
             Run("INSERT INTO Alarms (SiteId, Channel, AlarmTime, Description) VALUES (12, 1, @p0, 'Channel 1 high alarm'), (12, 1, @p1, 'Channel 1 ok'), (13, 1, @p2, 'Channel 1 low alarm')",
                 start, start.AddMinutes(30), start.AddMinutes(45));
         }

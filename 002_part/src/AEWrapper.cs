@@ -26,8 +26,7 @@ public class AEWrapper
     }
 
     /// <summary>
-    /// Remove is called on the server, but the GCHandle is not freed here and the object stays
-    /// rooted.
+    /// Remove is called on the server, then its GCHandle is freed.
     /// </summary>
     public static void maeRemoveAEServer(int hndPlugin)
     {
@@ -37,6 +36,7 @@ public class AEWrapper
         Server = (AlarmEventServer)h.Target;
 
         Server.Remove();
+        h.Free();
     }
 
     public static unsafe int maeCreateBrowser(int hndPlugin, int *brwHandle)
@@ -64,7 +64,7 @@ public class AEWrapper
     }
     
     /// <summary>
-    /// The browser's GCHandle is not freed here.
+    /// The browser's GCHandle is freed after Remove.
     /// </summary>
     public static void maeRemoveBrowser(int brwHandle)
     {
@@ -74,6 +74,7 @@ public class AEWrapper
         Browser = (EventAreaBrowser)h.Target;
 
         Browser.Remove();
+        h.Free();
     }
 
     public static unsafe int maeChangeBrowsePosition(int BrowserHnd, int dwBrowseDirection, char* szString)
@@ -189,8 +190,8 @@ public class AEWrapper
     }
 
     /// <summary>
-    /// callbackHnd is ignored, so the callback handle stored in the native subscription is not
-    /// freed here.
+    /// Frees the subscription's GCHandle after Remove, and the callback's, which the native
+    /// subscription holds, when callbackHnd gives it.
     /// </summary>
     public static void maeRemoveSubscription(int SubscrHnd, int callbackHnd)
     {
@@ -201,6 +202,9 @@ public class AEWrapper
 
 
         Subscr.Remove();
+        h.Free();
+        if (callbackHnd != 0)
+            ((GCHandle)new System.IntPtr(callbackHnd)).Free();
     }
 
     public static unsafe int maeSetFilter(int SubscrHnd, uint dwEventType, uint dwNumCategories, uint *pdwEventCategories, uint dwLowSeverity, uint dwHighSeverity, uint dwNumAreas, char** pszAreaList, uint dwNumSources, char** pszSourceList)

@@ -244,7 +244,9 @@ public partial class AppWrapper
         }
         else
         {
-            p = Marshal.StringToHGlobalUni(sContPoint);
+            // The continuation point and the element strings are task memory, as the element array
+            // from OpcAlloc is, since the client frees them all with the task allocator.
+            p = Marshal.StringToCoTaskMemUni(sContPoint);
             *ContPoint = (char*)p;
 
             // Each element is laid out as the native struct is on this platform: name and item ID
@@ -259,9 +261,9 @@ public partial class AppWrapper
                 info = infos[i];
 
                 items[i].dwFlagValue = info.Flags;
-                name = System.Runtime.InteropServices.Marshal.StringToHGlobalAuto(info.Name);
+                name = System.Runtime.InteropServices.Marshal.StringToCoTaskMemAuto(info.Name);
                 items[i].szName = (char*)name;
-                id = System.Runtime.InteropServices.Marshal.StringToHGlobalAuto(info.ItemID);
+                id = System.Runtime.InteropServices.Marshal.StringToCoTaskMemAuto(info.ItemID);
                 items[i].szItemID = (char*)id;
             }
             return res;

@@ -442,18 +442,13 @@ namespace HDAPluginDBA
                 
                 rtcString += " Errors:";
                 firstItem = true;
-                // errors is always null here, so the loop throws and the empty catch skips that
-                // part of the log.
-                try
+                if (errors != null)
                 {
                     foreach (int hand in errors)
                     {
                         rtcString += (firstItem ? string.Empty : ";") + hand.ToString();
                         firstItem = false;
                     }
-                }
-                catch
-                {
                 }
                 
                 rtcString += " returns " + rtc.ToString();                

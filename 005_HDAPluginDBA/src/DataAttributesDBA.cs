@@ -180,13 +180,11 @@ namespace HDAPluginDBA
                     case NormalMaximumAttribute:
                     case NormalMinimumAttribute:
                     case MaxTimeIntervalAttribute:
+                    case MinTimeIntervalAttribute:
                     case ExceptionDeviationAttribute:
                     case HighEntryLimitAttribute:
                     case LowEntryLimitAttribute:
                         retval = Convert.ToDouble(sdat);
-                        break;
-                    case MinTimeIntervalAttribute:
-                        retval = Convert.ToDateTime(sdat);
                         break;
                     default:
                         retval = sdat;

@@ -74,7 +74,9 @@ namespace HDAPluginDBA
 
                     val.editType = Convert.ToInt32(info[5]);
                     val.user = info[6];
-                    res.Add(val);
+                    // Only the values whose timestamp lies in the requested range, ends included.
+                    if (val.timestamp >= startTime && val.timestamp <= endTime)
+                        res.Add(val);
                 }
                 catch (Exception e)
                 {

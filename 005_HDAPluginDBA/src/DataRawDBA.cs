@@ -76,9 +76,10 @@ namespace HDAPluginDBA
         {
             fileLock.WaitOne();
             List<string> ret = new List<string>();
+            System.IO.StreamReader file = null;
             try
             {
-                System.IO.StreamReader file = File.OpenText(filename);
+                file = File.OpenText(filename);
                 string s;
                 while ((s = file.ReadLine()) != null)
                 {
@@ -98,8 +99,11 @@ namespace HDAPluginDBA
             }
             catch
             {
-                // Any open or read error yields null instead of a partial list.
+                // Any open or read error yields null instead of a partial list; a file opened
+                // before a read error is closed.
                 ret = null;
+                if (file != null)
+                    file.Close();
             }
             fileLock.ReleaseMutex();
             return ret;

@@ -32,18 +32,20 @@ namespace HDAPluginDBA
         public static Dictionary<int, DefItemAttribute> ItemAttributes = new Dictionary<int, DefItemAttribute>();
 
         /// <summary>
-        /// The lists are static but filled on each construction. A second instance appends the
-        /// aggregates twice, and ItemAttributes.Add throws on the first duplicate ID.
+        /// The lists are static and filled by the first construction; a later instance keeps them
+        /// as they are.
         /// </summary>
         public DBAPlugin()
         {
-
-            Aggregates.Add(Definitions.AggregatesOPCbyID[(int)AggregateType.OPCHDA_AVERAGE]);
-            Aggregates.Add(Definitions.AggregatesOPCbyID[(int)AggregateType.OPCHDA_COUNT]);
+            if (Aggregates.Count == 0)
+            {
+                Aggregates.Add(Definitions.AggregatesOPCbyID[(int)AggregateType.OPCHDA_AVERAGE]);
+                Aggregates.Add(Definitions.AggregatesOPCbyID[(int)AggregateType.OPCHDA_COUNT]);
+            }
 
             foreach (var def in Definitions.ItemAttributesOPCdef)
             {
-                ItemAttributes.Add(def.Id, def);
+                ItemAttributes[def.Id] = def;
             }
         }
     }

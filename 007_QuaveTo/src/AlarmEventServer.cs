@@ -1087,10 +1087,10 @@ namespace QuaveTo
         }
 
         /// <summary>
-        /// Conditions are matched by reference on Def, which the constructor assigned. The source
-        /// es plays no part in the match. So every EventCondition built from this same ConditionDef
-        /// instance receives the change, whatever source it belongs to. Conditions must already
-        /// exist, so at least one AlarmEventServer must have been constructed before this runs.
+        /// Conditions are matched by reference on Def, which the constructor assigned, and on
+        /// their source, so only es's condition receives the change even where other sources
+        /// share the ConditionDef. Conditions must already exist, so at least one
+        /// AlarmEventServer must have been constructed before this runs.
         /// </summary>
         internal void HandleConditionStateChange(
             EventSource es, DateTime eventTime,
@@ -1100,7 +1100,7 @@ namespace QuaveTo
             LogWriter.LogInfo("AlarmEventServer.HandleConditionStateChange");
             foreach (EventCondition cond in Conditions)
             {
-                if (cond.Def == activeCond)
+                if (cond.Def == activeCond && cond.Source == es)
                 {
                     cond.onHandleStateChange(eventTime, activeCond, activeSubCondName, attributes);
                 }

@@ -9,7 +9,7 @@ namespace QuaveTo
 		/// <summary>
 		/// Lays the area tree under root: an area per site, named as the site's items begin
 		/// ("0012"), and in it a source per alarm item of a channel ("01 (Level).HighAlarm"), with
-		/// its own HI or LO condition, reporting that item. The item gets the source as AESource.
+		/// the HI or LO condition, reporting that item. The item gets the source as AESource.
 		/// Areas are of root's own kind.
 		/// </summary>
 		internal void BuildAreaTree(EventArea root)
@@ -42,8 +42,7 @@ namespace QuaveTo
 				string sourceName = item.name.Substring(dot + 1);
 				if (sourceName.EndsWith(".Triggered"))
 					sourceName = sourceName.Substring(0, sourceName.Length - ".Triggered".Length);
-				ConditionDef shared = function == (int)HandleToSite.Function.AOHIGH_CURRENT ? AlarmEventServer.CondHI : AlarmEventServer.CondLO;
-				ConditionDef condition = new ConditionDef(shared.Name, shared.ID, shared.SubConditions);
+				ConditionDef condition = function == (int)HandleToSite.Function.AOHIGH_CURRENT ? AlarmEventServer.CondHI : AlarmEventServer.CondLO;
 				item.AESource = site.AddSource(sourceName, item.handle, AlarmSeverity, AlarmEventServer.CatLevel, new[] { condition });
 			}
 		}

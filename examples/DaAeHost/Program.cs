@@ -170,7 +170,7 @@ namespace DaAeHost
                 foreach (COpcEventSubscription.Delivery d in COpcEventSubscription.Delivered)
                     Console.WriteLine(d.LastRefresh ? "  (end of refresh)" : string.Format("  {0}{1} {2} condition {3} state {4}: {5}",
                         d.Refresh ? "refresh " : "", d.Event.Time.ToString("HH:mm:ss"), d.Event.Source, d.Event.ConditionName, d.Event.NewState, d.Event.Message));
-            AEWrapper.maeRemoveSubscription(subscription, 0);
+            AEWrapper.maeRemoveSubscription(subscription, (int)(IntPtr)native->pIOPCEventCallBack);
             AEWrapper.maeRemoveAEServer(server);
             Console.WriteLine("AE servers left: " + AppPlugin.AEServers.GetAll().Length);
         }

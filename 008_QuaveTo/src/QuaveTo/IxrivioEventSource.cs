@@ -1219,8 +1219,8 @@ namespace QuaveTo
 
         /// <summary>
         /// Applies each written value to the LGR file of its site and queues one device request per
-        /// site and channel. Per-value results go into errors. The return is 0 unless an LGR write
-        /// lock cannot be obtained.
+        /// site and channel. Per-value results go into errors, E_FAIL where an LGR write lock
+        /// cannot be obtained; the return is 0.
         /// </summary>
         internal int WriteItems(DeviceItemValue[] values, out int[] errors)
         {
@@ -1322,12 +1322,16 @@ namespace QuaveTo
                             if (attempt == maxLgrOpenAttempts - 1)
                             {
                                 IxrivioLogManager.LogWriter.LogInfo("Failed to attain write lock on LGR after 5 attempts for LGR " + siteIdPad);
-                                // This is E_FAIL, and it returns from the whole call. Later values
-                                // keep error 0, and queued requests do not get their status
-                                // updated.
-                                return (-2147467259);
+                                break;
                             }
                             System.Threading.Thread.Sleep(1000);
+                        }
+                        // E_FAIL for this value alone: the later values are still written, and
+                        // the requests queued so far get their status.
+                        if (null == lgr)
+                        {
+                            errors[i] = unchecked((int)0x80004005);
+                            break;
                         }
 
                         try

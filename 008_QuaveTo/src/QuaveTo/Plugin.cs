@@ -822,9 +822,18 @@ namespace QuaveTo
 
                     // This is checked only after a full sleep and a complete pass over every site,
                     // so it can take up to refreshRate plus one pass before shutdown is noticed.
-                    if(StopThread != null)
+                    // Read once: ShutdownSignal nulls the field, and closes the event, when its
+                    // wait times out.
+                    System.Threading.ManualResetEvent stop = StopThread;
+                    if(stop != null)
                     {
-                        StopThread.Set();
+                        try
+                        {
+                            stop.Set();
+                        }
+                        catch (ObjectDisposedException)
+                        {
+                        }
                         break;
                     }
                     else if(shutdown)

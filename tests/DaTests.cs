@@ -74,7 +74,8 @@ namespace Tests
         public void LocalModeFindsTheFilesThroughTheIni()
         {
             string dir = DaSample.Create();
-            File.WriteAllText(dir + "/ixrivio6.ini", "LGRFiles=" + dir + "\\lgr\\\nDataFiles=" + dir + "\\dat\\\nMSSQLDataSource=localhost\nMSSQLCatalog=ixrivio\nMSSQLUser=ixrivio\nMSSQLPassword=ixrivio\n");
+            // Keys may be indented, and a commented-out line is not read.
+            File.WriteAllText(dir + "/ixrivio6.ini", ";LGRFiles=" + dir + "\\none\\\n  LGRFiles=" + dir + "\\lgr\\\n\tDataFiles=" + dir + "\\dat\\\nMSSQLDataSource=localhost\nMSSQLCatalog=ixrivio\nMSSQLUser=ixrivio\nMSSQLPassword=ixrivio\n");
             // The app settings name folders that do not exist: the files are found through the ini.
             TestFiles.RunWithSettings(CheckLocalItems, DaSample.Settings(dir + "\\none", "Local").Concat(new[] { "IniDirectory", dir + "\\ixrivio6.ini", "IxrivioDatabase", "" }).ToArray());
         }

@@ -31,12 +31,15 @@ namespace Tests
         [Fact]
         public void CropFileKeepsTheReadingsFromStartToEndInclusive()
         {
-            string path = TestFiles.WriteDat(TestFiles.NewFolder(), 12, 1, 2, Start, 600, 254, 0, new byte[] { 0, 1, 2, 3, 4, 5, 6, 7 });
+            // The units hold a char above 127, which the header keeps in one byte.
+            string path = TestFiles.WriteDat(TestFiles.NewFolder(), 12, 1, 2, Start, 600, 254, 0, new byte[] { 0, 1, 2, 3, 4, 5, 6, 7 }, "\u00b0C");
             var file = new DatFileReader(path);
             foreach (var range in new[] { new[] { 2, 5, 2, 3, 4, 5 }, new[] { 4, 4, 4 } })
             {
                 byte[] cropped = file.CropFile(Start.AddMinutes(range[0]), Start.AddMinutes(range[1]));
-                DataRecordCollection data = new DatFileReader(cropped, "12", 1).Contents.GetAllData();
+                var croppedFile = new DatFileReader(cropped, "12", 1);
+                Assert.Equal("\u00b0C", croppedFile.Contents.Header.Units);
+                DataRecordCollection data = croppedFile.Contents.GetAllData();
                 Assert.Equal(range.Skip(2).Select(m => Start.AddMinutes(m)), data.Select(r => r.ReadTime));
                 Assert.Equal(range.Skip(2).Select(m => (double)m), data.Select(r => r.Values[0]));
             }
@@ -108,6 +111,11 @@ namespace Tests
             Assert.Equal(0.5, events[0].Values[0], 5);
             Assert.True(events[1].NoData);
             Assert.Equal(Start.AddSeconds(10), file.Contents.GetLastReadTime());
+
+            // A no-data reading before any event has no event to mark.
+            data = new uint[] { 0xFFFFFFFF, 4 }.SelectMany(BitConverter.GetBytes).ToArray();
+            events = new DatFileReader(TestFiles.WriteDat(TestFiles.NewFolder(), 12, 5, 17, Start, 10, 0x7FFE, 0, data)).Contents.GetAllData();
+            Assert.Equal(new[] { Start.AddSeconds(4) }, events.Select(r => r.ReadTime));
         }
 
         [Fact]

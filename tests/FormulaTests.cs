@@ -27,6 +27,13 @@ namespace Tests
         }
 
         [Fact]
+        public void AFormulaOfOneTermGivesItsValue()
+        {
+            Assert.Equal(4, Run("(a)", 4));
+            Assert.Equal(2.5, Run("2.5"));
+        }
+
+        [Fact]
         public void SymbolsAreVariablesInOrderOfFirstAppearance()
         {
             var formula = new Formula("(b + a) * b - 2.5");

@@ -51,6 +51,39 @@ namespace Tests
         }
 
         [Fact]
+        public void SummaryOfDataEndingBeforeTheFirstWholeIntervalIsEmpty()
+        {
+            foreach (string units in new[] { "l/s", "m" })
+            {
+                var c = Stream("s", units, 15, 2, 2, 2);
+                c.Transform(Ten.AddMinutes(5), TimeSpan.FromMinutes(15));
+                c.ApplySummary(SummaryInterval.Hour1);
+                Assert.Empty(c);
+            }
+        }
+
+        [Fact]
+        public void SampleAndStatisticalStreamKeepTheStreamsShape()
+        {
+            var c = new DataRecordCollection(2, TimeSpan.FromMinutes(10), "s", "l/s", "Flow", "s", Dat_Strategy.Dat_ByTimes);
+            for (int i = 0; i < 4; i++)
+                c.Add(new DataRecord(Ten.AddMinutes(10 * i), 2, false) { Values = new double[] { i, 10 + i } });
+            DataRecordCollection sample = c.TakeSample(2);
+            Assert.Equal(new[] { 2, 2, 2 }, sample.Select(r => r.Values.Length));
+            Assert.Equal(2, sample.ValuesPerRead);
+            Assert.Equal("l/s", sample.Units);
+            Assert.Equal(13, sample.ValueRange.Max);
+
+            // A record that was not logged has no values in the stream, and adds nothing to its range.
+            c[3].NotLogged = true;
+            DataRecordCollection stream = c.ExtractStatisticalStream(1);
+            Assert.Null(stream[3].Values);
+            Assert.Equal(12, stream.ValueRange.Max);
+            var list = new DataRecordCollection(new List<IDataRecord>(stream.GetAllRecords()));
+            Assert.Equal(12, list.ValueRange.Max);
+        }
+
+        [Fact]
         public void HomogenizedStreamsOfTwoRatesAggregate()
         {
             var h = new DataHomogenizer();
@@ -93,6 +126,13 @@ namespace Tests
             DataRecordCollection hours = reader.GetReadings(Ten.AddMinutes(-30), Ten.AddHours(2), SummaryInterval.Min30);
             Assert.Equal(Ten, reader.GetSummaryStart());
             Assert.NotEmpty(hours);
+
+            // Ten is a Friday; a week read from Monday 10:00 starts on the next Monday.
+            var days = Stream("s", "m", 1440, Enumerable.Range(1, 15).Select(i => (double)i).ToArray());
+            days.Transform(Ten.AddDays(3), TimeSpan.FromDays(1));
+            reader = new CustomTimeSeriesReader(days);
+            reader.GetReadings(Ten, Ten.AddDays(20), SummaryInterval.Week);
+            Assert.Equal(Ten.Date.AddDays(10), reader.GetSummaryStart());
         }
     }
 }

@@ -25,9 +25,9 @@ namespace IxrivioLogManager
                     {
                         if (log == null)
                         {
-                            // The logger is only obtained when the default repository is not yet
-                            // configured, so if other code in the process configured log4net
-                            // first, log stays null and every method here writes nothing.
+                            // The configuration file is only loaded when the default repository is
+                            // not yet configured; otherwise the logger writes through the
+                            // configuration that other code in the process set up.
                             if (!log4net.LogManager.GetRepository().Configured)
                             {
                                 string exepath = Path.GetDirectoryName(System.Reflection.Assembly.GetAssembly(typeof(LogWriter)).Location);
@@ -36,8 +36,8 @@ namespace IxrivioLogManager
                                 if (!cfg.Exists)
                                     throw new FileLoadException(string.Format("The configuration file {0} does not exist",cfg));
                                 XmlConfigurator.Configure(cfg);
-                                log = log4net.LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
                             }
+                            log = log4net.LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
                         }
                     }
                 }

@@ -95,6 +95,13 @@ namespace FormulaParser
             // The commands of every nested level are added to the same commandList, innermost
             // groups first.
             expression = parse(formula, ref index, commandList, constantList, variableList);
+            // A formula of one term, such as "a" or "2.5", has no operator; it runs as that term
+            // plus zero.
+            if (commandList.Count == 0)
+            {
+                index = 0;
+                expression = parse(formula + "+0", ref index, commandList, constantList, variableList);
+            }
 
             // Symbols and Values share index order: values[k] is read wherever symbols[k] appears.
             symbols = variableList.ToArray();

@@ -76,37 +76,38 @@ namespace IniHelper
 
                 while ((output = sr.ReadLine()) != null)
                 {
-                    // Each key is taken from its first matching line only; later lines repeating
-                    // the key are ignored. The value is everything after the key's length counted
-                    // from the start of the line, so the key is expected to begin the line:
-                    // "MSSQLCatalog=Sales" gives "Sales".
-                    if (!dirLgrReadDone & output.Contains(lgrDirFinder))
+                    // Each key is taken from its first line that begins with it, after any leading
+                    // whitespace; later lines repeating the key, and lines with other text before
+                    // it such as comments, are ignored. The value is everything after the key:
+                    // "  MSSQLCatalog=Sales" gives "Sales".
+                    output = output.TrimStart();
+                    if (!dirLgrReadDone & output.StartsWith(lgrDirFinder))
                     {
                         lgrDir = output.Substring(lgrDirFinder.Length, output.Length - lgrDirFinder.Length);
                         dirLgrReadDone = true;
                     }
-                    if (!dirDatReadDone & output.Contains(datDirFinder))
+                    if (!dirDatReadDone & output.StartsWith(datDirFinder))
                     {
                         datDir = output.Substring(datDirFinder.Length, output.Length - datDirFinder.Length);
                         dirDatReadDone = true;
                     }
 
-                    if (!serverReadDone & output.Contains(serverFinder))
+                    if (!serverReadDone & output.StartsWith(serverFinder))
                     {
                         server = output.Substring(serverFinder.Length, output.Length - serverFinder.Length);
                         serverReadDone = true;
                     } 
-                    if (!dbReadDone & output.Contains(dbFinder))
+                    if (!dbReadDone & output.StartsWith(dbFinder))
                     {
                         db = output.Substring(dbFinder.Length, output.Length - dbFinder.Length);
                         dbReadDone = true;
                     } 
-                    if (!userReadDone & output.Contains(userFinder))
+                    if (!userReadDone & output.StartsWith(userFinder))
                     {
                         user = output.Substring(userFinder.Length, output.Length - userFinder.Length);
                         userReadDone = true;
                     }
-                    if (!pwReadDone & output.Contains(pwFinder))
+                    if (!pwReadDone & output.StartsWith(pwFinder))
                     {
                         pw = output.Substring(pwFinder.Length, output.Length - pwFinder.Length);
                         pwReadDone = true;

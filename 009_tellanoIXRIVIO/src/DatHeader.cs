@@ -86,9 +86,9 @@ namespace tellano.IXRIVIO
 
         public void WriteHeader(BinaryWriter writer)
         {
-            // Each text field is padded with zeros to its fixed width so the layout matches the
-            // reader; text longer than the width is not truncated.
-            writer.Write(SiteName.ToCharArray());
+            // Each text field is written one byte per char, as the reader maps them, and padded
+            // with zeros to its fixed width; text longer than the width is not truncated.
+            writer.Write(Array.ConvertAll(SiteName.ToCharArray(), Convert.ToByte));
             WriteNulls(writer, 30 - SiteName.Length);
             writer.Write(Convert.ToByte(Strategy));
             writer.Write(Convert.ToInt16(StartDate.Year));
@@ -98,9 +98,9 @@ namespace tellano.IXRIVIO
             writer.Write(Convert.ToInt16(StartDate.Minute));
             writer.Write(Convert.ToInt16(StartDate.Second));
             writer.Write(Convert.ToUInt16(Interval));
-            writer.Write(Measurand.ToCharArray());
+            writer.Write(Array.ConvertAll(Measurand.ToCharArray(), Convert.ToByte));
             WriteNulls(writer, 15 - Measurand.Length);
-            writer.Write(Units.ToCharArray());
+            writer.Write(Array.ConvertAll(Units.ToCharArray(), Convert.ToByte));
             WriteNulls(writer, 10 - Units.Length);
             writer.Write(Convert.ToSingle(Range));
             writer.Write(Convert.ToSingle(Offset));

@@ -18,9 +18,9 @@ namespace tellano.IXRIVIO
                 timeSeriesData.EventDataRecord thisRead = GetEventRead(rawData, i);
                 if (thisRead.NoData)
                 {
-                    // A no-data reading marks the previous event; a no-data reading before any
-                    // event is added would index -1 and throw.
-                    events[eventIndex - 1].NoData = true;
+                    // A no-data reading marks the previous event; one before any event has
+                    // nothing to mark.
+                    if (eventIndex > 0) events[eventIndex - 1].NoData = true;
                 }
                 else if (lastEvent == thisRead.ReadTime)
                 {

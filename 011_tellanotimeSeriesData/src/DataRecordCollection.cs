@@ -266,11 +266,12 @@ namespace tellano.timeSeriesData
                 
         /// <summary>
         /// Keeps every sampleStep-th record and also keeps the last one. For example, 10 records
-        /// with a step of 4 keep indices 0, 4, 8 and 9. sampleStep must be positive.
+        /// with a step of 4 keep indices 0, 4, 8 and 9. sampleStep must be positive. The sample keeps
+        /// this collection's values per read, logging rate, names, units and strategy.
         /// </summary>
         public DataRecordCollection TakeSample(int sampleStep)
         {
-            DataRecordCollection newDR = new DataRecordCollection();
+            DataRecordCollection newDR = new DataRecordCollection(this, false);
             for (int i = 0; i < items.Count; i += sampleStep)
             {
                 newDR.Add(items[i]);
@@ -299,7 +300,7 @@ namespace tellano.timeSeriesData
 
             int idx = 0;
             // Skip reads before first complete sample
-            while (items[idx].ReadTime < intervalStart)
+            while (idx < items.Count && items[idx].ReadTime < intervalStart)
             {
                 idx ++;
             }
@@ -396,7 +397,7 @@ namespace tellano.timeSeriesData
 
             int idx = 0;
             // Skip reads before first complete sample
-            while (items[idx].ReadTime < intervalStart)
+            while (idx < items.Count && items[idx].ReadTime < intervalStart)
             {
                 idx ++;
             }
@@ -492,7 +493,7 @@ namespace tellano.timeSeriesData
 
         /// <summary>
         /// Recomputes lastRead, ValueRange and TimeRange from scratch. It throws if the records are
-        /// not in time order, and skips the values of NoData records.
+        /// not in time order, and skips the values of NoData, CsoNoData and NotLogged records.
         /// </summary>
         private void getLimits() 
         {
@@ -509,7 +510,7 @@ namespace tellano.timeSeriesData
                 lastRead = items[i].ReadTime;
                 for (int s = 0; s < ValuesPerRead; s++)
                 {
-                    if (items[i].NoData == false)
+                    if (items[i].NoData == false && items[i].CsoNoData == false && items[i].NotLogged == false)
                     {
                         if (items[i].Values[s] < ValueRange.Min)
                         {
@@ -581,7 +582,7 @@ namespace tellano.timeSeriesData
 				this.InOrder = false;
 			}
 			// Missing readings are stored but do not widen the value or time limits.
-			if(reading.NoData == false && reading.CsoNoData == false)
+			if(reading.NoData == false && reading.CsoNoData == false && reading.NotLogged == false)
             {
 			    for(int s = 0; s < ValuesPerRead; s++) 
                 {
@@ -618,6 +619,7 @@ namespace tellano.timeSeriesData
 				}
 			}
 			InOrder = true;
+			if (items.Count > 0) lastRead = items[items.Count - 1].ReadTime;
         }
 
         public IDataRecord this[int index]

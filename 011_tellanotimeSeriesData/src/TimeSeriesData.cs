@@ -703,8 +703,10 @@ namespace tellano.timeSeriesData {
 				case SummaryInterval.Week:
 					candidateDate = new DateTime(dateTime.Year, dateTime.Month, dateTime.Day, 0, 0, 0, 0, DateTimeKind.Utc);
 					// Weeks start on Monday. For example, a Wednesday goes back 2 days for
-					// Previous and forward 5 days for Next, and a Monday stays put.
+					// Previous and forward 5 days for Next, and Monday midnight stays put; later
+					// on a Monday, Next goes on to the following Monday.
 					candidateDate = candidateDate.AddDays(AjustDay(dateTime.DayOfWeek, direction));
+					if (candidateDate < dateTime) candidateDate = candidateDate.AddDays(7 * amount);
 					break;
 				case SummaryInterval.Month:
 					candidateDate = new DateTime(dateTime.Year, dateTime.Month, 1, 0, 0, 0, 0, DateTimeKind.Utc);

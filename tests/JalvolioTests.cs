@@ -4,6 +4,7 @@ using System.Linq;
 using JALVOLIO;
 using JALVOLIO.Cello6;
 using JALVOLIO.GPS;
+using JALVOLIO.GPS.Types;
 using JALVOLIO.TELVOTRO;
 using Tellano;
 using Xunit;
@@ -34,12 +35,54 @@ namespace Tests
             Assert.False(channel.HighAlarmEnabled);
             Assert.True(channel.InputCurrentlyHigh);
             Assert.False(channel.InputCurrentlyLow);
+            Assert.Equal(TimeSpan.FromMinutes(15), channel.RateToTimespan("15 MIN"));
 
-            // A range without unit text still gives its scale and decimals.
-            var bare = (GPS_LGR)LGR.Open(LgrFiles.Write(TestFiles.NewFolder(), 13, LgrFiles.Gps, "Bare",
-                LgrFiles.GpsMemoryLow(0, 1500, 500), LgrFiles.Notepad(new[] { "Level", "2.50", "0", "1000", "0" })), false);
+            // A range without unit text still gives its scale and decimals. The second channel
+            // has a strategy but is not selected, and the first a negative profile offset.
+            byte[] memory = LgrFiles.GpsMemoryLow(0, 1500, 500, 2);
+            memory[7 + 0x52] = 3 << 1;
+            memory[7 + 0x250] = 0xFF;
+            memory[7 + 0x251] = 0xFE;
+            var bare = (GPS_LGR)LGR.Open(LgrFiles.Write(TestFiles.NewFolder(), 13, LgrFiles.Gps, "Bare", memory,
+                LgrFiles.Notepad(new[] { "Level", "2.50", "0", "1000", "0" }, new[] { "Flow", "2.50", "0", "1000", "0" })), false);
             Assert.Equal(3.75, bare.Channels[0].HighThresholdEngineering);
             Assert.Equal(1.25, bare.Channels[0].LowThresholdEngineering);
+            Assert.Null(bare.Channels[1]);
+            Assert.Equal(-2, bare.MemoryLow.Channels[0].ProfileOffset);
+        }
+
+        [Fact]
+        public void SettingsTablesReadAndWriteTheirFields()
+        {
+            byte[] sms = new byte[17];
+            new byte[] { 24, 1, 5, 10, 30, 0 }.CopyTo(sms, 6);
+            var lgr = (GPS_LGR)LGR.Open(LgrFiles.Write(TestFiles.NewFolder(), 19, LgrFiles.Gps, "Settings",
+                LgrFiles.Table(0x02, 1, new byte[0x300]), LgrFiles.Table(0x07, 2, sms), LgrFiles.Table(0x14, 3, new byte[1200])), false);
+            Assert.Equal(new DateTime(2024, 1, 5, 10, 30, 0), ((GPS_CelloSMSTable)lgr.Tables[GPS_TableStrategy.CelloSMSTable]).ChangeProposalTimeout);
+
+            NewlogGprsSetup2 apn = ((GPS_GPRS2)lgr.Tables[GPS_TableStrategy.GPRS2]).APN;
+            apn.CliCsdMatch2 = "01234567890";
+            apn.CliCsdMatch1 = "09876543210";
+            Assert.Equal("01234567890", apn.CliCsdMatch2);
+
+            lgr.MemoryLow.DialoutDetails.GSMClass = "B";
+            Assert.Equal("B", lgr.MemoryLow.DialoutDetails.GSMClass);
+        }
+
+        [Fact]
+        public void ControlModeWithoutAStepTimeAndAOneByteProfile()
+        {
+            // Every control setting is zero: no profile step time and the profile pointer at 0.
+            string dir = TestFiles.NewFolder();
+            var regulo = (Regulo_LGR)LGR.Open(LgrFiles.Write(dir, 17, LgrFiles.Gps, "Valve", LgrFiles.LoggerType("R2000", "Regulo"),
+                LgrFiles.GpsMemoryLow(0, 0, 0), LgrFiles.Table(0x03, 2, new byte[16])), false);
+            Assert.Equal(ReguloControlType.Fixed, regulo.ControlMode);
+
+            var modulo = (Modulo_LGR)LGR.Open(LgrFiles.Write(dir, 18, LgrFiles.Gps, "Valve", LgrFiles.LoggerType("R1000", "Modulo"),
+                LgrFiles.GpsMemoryLow(0, 0, 0), LgrFiles.Table(0x03, 2, new byte[16]), LgrFiles.Table(0x05, 3, new byte[768])), false);
+            Assert.Equal(ReguloControlType.Fixed, modulo.ControlMode);
+            modulo.ControlProfiles[0][5] = -1;
+            Assert.Equal(-1, modulo.ControlProfiles[0][5]);
         }
 
         [Fact]
@@ -114,6 +157,16 @@ namespace Tests
                 LgrFiles.Table(0x12, 3, new byte[] { 0x41, 0 }));
             var lgr = (GPS_LGR)LGR.Open(shortProfile, false);
             Assert.Equal("Level", lgr.Channels[0].Name);
+
+            // LGRFile hands on the failure to read a file of no known protocol, and leaves it unlocked.
+            string unknown = LgrFiles.Write(dir, 15, 9, "Unknown");
+            Assert.ThrowsAny<Exception>(() => new LGRFile(unknown, true));
+            using (File.Open(unknown, FileMode.Open, FileAccess.ReadWrite, FileShare.None)) { }
+
+            // A header read from a file too short to hold one is written back with empty names.
+            var written = new MemoryStream();
+            new LGRHeader(new BinaryReader(new MemoryStream(new byte[10]))).Write(new BinaryWriter(written));
+            Assert.Equal(60, written.Length);
         }
 
         static string C6File(string dir, params byte[] installationTrailing)
@@ -169,9 +222,12 @@ namespace Tests
         [Fact]
         public void TelvotroAnalogAlarmsReadAndSave()
         {
+            // The third input is unconfigured: its range is zero.
+            byte[] spare = LgrFiles.TelvotroAnalog(3, 0, 0, 0, "Spare");
+            spare[7 + 3] = 0;
             string path = LgrFiles.Write(TestFiles.NewFolder(), 15, LgrFiles.Telvotro, "West Tank",
                 LgrFiles.TelvotroAnalog(1, 50, 200, 0x01, "Level"),
-                LgrFiles.TelvotroAnalog(2, 0, 127, 0x02, "Pressure"));
+                LgrFiles.TelvotroAnalog(2, 0, 127, 0x02, "Pressure"), spare);
             var lgr = (TELVOTRO_LGR)LGR.Open(path, true);
             Assert.Equal(Device.DU_400, lgr.DeviceType);
             var first = lgr.AnalogInput[0];
@@ -181,8 +237,10 @@ namespace Tests
             Assert.Equal(7.87, first.AlarmLevelHigh);
             Assert.Equal(1.97, first.AlarmLevelLow);
             Assert.Equal("Pressure", lgr.AnalogInput[1].Measurand);
+            Assert.Equal(0, lgr.AnalogInput[2].Range);
 
             first.AlarmLevelHigh = 9;
+            first.AlarmActionCodes[15] = 0x0102;
             first.AlarmMask.AlarmHigh = true;
             first.AlarmDialout.AlarmLow = true;
             lgr.Save();
@@ -193,6 +251,8 @@ namespace Tests
             Assert.True(reopened.AlarmMask.AlarmHigh);
             Assert.False(reopened.AlarmMask.AlarmLow);
             Assert.True(reopened.AlarmDialout.AlarmLow);
+            Assert.Equal(0x0102, reopened.AlarmActionCodes[15]);
+            Assert.Equal("Level", reopened.Measurand);
         }
 
         [Fact]

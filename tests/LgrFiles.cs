@@ -47,9 +47,9 @@ namespace Tests
         }
 
         /// <summary>
-        /// Memory table of a GPS-family logger with its first channels logging last values every
-        /// 15 minutes (time base 1 minute), each with the given flags (bit0 low enable, bit1 high
-        /// enable, bit4 input low, bit5 input high) and raw thresholds.
+        /// Memory table of a GPS-family logger with its first channels selected and logging last
+        /// values every 15 minutes (time base 1 minute), each with the given flags (bit0 low enable,
+        /// bit1 high enable, bit4 input low, bit5 input high) and raw thresholds.
         /// </summary>
         public static byte[] GpsMemoryLow(byte flags, ushort high, ushort low, int channels = 1)
         {
@@ -59,7 +59,7 @@ namespace Tests
             for (int i = 0; i < channels; i++)
             {
                 body[0x40 + 2 * i] = 15;
-                body[0x50 + 2 * i] = 3 << 1;
+                body[0x50 + 2 * i] = 3 << 1 | 1;
                 body[0x201 + i] = flags;
                 body[0x210 + 4 * i] = (byte)(high >> 8);
                 body[0x211 + 4 * i] = (byte)high;

@@ -95,8 +95,7 @@ namespace JALVOLIO
             locked = lockFile;
             this.fileName = fileName;
 
-            // Any failure to open or parse is swallowed here, leaving a partly read or empty
-            // object and closing the stream.
+            // A failure to open or parse closes the stream and reaches the caller.
             try
             {
                 //retry up to 5 times
@@ -133,7 +132,9 @@ namespace JALVOLIO
             }
             catch
             {
-                lockFile = false;
+                locked = false;
+                if (lgrStream != null) lgrStream.Close();
+                throw;
             }
 
             if (!lockFile && lgrStream != null) lgrStream.Close();

@@ -60,7 +60,7 @@ namespace JALVOLIO
             }
         }
 
-        public string CfgFileName { get; private set; }
+        public string CfgFileName { get; private set; } = string.Empty;
 
         /// <summary>
         /// Set by the property setters and cleared once parsing ends, so a freshly read header
@@ -100,8 +100,7 @@ namespace JALVOLIO
             TelephoneNumber = BytesToString(ref headBytes, index, MAXTELNUM);
             index += MAXTELNUM;
 
-            // Offsets run 2, 32, 47; the names fill 58 of the 60 bytes, and the last two are read
-            // but not kept.
+            // Offsets run 2, 32, 47; the names fill the last 58 of the 60 bytes.
             CfgFileName = BytesToString(ref headBytes, index, MAXLOGCFG);
 
             Edited = false;
@@ -154,12 +153,18 @@ namespace JALVOLIO
             saveStream.Position = 0;
             var writer = new BinaryWriter(saveStream);
 
-            Write(writer);
-            if (tempFile) saveStream.Close();
+            try
+            {
+                Write(writer);
+            }
+            finally
+            {
+                if (tempFile) saveStream.Close();
+            }
         }
 
         /// <summary>
-        /// Writes 58 bytes, not 60, so the two trailing bytes in the file are left as they were.
+        /// Writes all 60 bytes: the protocol and alarm bytes, then the three zero-padded names.
         /// </summary>
         public void Write(BinaryWriter writer)
         {

@@ -49,18 +49,17 @@ namespace JALVOLIO
         }
 
         /// <summary>
-        /// The two match fields are 23 bytes long but start 16 apart, so writing the first
-        /// overwrites the first 7 bytes of the second.
+        /// The first match field ends where the second, 16 bytes on, begins.
         /// </summary>
         public string CliCsdMatch1
         {
             get
             {
-                return GetString(2128,23);
+                return GetString(2128,16);
             }
             set
             {
-                SetString(2128, 23, value);
+                SetString(2128, 16, value);
             }
         }
 

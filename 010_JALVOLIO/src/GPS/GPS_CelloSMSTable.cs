@@ -39,10 +39,9 @@ namespace JALVOLIO.GPS
         {
             get
             {
-                // Bytes 6 to 11 are taken as the year, month, day, hour, minute and second, with
-                // the year as a raw byte. Out-of-range values, including an all-zero field, make
-                // DateTime throw.
-                return new DateTime(reader.GetByte(6, 0, 255),
+                // Bytes 6 to 11 are taken as the year after 2000, month, day, hour, minute and
+                // second. Out-of-range values, including an all-zero field, make DateTime throw.
+                return new DateTime(2000 + reader.GetByte(6, 0, 255),
                         reader.GetByte(7, 0, 255),
                         reader.GetByte(8, 0, 255),
                         reader.GetByte(9, 0, 255),

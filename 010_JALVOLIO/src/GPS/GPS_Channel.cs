@@ -447,10 +447,8 @@ namespace JALVOLIO.GPS
                     var matched = Regex.Match(rate, @"\d+");  // Match one or more digits
                     if (matched.Success && int.TryParse(matched.Value, out multiplier))
                     {
-                        // Only lower-case unit letters match here, so upper-case units give the
-                        // one hour default.
                         var postValue = Regex.Replace(rate, @"[/\d\s]", String.Empty); // Remove digits, forward slashes, and whitespace
-                        firstChar = postValue.Length > 0 ? postValue[0] : ' ';
+                        firstChar = postValue.Length > 0 ? char.ToLower(postValue[0]) : ' ';
                         switch (firstChar)
                         {
                             case 'd':

@@ -91,7 +91,7 @@ namespace JALVOLIO.GPS
                     if (bytesPerRead == 2)
                         return (Int16)(tableList[0].TableBody[physicalPointPos] << 8) + tableList[0].TableBody[physicalPointPos + 1];
                     else
-                        return tableList[0].TableBody[physicalPointPos];
+                        return (sbyte)tableList[0].TableBody[physicalPointPos];
                 }
                 else
                 {
@@ -152,7 +152,7 @@ namespace JALVOLIO.GPS
         /// Debug display of this profile
         /// </summary>
         /// <returns>Separated list of point values</returns>
-        public string ToString()
+        public override string ToString()
         {
             return ToString("D", ",");
         }

@@ -153,8 +153,7 @@ namespace JALVOLIO.GPS
         }
 
         /// <summary>
-        /// The high byte carries the sign: 0xFF 0xFE should read as -2. Note that Convert.ToInt16
-        /// throws for values above 32767 rather than wrapping.
+        /// The high byte carries the sign: 0xFF 0xFE reads as -2.
         /// </summary>
         private short GetShortHL(ushort location, int channelOffset)
         {
@@ -163,7 +162,7 @@ namespace JALVOLIO.GPS
             
             byte high = memLowTable.TableBody[loc];
             byte low = memLowTable.TableBody[loc+1];
-            return Convert.ToInt16((high << 8) + low);
+            return (short)((high << 8) + low);
         }
 
         /// <summary>
@@ -213,9 +212,8 @@ namespace JALVOLIO.GPS
         {
             get
             {
-                // Selected is true when any of the low four status bits is set, so it shares bits
-                // 1-3 with Strategy.
-                return GetChannelBits(0x50, 0x02, offsetType.Byte, 0, 0x0f) > 0;
+                // Bit 0 of the status byte; bits 1-3 hold the Strategy.
+                return GetChannelBits(0x50, 0x02, offsetType.Byte, 0, 0x01) > 0;
             }
         }
         /// <summary>

@@ -102,8 +102,9 @@ namespace JALVOLIO.GPS
             else if (weeklyprofile)
             {
                 // A weekly profile ends at 64512, so its start is 64512 minus the step count, e.g.
-                // a 60 minute step gives 64512 - 168 = 64344; profilesteptime must not be zero.
-                if (profilepointer == 64512 - 10080 / profilesteptime)
+                // a 60 minute step gives 64512 - 168 = 64344. With no step time no step-based
+                // address is recognised.
+                if (profilesteptime > 0 && profilepointer == 64512 - 10080 / profilesteptime)
                     profileMode = ReguloControlType.WeeklyProfile;
             }
             else if (profilepointer == 64000)
@@ -114,11 +115,11 @@ namespace JALVOLIO.GPS
             {
                 profileMode = ReguloControlType.HighDailyProfile;
             }
-            else if (profilepointer == 64512 - 2880 / profilesteptime)
+            else if (profilesteptime > 0 && profilepointer == 64512 - 2880 / profilesteptime)
             {
                 profileMode = ReguloControlType.DailyProfile;
             }
-            else if (profilepointer == 64512 - 1440 / profilesteptime)
+            else if (profilesteptime > 0 && profilepointer == 64512 - 1440 / profilesteptime)
             {
                 profileMode = ReguloControlType.HighDailyProfile;
             }

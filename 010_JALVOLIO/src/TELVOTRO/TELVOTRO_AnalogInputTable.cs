@@ -75,7 +75,7 @@ namespace JALVOLIO.TELVOTRO
 
             // The 16 two-byte action codes sit just before the measurand name, which fills the
             // last MAXMEASFLD bytes.
-            int pos = TableBody.Length - MAXMEASFLD - 16;
+            int pos = TableBody.Length - MAXMEASFLD - 16 * 2;
             this.AlarmActionCodes = new ByteArrayList<ushort>(TableBody, pos, 16, 2);
             this.AlarmActionCodes.OnRead += new ByteArrayList<ushort>.Read(AlarmActionCodes_OnRead);
             this.AlarmActionCodes.OnWrite += new ByteArrayList<ushort>.Write(AlarmActionCodes_OnWrite);
@@ -198,8 +198,9 @@ namespace JALVOLIO.TELVOTRO
             {
                 int total = this.Header.TableStrategyTELVOTRO == TELVOTRO_TableStrategy.Analog4 ? 6 : 4;
                 // Counts the integer digits of Range; for example Range 100 gives 3, so a 4-digit
-                // display leaves 1 decimal place.
-                int range = Convert.ToInt32(Math.Floor(Math.Log10(this.Range))) + 1;
+                // display leaves 1 decimal place. A zero range, as on an unconfigured channel, has
+                // none.
+                int range = this.Range > 0 ? Convert.ToInt32(Math.Floor(Math.Log10(this.Range))) + 1 : 0;
                 int dp = total - range;
                 // Large ranges are clamped to 0 decimal places, never negative.
                 return (dp < 0) ? 0 : dp;

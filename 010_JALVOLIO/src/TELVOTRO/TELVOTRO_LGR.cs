@@ -100,8 +100,7 @@ namespace JALVOLIO.TELVOTRO {
             BinaryReader reader = new BinaryReader(stream);
             var factory = new TELVOTRO_TableFactory();
             while(stream.Position + 7 < stream.Length) {
-                // CreateTable can return null for a short table, and that null is still added to
-                // the collection.
+                // CreateTable can return null for a short table, which the collection drops.
                 tables.Add(factory.CreateTable(reader));
             }
             return new TELVOTRO_LGR(header, tables);

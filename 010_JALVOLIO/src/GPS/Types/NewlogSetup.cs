@@ -542,9 +542,8 @@ namespace JALVOLIO.GPS.Types
         {
             get
             {
-                // The mask 48 is 0x30, but the shift is 4, so the value is taken from bits 4 and
-                // 5, where only four codes, 0 to 3, fit.
-                byte gsmBits = GetByte(0x02EB, 4, 48);
+                // Bits 4 and 5 hold the class, so four codes, 0 to 3, fit.
+                byte gsmBits = GetByte(0x02EB, 4, 3);
                 switch (gsmBits)
                 {
                     case 0:
@@ -580,7 +579,7 @@ namespace JALVOLIO.GPS.Types
                         break;
                 }
 
-                this.SetByte(0x02eb, 4, 48, setValue);
+                this.SetByte(0x02eb, 4, 3, setValue);
             }
         }
 

@@ -30,8 +30,8 @@ namespace IxrivioLogManager
                             // configuration that other code in the process set up.
                             if (!log4net.LogManager.GetRepository().Configured)
                             {
-                                string exepath = Path.GetDirectoryName(System.Reflection.Assembly.GetAssembly(typeof(LogWriter)).Location);
-                                FileInfo cfg = new FileInfo(exepath + 
+                                string assemblyDirectory = Path.GetDirectoryName(Assembly.GetAssembly(typeof(LogWriter)).Location);
+                                FileInfo cfg = new FileInfo(assemblyDirectory + 
                                     "\\QuaveToNet4.dll.config");
                                 if (!cfg.Exists)
                                     throw new FileLoadException(string.Format("The configuration file {0} does not exist",cfg));

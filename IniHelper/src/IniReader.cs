@@ -66,7 +66,7 @@ namespace IniHelper
             // the exception propagates and nothing is updated.
             using (StreamReader sr = new StreamReader(new FileStream(iniDir, FileMode.Open, FileAccess.Read), Encoding.UTF8))
             {
-                string output = string.Empty;
+                string line = string.Empty;
                 bool dirLgrReadDone = false;
                 bool dirDatReadDone = false;
                 bool serverReadDone = false;
@@ -74,42 +74,42 @@ namespace IniHelper
                 bool userReadDone = false;
                 bool pwReadDone = false;
 
-                while ((output = sr.ReadLine()) != null)
+                while ((line = sr.ReadLine()) != null)
                 {
                     // Each key is taken from its first line that begins with it, after any leading
                     // whitespace; later lines repeating the key, and lines with other text before
                     // it such as comments, are ignored. The value is everything after the key:
                     // "  MSSQLCatalog=Sales" gives "Sales".
-                    output = output.TrimStart();
-                    if (!dirLgrReadDone & output.StartsWith(lgrDirFinder))
+                    line = line.TrimStart();
+                    if (!dirLgrReadDone & line.StartsWith(lgrDirFinder))
                     {
-                        lgrDir = output.Substring(lgrDirFinder.Length, output.Length - lgrDirFinder.Length);
+                        lgrDir = line.Substring(lgrDirFinder.Length, line.Length - lgrDirFinder.Length);
                         dirLgrReadDone = true;
                     }
-                    if (!dirDatReadDone & output.StartsWith(datDirFinder))
+                    if (!dirDatReadDone & line.StartsWith(datDirFinder))
                     {
-                        datDir = output.Substring(datDirFinder.Length, output.Length - datDirFinder.Length);
+                        datDir = line.Substring(datDirFinder.Length, line.Length - datDirFinder.Length);
                         dirDatReadDone = true;
                     }
 
-                    if (!serverReadDone & output.StartsWith(serverFinder))
+                    if (!serverReadDone & line.StartsWith(serverFinder))
                     {
-                        server = output.Substring(serverFinder.Length, output.Length - serverFinder.Length);
+                        server = line.Substring(serverFinder.Length, line.Length - serverFinder.Length);
                         serverReadDone = true;
                     } 
-                    if (!dbReadDone & output.StartsWith(dbFinder))
+                    if (!dbReadDone & line.StartsWith(dbFinder))
                     {
-                        db = output.Substring(dbFinder.Length, output.Length - dbFinder.Length);
+                        db = line.Substring(dbFinder.Length, line.Length - dbFinder.Length);
                         dbReadDone = true;
                     } 
-                    if (!userReadDone & output.StartsWith(userFinder))
+                    if (!userReadDone & line.StartsWith(userFinder))
                     {
-                        user = output.Substring(userFinder.Length, output.Length - userFinder.Length);
+                        user = line.Substring(userFinder.Length, line.Length - userFinder.Length);
                         userReadDone = true;
                     }
-                    if (!pwReadDone & output.StartsWith(pwFinder))
+                    if (!pwReadDone & line.StartsWith(pwFinder))
                     {
-                        pw = output.Substring(pwFinder.Length, output.Length - pwFinder.Length);
+                        pw = line.Substring(pwFinder.Length, line.Length - pwFinder.Length);
                         pwReadDone = true;
                     }
 

@@ -33,7 +33,6 @@ namespace FormulaParser
             char[] separators = new char[] { '-', '+', '*', '/', '^' };
 
             // The return value of this call is discarded; the next line repeats the search.
-            RawString.IndexOfAny(separators);
             int index = RawString.IndexOfAny(separators);
             int i = 0;
             bool neg = false;
@@ -137,10 +136,8 @@ namespace FormulaParser
             }
             else // constant or variable
             {
-                int index = -1;
-
                 // A numeric term is tried as a constant first; any other term becomes a variable.
-                index = RegisterContsant(ref constants, op.LeftTerm);
+                int index = RegisterConstant(constants, op.LeftTerm);
                 if (index > -1)
                 {
                     left = constants[index].ToString();
@@ -149,8 +146,8 @@ namespace FormulaParser
                 }
                 else
                 {
-                    index = RegisterVariable(ref variables, op.LeftTerm);
-                    left = variables[index].ToString();
+                    index = RegisterVariable(variables, op.LeftTerm);
+                    left = variables[index];
                     command.LeftArrayType = Command.ArrayType.values;
 
                 }
@@ -168,9 +165,7 @@ namespace FormulaParser
             }
             else // constant or variable
             {
-                int index = -1;
-
-                index = RegisterContsant(ref constants, op.RightTerm);
+                int index = RegisterConstant(constants, op.RightTerm);
                 if (index > -1)
                 {
                     right = constants[index].ToString();
@@ -179,8 +174,8 @@ namespace FormulaParser
                 }
                 else
                 {
-                    index = RegisterVariable(ref variables, op.RightTerm);
-                    right = variables[index].ToString();
+                    index = RegisterVariable(variables, op.RightTerm);
+                    right = variables[index];
                     command.RightArrayType = Command.ArrayType.values;
 
                 }
@@ -212,7 +207,7 @@ namespace FormulaParser
         /// Register in list of constants a constant
         /// returns: index of term in list, -1 if the term is not a number
         /// </summary>        
-        private int RegisterContsant(ref List<double> constants, string term)
+        private int RegisterConstant(List<double> constants, string term)
         {
             // Each call appends a new entry even for a repeated number, so constants are not
             // shared.
@@ -232,7 +227,7 @@ namespace FormulaParser
         /// Register in list of variables a variable
         /// returns: index of term in list
         /// </summary>        
-        private int RegisterVariable(ref List<string> variables, string term)
+        private int RegisterVariable(List<string> variables, string term)
         {
             // Linear search so that a repeated name reuses its index in the values array.
             for (int i = 0; i < variables.Count; i++)

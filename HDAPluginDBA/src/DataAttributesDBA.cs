@@ -84,7 +84,7 @@ namespace HDAPluginDBA
                             LogWriter.LogException("DataAttributesDBA.GetItemData failed:" + exc.Message, exc);
                             // The first value that fails to convert stops the whole call with
                             // Fail, and values added so far stay in idat.
-                            return (int)HRESULTS.Fail;
+                            return HRESULTS.Fail;
                         }
                     }
 
@@ -123,7 +123,7 @@ namespace HDAPluginDBA
                 LogWriter.LogException("DataAttributesDBA.GetItemData failed:" + exc.Message, exc);
                 throw;
 	        }
-            return (int)HRESULTS.Ok;
+            return HRESULTS.Ok;
         }
 
         internal Dictionary<DateTime, Dictionary<int, string>> GetIxrivioDataAttributes(string ixrivioReference, DateTime startTime, DateTime endTime)
@@ -144,8 +144,7 @@ namespace HDAPluginDBA
             {
                 attribute = string.Empty;
             }
-            Dictionary<DateTime,Dictionary<int,string>> retVal = ixrivio.GetAttributes(site, channel, attribute, startTime, endTime);
-            return retVal;
+            return ixrivio.GetAttributes(site, channel, attribute, startTime, endTime);
         }
 
 

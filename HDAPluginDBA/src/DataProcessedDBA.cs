@@ -96,7 +96,7 @@ namespace HDAPluginDBA
                     dp.timestamp = intervalStart;
                     break;
                 default:
-                    ret = -1073475580;
+                    ret = HRESULTS.OpcInvalidAggregate;
                     rawDataIndex = -1;
                     break;
             }

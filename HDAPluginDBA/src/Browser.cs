@@ -45,7 +45,7 @@ namespace HDAPluginDBA
             try
             {
                 errors = null;
-                int rtc = 0;
+                int rtc = HRESULTS.Ok;
                 // Only the first browser builds the tree; later browsers reuse it, cached branches
                 // included.
                 if (root == null)
@@ -53,7 +53,7 @@ namespace HDAPluginDBA
                     rtc = CreateRootNode();   
                 }
                 // Every new browser starts at the root, even when the tree already existed.
-                if (rtc == 0)
+                if (rtc == HRESULTS.Ok)
                 {
                     currentBranch = root;
                 }
@@ -70,10 +70,10 @@ namespace HDAPluginDBA
                         {
                             errors = new int[attrID.Length];
                         }
-                        errors[ii] = (int)HRESULTS.OpcUnknownAttribute;
-                        // Returns 1 (the False code, not a failure code) when some filters are
+                        errors[ii] = HRESULTS.OpcUnknownAttribute;
+                        // Returns the False code (not a failure code) when some filters are
                         // rejected; valid filters are still kept.
-                        rtc = 1;
+                        rtc = HRESULTS.False;
                     }
                     else if (filter[ii] != null && filter[ii].GetType() != def.DataType)
                     {
@@ -81,8 +81,8 @@ namespace HDAPluginDBA
                         {
                             errors = new int[attrID.Length];
                         }
-                        errors[ii] = (int)HRESULTS.OpcInvalidDataType;
-                        rtc = 1;
+                        errors[ii] = HRESULTS.OpcInvalidDataType;
+                        rtc = HRESULTS.False;
                         // Clears a filter whose value type differs from the attribute's declared
                         // type, so later code sees no filter for it rather than a wrongly typed
                         // one.
@@ -149,15 +149,15 @@ namespace HDAPluginDBA
                         break;
                     default:
                         LogWriter.LogWarning("Browser.GetEnum - fail");
-                        rtc = (int)HRESULTS.Fail;
+                        rtc = HRESULTS.Fail;
                         break;
                 }
 
                 // An empty but valid listing is reported as the False code, so a caller can tell
                 // "nothing here" apart from a failure.
-                if (rtc == (int)HRESULTS.Ok && count == 0)
+                if (rtc == HRESULTS.Ok && count == 0)
                 {
-                    rtc = (int)HRESULTS.False;
+                    rtc = HRESULTS.False;
                 }
 
                 string nodesValues = string.Empty;
@@ -209,7 +209,7 @@ namespace HDAPluginDBA
                                 if (node == null)
                                 {
                                     LogWriter.LogWarning("Browser.ChangeBrowsePosition - direct browse failed");
-                                    return (int)HRESULTS.Fail;
+                                    return HRESULTS.Fail;
                                 }
                                 else
                                 {
@@ -227,7 +227,7 @@ namespace HDAPluginDBA
                         if (subbranch == null)
                         {
                             LogWriter.LogWarning("Browser.ChangeBrowsePosition - browse down failed");
-                            return (int)HRESULTS.Fail;
+                            return HRESULTS.Fail;
                         }
                         else
                         {
@@ -244,7 +244,7 @@ namespace HDAPluginDBA
                         break;
                 }
 
-                int rtc = (int)HRESULTS.Ok;
+                int rtc = HRESULTS.Ok;
                 LogWriter.LogDebug("Browser.ChangeBrowsePosition BranchPosition:" + branchPos + " Browse direction: " + browseDirection.ToString() + " returns:" + rtc);   
                 return rtc;
             }
@@ -264,7 +264,7 @@ namespace HDAPluginDBA
             try
             {
                 itemID = null;
-                int rtc = (int)HRESULTS.Ok;
+                int rtc = HRESULTS.Ok;
                 // Throws on a null node; an empty node gives an empty item ID with Ok.
                 if (node.Equals(string.Empty))
                 {
@@ -288,7 +288,7 @@ namespace HDAPluginDBA
                     if (subbranch == null)
                     {
                         LogWriter.LogWarning("Browser.GetItemID - GetSubBranch did not return a branch");
-                        return (int)HRESULTS.Fail;
+                        return HRESULTS.Fail;
                     }
                     if (branchPosition == string.Empty)
                     {
@@ -298,7 +298,7 @@ namespace HDAPluginDBA
                     {
                         // Appends each intermediate branch to the path, e.g. position "Sites" plus
                         // node "S1.L1" gives "Sites.S1.L1".
-                        branchPosition += Separator + subbranch.Name;;
+                        branchPosition += Separator + subbranch.Name;
                     }
                 }
 
@@ -327,7 +327,7 @@ namespace HDAPluginDBA
                     if (!found)
                     {
                         LogWriter.LogWarning("Browser.GetItemID - node not found in branch.Branches");
-                        rtc = (int)HRESULTS.Fail;
+                        rtc = HRESULTS.Fail;
                     }
                 }
                 
@@ -370,7 +370,7 @@ namespace HDAPluginDBA
                     branchPosition = parent.Name + '.' + branchPosition;
                 }
 
-                int rtc = (int)HRESULTS.Ok;
+                int rtc = HRESULTS.Ok;
                 LogWriter.LogDebug("Browser.GetBranchPosition BranchPosition:" + branchPosition + " returns " + rtc);   
                 return rtc;     
             }
@@ -391,7 +391,7 @@ namespace HDAPluginDBA
         {
             try
             {
-                int rtc = (int)HRESULTS.Ok;
+                int rtc = HRESULTS.Ok;
                 // clientHnd must be at least as long as itemID, or the loop throws.
                 serverHnd = new int[itemID.Length];
                 errors = null;
@@ -407,52 +407,52 @@ namespace HDAPluginDBA
                     serverHnd[ii] = itemHandles.Add(def);
                 }
 
-                string rtcString = "Browser.GetItemHandles HandleList:";
+                string logMessage = "Browser.GetItemHandles HandleList:";
                 bool firstItem = true;
                 foreach (object o in itemHandles)
                 {
                     ItemInfo def = (ItemInfo)o;
-                    rtcString += (firstItem ? string.Empty : ";") + def.Name + "," + def.Tag + "," + def.ClientHandle.ToString();
+                    logMessage += (firstItem ? string.Empty : ";") + def.Name + "," + def.Tag + "," + def.ClientHandle.ToString();
                     firstItem = false;
                 }
 
-                rtcString += " ItemId:";
+                logMessage += " ItemId:";
                 firstItem = true;
                 foreach (string item in itemID)
                 {
-                    rtcString += (firstItem ? string.Empty : ";") + item;
+                    logMessage += (firstItem ? string.Empty : ";") + item;
                     firstItem = false;
                 }
 
-                rtcString += " ClientHandles:";
+                logMessage += " ClientHandles:";
                 firstItem = true;
                 foreach (int hand in clientHnd)
                 {
-                    rtcString += (firstItem ? string.Empty : ";") + hand.ToString();
+                    logMessage += (firstItem ? string.Empty : ";") + hand.ToString();
                     firstItem = false;
                 }
 
-                rtcString += " ServerHandles:";
+                logMessage += " ServerHandles:";
                 firstItem = true;
                 foreach (int hand in serverHnd)
                 {
-                    rtcString += (firstItem ? string.Empty : ";") + hand.ToString();
+                    logMessage += (firstItem ? string.Empty : ";") + hand.ToString();
                     firstItem = false;
                 }
                 
-                rtcString += " Errors:";
+                logMessage += " Errors:";
                 firstItem = true;
                 if (errors != null)
                 {
                     foreach (int hand in errors)
                     {
-                        rtcString += (firstItem ? string.Empty : ";") + hand.ToString();
+                        logMessage += (firstItem ? string.Empty : ";") + hand.ToString();
                         firstItem = false;
                     }
                 }
                 
-                rtcString += " returns " + rtc.ToString();                
-                LogWriter.LogDebug(rtcString);   
+                logMessage += " returns " + rtc.ToString();                
+                LogWriter.LogDebug(logMessage);   
                 return rtc;     
             }
             catch (Exception exc)
@@ -470,7 +470,7 @@ namespace HDAPluginDBA
         {
             try
             {
-                int rtc = (int)HRESULTS.Ok;
+                int rtc = HRESULTS.Ok;
                 errors = null;
 
                 for (int ii = 0; ii < serverHnd.Length; ii++)
@@ -483,10 +483,10 @@ namespace HDAPluginDBA
                         {
                             errors = new int[serverHnd.Length];
                         }
-                        errors[ii] = (int)HRESULTS.InvalidArgument;
-                        // Some bad handles give 1 (False) with per-item errors; the valid ones in
+                        errors[ii] = HRESULTS.InvalidArgument;
+                        // Some bad handles give False with per-item errors; the valid ones in
                         // the same call are still released.
-                        rtc = 1;
+                        rtc = HRESULTS.False;
                         continue;
                     }
                     else
@@ -501,36 +501,36 @@ namespace HDAPluginDBA
                     }
                 }
 
-                string rtcString = "Browser.ReleaseItemHandles HandleList:";
+                string logMessage = "Browser.ReleaseItemHandles HandleList:";
                 bool firstItem = true;
                 foreach (object o in itemHandles)
                 {
                     ItemInfo def = (ItemInfo)o;
-                    rtcString += (firstItem ? string.Empty : ";") + def.Name + "," + def.Tag + "," + def.ClientHandle.ToString();
+                    logMessage += (firstItem ? string.Empty : ";") + def.Name + "," + def.Tag + "," + def.ClientHandle.ToString();
                     firstItem = false;
                 }
 
-                rtcString += " ServerHandles:";
+                logMessage += " ServerHandles:";
                 firstItem = true;
                 foreach (int hand in serverHnd)
                 {
-                    rtcString += (firstItem ? string.Empty : ";") + hand.ToString();
+                    logMessage += (firstItem ? string.Empty : ";") + hand.ToString();
                     firstItem = false;
                 }
                 
-                rtcString += " Errors:";
+                logMessage += " Errors:";
                 firstItem = true;
                 if (errors != null)
                 {
                     foreach (int hand in errors)
                     {
-                        rtcString += (firstItem ? string.Empty : ";") + hand.ToString();
+                        logMessage += (firstItem ? string.Empty : ";") + hand.ToString();
                         firstItem = false;
                     }
                 }
                 
-                rtcString += " returns " + rtc.ToString();                
-                LogWriter.LogDebug(rtcString);   
+                logMessage += " returns " + rtc.ToString();                
+                LogWriter.LogDebug(logMessage);   
                 return rtc;
             }
             catch (Exception exc)
@@ -549,47 +549,47 @@ namespace HDAPluginDBA
         {
             try
             {
-                int rtc = (int)HRESULTS.Ok;
+                int rtc = HRESULTS.Ok;
                 errors = null;
                 
-                string rtcString = "Browser.ValidateItemIDs HandleList:";
+                string logMessage = "Browser.ValidateItemIDs HandleList:";
                 bool firstItem = true;
                 foreach (object o in itemHandles)
                 {
                     ItemInfo def = (ItemInfo)o;
-                    rtcString += (firstItem ? string.Empty : ";") + def.Name + "," + def.Tag + "," + def.ClientHandle.ToString();
+                    logMessage += (firstItem ? string.Empty : ";") + def.Name + "," + def.Tag + "," + def.ClientHandle.ToString();
                     firstItem = false;
                 }
 
-                rtcString += " ItemHandles:";
+                logMessage += " ItemHandles:";
                 firstItem = true;
                 foreach (object o in itemHandles)
                 {
-                    rtcString += (firstItem ? string.Empty : ";") + o.ToString();
+                    logMessage += (firstItem ? string.Empty : ";") + o.ToString();
                     firstItem = false;
                 }
 
-                rtcString += " ItemId:";
+                logMessage += " ItemId:";
                 firstItem = true;
                 foreach (string item in itemID)
                 {
-                    rtcString += (firstItem ? string.Empty : ";") + item;
+                    logMessage += (firstItem ? string.Empty : ";") + item;
                     firstItem = false;
                 }
 
-                rtcString += " Errors:";
+                logMessage += " Errors:";
                 firstItem = true;
                 if (errors != null)
                 {
                     foreach (int hand in errors)
                     {
-                        rtcString += (firstItem ? string.Empty : ";") + hand.ToString();
+                        logMessage += (firstItem ? string.Empty : ";") + hand.ToString();
                         firstItem = false;
                     }
                 }
                 
-                rtcString += " returns " + rtc.ToString();                
-                LogWriter.LogDebug(rtcString);   
+                logMessage += " returns " + rtc.ToString();                
+                LogWriter.LogDebug(logMessage);   
                 return rtc;
             }
             catch (Exception exc)
@@ -610,12 +610,12 @@ namespace HDAPluginDBA
             root = new Node(string.Empty);
             root.Tag = "IXRIVIO";
 
-            Node sysNode = new Node("Sites");
-            sysNode.Tag = "Sites";
-            root.Branches.Add(sysNode);
-            sysNode.Parent = root;
+            Node sitesNode = new Node("Sites");
+            sitesNode.Tag = "Sites";
+            root.Branches.Add(sitesNode);
+            sitesNode.Parent = root;
 
-            return 0;
+            return HRESULTS.Ok;
         }
 
         /// <summary>
@@ -657,22 +657,22 @@ namespace HDAPluginDBA
                 //Enumerating the sites branch - Asking for the site list
                 if (currentBranch == root.Branches[0] && currentBranch.Branches.Count == 0)
                 {
-                    foreach (string channel in ixrivio.GetSiteList())
+                    foreach (string site in ixrivio.GetSiteList())
+                    {
+                        Node newSite = new Node(site);
+                        newSite.Tag = site;
+                        currentBranch.Branches.Add(newSite);
+                        newSite.Parent = currentBranch;
+                    }
+                } //Enumerating a site - Asking for its channel list
+                else if (currentBranch.Parent != null && currentBranch.Parent == root.Branches[0] && currentBranch.Branches.Count == 0)
+                {
+                    foreach (string channel in ixrivio.GetChannels(currentBranch.Name))
                     {
                         Node newChannel = new Node(channel);
                         newChannel.Tag = channel;
                         currentBranch.Branches.Add(newChannel);
                         newChannel.Parent = currentBranch;
-                    }
-                } //Enumerating a site - Asking for its channel list
-                else if (currentBranch.Parent != null && currentBranch.Parent == root.Branches[0] && currentBranch.Branches.Count == 0)
-                {
-                    foreach (string line in ixrivio.GetChannels(currentBranch.Name))
-                    {
-                        Node newLine = new Node(line);
-                        newLine.Tag = line;
-                        currentBranch.Branches.Add(newLine);
-                        newLine.Parent = currentBranch;
                     }
                 }//Enumerating a channel - Asking for the lines of that channel
                 else if (currentBranch.Parent != null && currentBranch.Parent.Parent != null && currentBranch.Parent.Parent == root.Branches[0] && currentBranch.Items.Count == 0)

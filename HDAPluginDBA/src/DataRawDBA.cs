@@ -46,23 +46,22 @@ namespace HDAPluginDBA
         }
 
         /// <summary>
-        /// The reference is split on '.', and its last three parts are used as task, node and
-        /// message: "a.T1.N2.M3" gives T1, N2 and M3. A reference with fewer than three parts
+        /// The reference is split on '.', and its last three parts are used as site, channel and
+        /// line: "a.S1.C2.L3" gives S1, C2 and L3. A reference with fewer than three parts
         /// throws.
         /// </summary>
         internal DataPoint[] GetIxrivioData(string ixrivioReference, DateTime startTime, DateTime endTime)
         {
-            string s = ixrivioReference;
-            string[] str = s.Split(new char[] { '.' });
+            string[] parts = ixrivioReference.Split(new char[] { '.' });
 
-            string Task = str[str.Length - 3].Trim();
-            string Node = str[str.Length - 2].Trim();
-            string Msg = str[str.Length - 1].Trim();
+            string site = parts[parts.Length - 3].Trim();
+            string channel = parts[parts.Length - 2].Trim();
+            string line = parts[parts.Length - 1].Trim();
 
-            var dbValues = ixrivio.GetData(Task, Node, Msg, startTime, endTime);
+            var dbValues = ixrivio.GetData(site, channel, line, startTime, endTime);
             List<DataPoint> ret = new List<DataPoint>();
             foreach(IxrivioDataPoint pdp in dbValues)
-                ret.Add(new DataPoint{timestamp=pdp.Timestamp, quality=262336, val=pdp.Value});
+                ret.Add(new DataPoint{timestamp=pdp.Timestamp, quality=(int)(OPCHDAQuality.RAW | OPCHDAQuality.GOOD), val=pdp.Value});
 
             return ret.ToArray();
         }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using QuaveTo;
 using System.Runtime.InteropServices;
-using System.Windows.Forms;
 
 /// <summary>
 /// Native code holds each server, browser and subscription as a GCHandle cast to int, which keeps
@@ -19,7 +18,7 @@ public class AEWrapper
             {
                 // Zero stands for no server. The handle is an int, so the pointer value must fit
                 // in 32 bits.
-                return (int)(System.IntPtr)GCHandle.Alloc(Server);
+                return (int)(IntPtr)GCHandle.Alloc(Server);
             }
             else
                 return 0;
@@ -32,7 +31,7 @@ public class AEWrapper
     {
         AlarmEventServer Server = null;
 
-        GCHandle h = (GCHandle)new System.IntPtr(hndPlugin);
+        GCHandle h = (GCHandle)new IntPtr(hndPlugin);
         Server = (AlarmEventServer)h.Target;
 
         Server.Remove();
@@ -45,12 +44,10 @@ public class AEWrapper
         AlarmEventServer Server = null;
         EventAreaBrowser Browser=null;
 
-        GCHandle h = (GCHandle)new System.IntPtr(hndPlugin);
+        GCHandle h = (GCHandle)new IntPtr(hndPlugin);
         Server = (AlarmEventServer)h.Target;
 
         *brwHandle =0;
-        ret = 0;
-        Browser=null;
         
         
         
@@ -58,7 +55,7 @@ public class AEWrapper
 
         if (ret == 0)
         {
-            *brwHandle = (int)(System.IntPtr)GCHandle.Alloc(Browser);
+            *brwHandle = (int)(IntPtr)GCHandle.Alloc(Browser);
         }
         return ret;
     }
@@ -70,7 +67,7 @@ public class AEWrapper
     {
         EventAreaBrowser Browser = null;
 
-        GCHandle h = (GCHandle)new System.IntPtr(brwHandle);
+        GCHandle h = (GCHandle)new IntPtr(brwHandle);
         Browser = (EventAreaBrowser)h.Target;
 
         Browser.Remove();
@@ -82,7 +79,7 @@ public class AEWrapper
         int res;
         EventAreaBrowser Browser = null;
 
-        GCHandle h = (GCHandle)new System.IntPtr(BrowserHnd);
+        GCHandle h = (GCHandle)new IntPtr(BrowserHnd);
         Browser = (EventAreaBrowser)h.Target;
 
         res = Browser.ChangeBrowsePosition((OPCBROWSEDIRECTION)dwBrowseDirection, new string(szString));
@@ -96,7 +93,7 @@ public class AEWrapper
         string retVal = null;
         EventAreaBrowser Browser = null;
         IntPtr pv;
-        GCHandle h = (GCHandle)new System.IntPtr(BrowserHnd);
+        GCHandle h = (GCHandle)new IntPtr(BrowserHnd);
         
         Browser = (EventAreaBrowser)h.Target;
 
@@ -106,7 +103,7 @@ public class AEWrapper
         {
             // Allocated with CoTaskMem, unlike the HGLOBAL strings in AppWrapper, and written out
             // only when res is exactly 0.
-            pv = System.Runtime.InteropServices.Marshal.StringToCoTaskMemAuto(retVal);
+            pv = Marshal.StringToCoTaskMemAuto(retVal);
             *pszQualifiedAreaName = (char*)pv;
         }
 
@@ -119,7 +116,7 @@ public class AEWrapper
         string retVal = null;
         EventAreaBrowser Browser = null;
         IntPtr pv;
-        GCHandle h = (GCHandle)new System.IntPtr(BrowserHnd);
+        GCHandle h = (GCHandle)new IntPtr(BrowserHnd);
 
         Browser = (EventAreaBrowser)h.Target;
 
@@ -127,7 +124,7 @@ public class AEWrapper
 
         if (res == 0)
         {
-            pv = System.Runtime.InteropServices.Marshal.StringToCoTaskMemAuto(retVal);
+            pv = Marshal.StringToCoTaskMemAuto(retVal);
             *pszQualifiedSourceName = (char*)pv;
         }
 
@@ -149,22 +146,14 @@ public class AEWrapper
         bool _bActive;
         EventCallback Callback;
 
-        GCHandle h = (GCHandle)new System.IntPtr(hndPlugin);
+        GCHandle h = (GCHandle)new IntPtr(hndPlugin);
         Server = (AlarmEventServer)h.Target;
 
 
         *subscrHandle = 0;
 
-        Subscr = null;
 
-        if (bActive != 0) 
-        {
-            _bActive = true;
-        }
-        else
-        {
-            _bActive = false;
-        }
+        _bActive = bActive != 0;
 
         ret = Server.CreateEventSubscription(_bActive, (int)dwBufferTime, (int)dwMaxSize, (int)hClientSubscription, out revBT, out revMs, out Subscr);
 
@@ -172,7 +161,7 @@ public class AEWrapper
         {
             *pdwRevisedBufferTime = (uint)revBT;
             *pdwRevisedMaxSize = (uint)revMs;
-            *subscrHandle = (int)(System.IntPtr)GCHandle.Alloc(Subscr);
+            *subscrHandle = (int)(IntPtr)GCHandle.Alloc(Subscr);
             
 
             // The callback holds the native subscription pointer, so that pointer must stay valid
@@ -182,7 +171,7 @@ public class AEWrapper
             
             // The native field keeps a GCHandle to the callback, which stops the callback and its
             // delegates from being collected.
-            subscr->pIOPCEventCallBack = (byte*)(System.IntPtr)GCHandle.Alloc(Callback);
+            subscr->pIOPCEventCallBack = (byte*)(IntPtr)GCHandle.Alloc(Callback);
         }
 
         return ret;
@@ -197,14 +186,14 @@ public class AEWrapper
     {
         EventSubscription Subscr=null;
 
-        GCHandle h = (GCHandle)new System.IntPtr(SubscrHnd);
+        GCHandle h = (GCHandle)new IntPtr(SubscrHnd);
         Subscr = (EventSubscription)h.Target;
 
 
         Subscr.Remove();
         h.Free();
         if (callbackHnd != 0)
-            ((GCHandle)new System.IntPtr(callbackHnd)).Free();
+            ((GCHandle)new IntPtr(callbackHnd)).Free();
     }
 
     public static unsafe int maeSetFilter(int SubscrHnd, uint dwEventType, uint dwNumCategories, uint *pdwEventCategories, uint dwLowSeverity, uint dwHighSeverity, uint dwNumAreas, char** pszAreaList, uint dwNumSources, char** pszSourceList)
@@ -215,11 +204,8 @@ public class AEWrapper
         string[] _pszAreaList;
         string[] _pszSourceList;
         int[] _pdwEventCategories;
-        _pdwEventCategories = null;
-        _pszAreaList = null;
-        _pszSourceList = null;
 
-        GCHandle h = (GCHandle)new System.IntPtr(SubscrHnd);
+        GCHandle h = (GCHandle)new IntPtr(SubscrHnd);
 
         Subscr = (EventSubscription)h.Target;
 
@@ -259,9 +245,8 @@ public class AEWrapper
 
         int ret;
 
-        _dwAttributeIDs = null;
 
-        GCHandle h = (GCHandle)new System.IntPtr(SubscrHnd);
+        GCHandle h = (GCHandle)new IntPtr(SubscrHnd);
         Subscr = (EventSubscription)h.Target;
 
         _dwAttributeIDs = new int[(int)dwCount];
@@ -283,7 +268,7 @@ public class AEWrapper
     {
         EventSubscription Subscr=null;
         int ret;
-        GCHandle h = (GCHandle)new System.IntPtr(SubscrHnd);
+        GCHandle h = (GCHandle)new IntPtr(SubscrHnd);
         Subscr = (EventSubscription)h.Target;
 
         ret=Subscr.Refresh();
@@ -296,7 +281,7 @@ public class AEWrapper
         int ret;
         EventSubscription Subscr = null;
 
-        GCHandle h = (GCHandle)new System.IntPtr(SubscrHnd);
+        GCHandle h = (GCHandle)new IntPtr(SubscrHnd);
         Subscr = (EventSubscription)h.Target;
 
         ret = Subscr.CancelRefresh();
@@ -313,14 +298,14 @@ public class AEWrapper
         int dwMaxSize;
         int hClientSubscription;
 
-        GCHandle h = (GCHandle)new System.IntPtr(SubscrHnd);
+        GCHandle h = (GCHandle)new IntPtr(SubscrHnd);
         Subscr = (EventSubscription)h.Target;
 
 
         ret = Subscr.GetState(out active, out dwBufferTime, out dwMaxSize, out hClientSubscription);
 
 
-        *pbActive =  active == true ? 1 : 0;
+        *pbActive = active ? 1 : 0;
         *pdwBufferTime = (uint)dwBufferTime;
         *pdwMaxSize = (uint)dwMaxSize;
         *phClientSubscription = (uint)hClientSubscription;
@@ -344,7 +329,7 @@ public class AEWrapper
 
         EventSubscription Subscr = null;
 
-        GCHandle h = (GCHandle)new System.IntPtr(SubscrHnd);
+        GCHandle h = (GCHandle)new IntPtr(SubscrHnd);
         Subscr = (EventSubscription)h.Target;
 
 
@@ -401,7 +386,7 @@ public class AEWrapper
         int ret;
         int revKATime;
 
-        GCHandle h = (GCHandle)new System.IntPtr(SubscrHnd);
+        GCHandle h = (GCHandle)new IntPtr(SubscrHnd);
 
         Subscr = (EventSubscription)h.Target;
 
@@ -419,7 +404,7 @@ public class AEWrapper
         int KATime;
 
 
-        GCHandle h = (GCHandle)new System.IntPtr(SubscrHnd);
+        GCHandle h = (GCHandle)new IntPtr(SubscrHnd);
         Subscr = (EventSubscription)h.Target;
 
         ret = Subscr.GetKeepAlive(out KATime);
@@ -445,7 +430,7 @@ public class AEWrapper
         else
         {
 
-            GCHandle h = (GCHandle)new System.IntPtr(pluginHnd);
+            GCHandle h = (GCHandle)new IntPtr(pluginHnd);
 
             Server = (AlarmEventServer)h.Target;
 
@@ -468,7 +453,6 @@ public class AEWrapper
 
         AlarmEventServer Server = null;
 
-        _pszAreas = null;
 
         // An empty or null area list is rejected before the handle is resolved.
         if ((dwNumAreas == 0) || (pszAreas == null))
@@ -477,11 +461,11 @@ public class AEWrapper
         }
         else
         {
-            GCHandle h = (GCHandle)new System.IntPtr(pluginHnd);
+            GCHandle h = (GCHandle)new IntPtr(pluginHnd);
 
             Server = (AlarmEventServer)h.Target;
 
-            _pszAreas = new String[((uint)(dwNumAreas))];
+            _pszAreas = new String[dwNumAreas];
 
             for (i = 0; (i < dwNumAreas); i += 1)
             {
@@ -504,7 +488,6 @@ public class AEWrapper
         AlarmEventServer Server = null;
 
 
-        _pszSources = null;
 
         // An empty or null source list is rejected with E_INVALIDARG before the handle is
         // resolved.
@@ -514,7 +497,7 @@ public class AEWrapper
         }
         else
         {
-            GCHandle h = (GCHandle)new System.IntPtr(pluginHnd);
+            GCHandle h = (GCHandle)new IntPtr(pluginHnd);
 
             Server = (AlarmEventServer)h.Target;
 
@@ -541,7 +524,6 @@ public class AEWrapper
 
         AlarmEventServer Server = null;
 
-        _pszAreas = null;
 
         if ((dwNumAreas == 0) || (pszAreas == null))
         {
@@ -550,7 +532,7 @@ public class AEWrapper
         else
         {
 
-            GCHandle h = (GCHandle)new System.IntPtr(pluginHnd);
+            GCHandle h = (GCHandle)new IntPtr(pluginHnd);
 
             Server = (AlarmEventServer)h.Target;
 
@@ -577,7 +559,6 @@ public class AEWrapper
 
         AlarmEventServer Server = null;
 
-        _pszSources = null;
 
         if ((dwNumSources == 0) || (pszSources == null))
         {
@@ -586,7 +567,7 @@ public class AEWrapper
         else
         {
 
-            GCHandle h = (GCHandle)new System.IntPtr(pluginHnd);
+            GCHandle h = (GCHandle)new IntPtr(pluginHnd);
             Server = (AlarmEventServer)h.Target;
 
             _pszSources = new String[(int)dwNumSources];
@@ -611,18 +592,13 @@ internal partial class EventCallback
 
     public unsafe EventCallback(EventSubscription plg, COpcEventSubscription* ownerSubscription)
     {
-        CoInitForThread cit = null; 
-
-
-        OnEvent dlg = null;
-
         m_ownerSubscription = ownerSubscription;
 
         m_Plugin = plg;
 
-        cit = new CoInitForThread(mCoInitForThread);
+        CoInitForThread cit = new CoInitForThread(mCoInitForThread);
 
-        dlg = new OnEvent(mOnEvent);
+        OnEvent dlg = new OnEvent(mOnEvent);
 
         // Both delegates are handed to the plug-in, which calls the init one on its own threads
         // before events are delivered.
@@ -633,8 +609,8 @@ internal partial class EventCallback
     {
         // Initializes COM on the calling thread with flags 0, which is multithreaded in the
         // Windows API; the result is ignored.
-        Module1.CoInitializeEx(0, (UInt32)0);
+        Module1.CoInitializeEx(0, 0);
     }
 
-    private QuaveTo.EventSubscription m_Plugin;
+    private EventSubscription m_Plugin;
 }

@@ -1,7 +1,6 @@
 using System;
 using QuaveTo;
 using System.Runtime.InteropServices;
-using System.Windows.Forms;
 
 public partial class AppWrapper
 {
@@ -28,10 +27,9 @@ public partial class AppWrapper
     /// </summary>
     public static void mciInit()
     {
-        if ((m_drv == null))
+        if (m_drv == null)
         {
-            m_drv = new QuaveTo.AppPlugin();
-            return;
+            m_drv = new AppPlugin();
         }
     }
 
@@ -42,30 +40,20 @@ public partial class AppWrapper
     public static void mciCreateDelegates()
     {
         {
-            AppCallback ci = null;
-            AddItem dlgAddItem = null;
-            DeleteItem dlgDeleteItem = null;
-            ShutDownRequest dlgShutDownRequest = null;
-            SetItemValue dlgSetItemValue = null;
-            GetRefreshNeed dlgGetRefreshNeed = null;
-            SetServerState dlgSetServerState = null;
-            GetServerInfo dlgGetServerInfo = null;
-            GetItemInfo dlgGetItemInfo = null;
-
-            if ((DelegatesAreCreated == false))
+            if (!DelegatesAreCreated)
             {
                 // The flag is raised before the delegates are built, so a throw below leaves it
                 // set and a later call does nothing.
                 DelegatesAreCreated = true;
-                ci = new AppCallback();
-                dlgAddItem = new AddItem(ci.mAddItem);
-                dlgDeleteItem = new DeleteItem(ci.mDeleteItem);
-                dlgShutDownRequest = new ShutDownRequest(ci.mShutDownRequest);
-                dlgSetItemValue = new SetItemValue(ci.mSetItemValue);
-                dlgGetRefreshNeed = new GetRefreshNeed(ci.mGetRefreshNeed);
-                dlgSetServerState = new SetServerState(ci.mSetServerState);
-                dlgGetServerInfo = new GetServerInfo(ci.mGetServerInfo);
-                dlgGetItemInfo = new GetItemInfo(ci.mGetItemInfo);
+                AppCallback ci = new AppCallback();
+                AddItem dlgAddItem = new AddItem(ci.mAddItem);
+                DeleteItem dlgDeleteItem = new DeleteItem(ci.mDeleteItem);
+                ShutDownRequest dlgShutDownRequest = new ShutDownRequest(ci.mShutDownRequest);
+                SetItemValue dlgSetItemValue = new SetItemValue(ci.mSetItemValue);
+                GetRefreshNeed dlgGetRefreshNeed = new GetRefreshNeed(ci.mGetRefreshNeed);
+                SetServerState dlgSetServerState = new SetServerState(ci.mSetServerState);
+                GetServerInfo dlgGetServerInfo = new GetServerInfo(ci.mGetServerInfo);
+                GetItemInfo dlgGetItemInfo = new GetItemInfo(ci.mGetItemInfo);
 
                 // The delegates live only in locals here, so whether they stay reachable after
                 // this call depends on what DefineCallbacks keeps.
@@ -80,9 +68,7 @@ public partial class AppWrapper
     /// </summary>
     public static void createDlg2(AppCallback ci)
     {
-        GetServerInstanceInfo dlgGetServerInstanceInfo = null;
-
-        dlgGetServerInstanceInfo = new GetServerInstanceInfo(ci.mGetServerInstanceInfo);
+        GetServerInstanceInfo dlgGetServerInstanceInfo = new GetServerInstanceInfo(ci.mGetServerInstanceInfo);
 
         m_drv.DefineCallbacks2(dlgGetServerInstanceInfo);
     }
@@ -107,15 +93,13 @@ public partial class AppWrapper
         int[] items;
 
         items = new int[numItems];
-        for (i = 0; (i < (int)numItems); i += 1)
+        for (i = 0; (i < numItems); i += 1)
         {
 
-            items[i] = (int)(appHandles[i]);
+            items[i] = appHandles[i];
         }
 
-       int rc = m_drv.RefreshItems(items);
-
-        return rc;
+        return m_drv.RefreshItems(items);
     }
 
 
@@ -148,10 +132,10 @@ public partial class AppWrapper
             }
             else
             {
-                IntPtr p=(System.IntPtr)(Value);
+                IntPtr p=(IntPtr)Value;
                 Marshal.GetNativeVariantForObject(res, p);
                 
-                switch ((uint)PropID)
+                switch (PropID)
                 {
                     // Property 1 returns success whatever non-negative code the plug-in gave.
                     case 1:
@@ -160,7 +144,7 @@ public partial class AppWrapper
                     // Overwrites the first 16-bit field of the VARIANT, its type tag, after
                     // marshalling.
                     case 4:
-                        *((short*)(Value)) = 64;
+                        *((short*)Value) = (short)VarEnum.VT_FILETIME;
                         ret = 0;
                         break;
                     default:
@@ -183,11 +167,9 @@ public partial class AppWrapper
     public static unsafe char* mciLookupItemID(int clientAppHnd, char* FullItemId, int propertyID)
     {
         
-        string name = null;
+        string name = m_drv.LookupItemID(clientAppHnd, new string(FullItemId),  propertyID);
 
-        name = m_drv.LookupItemID(clientAppHnd, (new System.String(FullItemId)),  propertyID);
-
-        char* p = (char*)(void*)(System.IntPtr)Marshal.StringToHGlobalAuto(name);
+        char* p = (char*)Marshal.StringToHGlobalAuto(name);
 
         return p;
     }
@@ -206,7 +188,7 @@ public partial class AppWrapper
         }
         else
         {
-            ret = m_drv.BrowseGetFullItemID(new String(szItemDataID), new String((char *)(void *)Module1.BranchNextLevel(currentBranch)), out sItemId);
+            ret = m_drv.BrowseGetFullItemID(new String(szItemDataID), new String((char*)Module1.BranchNextLevel(currentBranch)), out sItemId);
         }
 
         // Written even when ret is a failure code; the HGLOBAL memory goes to the native caller.
@@ -222,13 +204,13 @@ public partial class AppWrapper
         int count = 0;
         int i;
         tagOPCBROWSEELEMENT* items;
-        QuaveTo.BrowseNodeInfo info=null;
+        BrowseNodeInfo info=null;
 
         int res;
 
         IntPtr p, name, id;
 
-        QuaveTo.BrowseNodeInfo[] infos=null;
+        BrowseNodeInfo[] infos=null;
 
         // *ContPoint must point at a readable, terminated string even on a first call.
         string sContPoint = new string(*ContPoint);
@@ -261,9 +243,9 @@ public partial class AppWrapper
                 info = infos[i];
 
                 items[i].dwFlagValue = info.Flags;
-                name = System.Runtime.InteropServices.Marshal.StringToCoTaskMemAuto(info.Name);
+                name = Marshal.StringToCoTaskMemAuto(info.Name);
                 items[i].szName = (char*)name;
-                id = System.Runtime.InteropServices.Marshal.StringToCoTaskMemAuto(info.ItemID);
+                id = Marshal.StringToCoTaskMemAuto(info.ItemID);
                 items[i].szItemID = (char*)id;
             }
             return res;

@@ -68,8 +68,8 @@ namespace tellano.IXRIVIO
             
              // This inverts the read scaling, but the top bit of the fourth byte is not restored.
              // Convert.ToByte rounds, so 1.97 becomes 5.
-             Double scaledFerrets = r.Values[3] / Header.Range * MaximumValue;
-             writer.Write(Convert.ToByte(scaledFerrets));
+             Double scaledValue = r.Values[3] / Header.Range * MaximumValue;
+             writer.Write(Convert.ToByte(scaledValue));
             
 
         }

@@ -1,5 +1,6 @@
 using System;
 using Tellano;
+using tellano.timeSeriesData;
 
 namespace tellano.IXRIVIO
 {
@@ -15,7 +16,7 @@ namespace tellano.IXRIVIO
             DateTime lastEvent = header.StartDate;
             for (int i = 0; i < readings; i++)
             {
-                timeSeriesData.EventDataRecord thisRead = GetEventRead(rawData, i);
+                EventDataRecord thisRead = GetEventRead(rawData, i);
                 if (thisRead.NoData)
                 {
                     // A no-data reading marks the previous event; one before any event has
@@ -24,7 +25,7 @@ namespace tellano.IXRIVIO
                 }
                 else if (lastEvent == thisRead.ReadTime)
                 {
-                    if (eventIndex > 0) ((timeSeriesData.EventDataRecord)events[eventIndex - 1]).Count++;
+                    if (eventIndex > 0) ((EventDataRecord)events[eventIndex - 1]).Count++;
                 }
                 else
                 {
@@ -46,7 +47,7 @@ namespace tellano.IXRIVIO
                 // interval, 4 s since the last event, Range 254 and MaximumValue 0x7FFE, one hit
                 // gives 0.25*254/32766 + Offset.
                 double scaleValue = Math.Round(interval.Ticks / Convert.ToDouble(duration.Ticks) * Header.Range / MaximumValue + Header.Offset,5);
-                events[j].Values[0] = ((timeSeriesData.EventDataRecord)events[j]).Count * scaleValue;
+                events[j].Values[0] = ((EventDataRecord)events[j]).Count * scaleValue;
                 if (events[j].Values[0] < dataMin[0])
                 {
                     dataMin[0] = events[j].Values[0];

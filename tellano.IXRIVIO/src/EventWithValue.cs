@@ -1,5 +1,6 @@
 using System;
 using Tellano;
+using tellano.timeSeriesData;
 
 namespace tellano.IXRIVIO
 {
@@ -12,7 +13,7 @@ namespace tellano.IXRIVIO
             int readings = rawData.Length / BytesPerReading;
             for (int i = 0; i < readings; i++)
             {
-                timeSeriesData.EventDataRecord read = GetEventRead(rawData, i);
+                EventDataRecord read = GetEventRead(rawData, i);
                 events.Add(read);
             }
             // Sorting only when out of order keeps later index lookups valid, since FindReadIndex

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using Tellano;
-using tellano.IXRIVIO;
 
 namespace tellano.IXRIVIO
 {
@@ -24,9 +23,9 @@ namespace tellano.IXRIVIO
 
         public DatFileReader(byte[] fileBytes, string ixrivioId, int channel)
         {
-            streamid = ixrivioId.ToString() + "_" + channel.ToString();
+            streamid = ixrivioId + "_" + channel.ToString();
             MemoryStream fileStream = new MemoryStream(fileBytes);
-            BinaryReader reader = new System.IO.BinaryReader(fileStream);
+            BinaryReader reader = new BinaryReader(fileStream);
             DatHeader header = new DatHeader(reader, ixrivioId, channel);
             byte[] data = null;
             // The header takes 78 bytes; anything after it is reading data. A file of only a
@@ -49,8 +48,8 @@ namespace tellano.IXRIVIO
                 // text before it after the last backslash; an underscore earlier in the path would
                 // misparse both.
                 channel = Convert.ToInt32(FileName.Substring(FileName.IndexOf("_") + 1, 2));
-                string str = FileName.Substring(0, FileName.IndexOf("_"));
-                ixrivioId = Convert.ToInt32(str.Substring(str.LastIndexOf("\\") + 1));
+                string pathToId = FileName.Substring(0, FileName.IndexOf("_"));
+                ixrivioId = Convert.ToInt32(pathToId.Substring(pathToId.LastIndexOf("\\") + 1));
             }
             catch { }
             streamid = ixrivioId.ToString() + "_" + channel.ToString();
@@ -58,9 +57,9 @@ namespace tellano.IXRIVIO
             byte[] bytes = null;
             // ReadWrite sharing lets the file be read while another process still has it open for
             // writing.
-            using (FileStream fileStream = File.Open(FileName, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite))
+            using (FileStream fileStream = File.Open(FileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             {
-                using (BinaryReader reader = new System.IO.BinaryReader(fileStream))
+                using (BinaryReader reader = new BinaryReader(fileStream))
                 {
                     fileHeader = new DatHeader(reader, ixrivioId.ToString(), channel);
                     if (fileStream.Length > 78) bytes = reader.ReadBytes((int)fileStream.Length - 78);
@@ -162,7 +161,7 @@ namespace tellano.IXRIVIO
             if (start > end) throw new Exception("Start must not be greater than end!");
             // The result is the header followed by the chosen readings, in the same binary layout
             // as the source file.
-            BinaryWriter writer = new System.IO.BinaryWriter(new System.IO.MemoryStream());
+            BinaryWriter writer = new BinaryWriter(new MemoryStream());
 
             TimeSpan interval = new TimeSpan(0, 0, 0, 0, Contents.Header.Interval * 100);
             DateTime headerStartDate = Contents.Header.StartDate;
@@ -217,7 +216,7 @@ namespace tellano.IXRIVIO
             }
             Contents.Header.StartDate = headerStartDate;
             writer.BaseStream.Position = 0;
-            BinaryReader reader = new System.IO.BinaryReader(writer.BaseStream);
+            BinaryReader reader = new BinaryReader(writer.BaseStream);
             return reader.ReadBytes((int)writer.BaseStream.Length);
         }
 
@@ -232,13 +231,13 @@ namespace tellano.IXRIVIO
             try
             {
                 channel = Convert.ToInt32(fileName.Substring(fileName.IndexOf("_") + 1, 2));
-                string str = fileName.Substring(0, fileName.IndexOf("_"));
-                ixrivioId = Convert.ToInt32(str.Substring(str.LastIndexOf("\\") + 1));
+                string pathToId = fileName.Substring(0, fileName.IndexOf("_"));
+                ixrivioId = Convert.ToInt32(pathToId.Substring(pathToId.LastIndexOf("\\") + 1));
             }
             catch { }
-            using (FileStream fileStream = File.Open(fileName, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite))
+            using (FileStream fileStream = File.Open(fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             {
-                using (BinaryReader reader = new System.IO.BinaryReader(fileStream))
+                using (BinaryReader reader = new BinaryReader(fileStream))
                 {
                     fileHeader = new DatHeader(reader, ixrivioId.ToString(), channel);
                     fileStream.Flush();

@@ -2,7 +2,6 @@ using System;
 using tellano.timeSeriesData;
 using System.IO;
 using Tellano;
-using tellano.IXRIVIO;
 
 
 namespace tellano.IXRIVIO
@@ -39,7 +38,7 @@ namespace tellano.IXRIVIO
             // constructor runs, so overrides must not depend on subclass fields.
             dataMax = new double[ValuesPerReading];
             dataMin = new double[ValuesPerReading];
-            streamId = header.IxrivioID.ToString() + "_" + header.Channel.ToString();
+            streamId = header.IxrivioID + "_" + header.Channel.ToString();
         }
         public DatHeader Header { get { return header; } }
         public byte[] Data { get { return rawData; } }

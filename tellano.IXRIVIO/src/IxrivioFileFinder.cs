@@ -109,12 +109,12 @@ namespace tellano.IXRIVIO
                     DateTime fileEndDate = file.Contents.GetLastReadTime();
                     // Files wholly before or after the requested range are skipped.
                     if (fileEndDate < startDate || fileStartDate > endDate) continue;
-                    DateTime FileStartDate = startDate < fileStartDate ? fileStartDate : startDate;
-                    DateTime FileEndDate = endDate > fileEndDate ? fileEndDate : endDate;
-                    if (FileStartDate <= FileEndDate)
+                    DateTime readStart = startDate < fileStartDate ? fileStartDate : startDate;
+                    DateTime readEnd = endDate > fileEndDate ? fileEndDate : endDate;
+                    if (readStart <= readEnd)
                     {
                         result.Add(file);
-                        file.Contents.GetData(FileStartDate, FileEndDate);
+                        file.Contents.GetData(readStart, readEnd);
                     }
                 }
                 catch{ }

@@ -53,17 +53,17 @@ namespace tellano.IXRIVIO
         }
         bool valid = true;
 
-        public DatHeader(string ixrivioId, int channel, string siteName, Dat_Strategy stratergy, DateTime startDate, int interval, string measurand, string units, double range, double offset)
+        public DatHeader(string ixrivioId, int channel, string siteName, Dat_Strategy strategy, DateTime startDate, int interval, string measurand, string units, double range, double offset)
         {
             SiteName = siteName;
-            Strategy = stratergy;
+            Strategy = strategy;
             StartDate = startDate;
             Interval = interval;
             Measurand = measurand;
             Units = units;
             Range = range;
             Offset = offset;
-            this.ixrivioId = ixrivioId;;
+            this.ixrivioId = ixrivioId;
             this.channel = channel; 
             valid = true;
         }
@@ -74,14 +74,14 @@ namespace tellano.IXRIVIO
         /// </summary>
         private string ReadString(BinaryReader reader,int Bytes)
         {
-            string NameString = "";
+            string name = "";
             byte[] nameBytes = reader.ReadBytes(Bytes);
             for (int i = 0; i < Bytes; i++)
             {
-                if (nameBytes[i] == 0) return NameString;
-                NameString += ((char)nameBytes[i]).ToString();
+                if (nameBytes[i] == 0) return name;
+                name += (char)nameBytes[i];
             }
-            return NameString;
+            return name;
         }
 
         public void WriteHeader(BinaryWriter writer)

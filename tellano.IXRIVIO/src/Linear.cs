@@ -1,7 +1,6 @@
 using System;
 using tellano.timeSeriesData;
 using Tellano;
-using tellano.IXRIVIO;
 
 namespace tellano.IXRIVIO
 {
@@ -30,18 +29,18 @@ namespace tellano.IXRIVIO
             DateTime LastReadTime = GetLastReadTime();
             if (End > LastReadTime) End = LastReadTime;
             long interval = GetInterval().Ticks;
-            long stratRead = (Start.Ticks - Header.StartDate.Ticks) / interval;
-            stratRead = stratRead * BytesPerReading;
+            long startRead = (Start.Ticks - Header.StartDate.Ticks) / interval;
+            startRead = startRead * BytesPerReading;
             // Adds one because both ends are included: Start to End spanning 3 intervals covers 4
             // readings.
             long Length = (((End.Ticks - Start.Ticks) / interval) + 1) * BytesPerReading;
-            if (Length > Data.Length - stratRead) Length = Data.Length - stratRead;
+            if (Length > Data.Length - startRead) Length = Data.Length - startRead;
             if (Length < 1) return new byte[0];
             byte[] newReadings = new byte[Length];
             for (long i = 0; i < Length; i++)
             {
-                if (i + stratRead == Data.Length) break;
-                newReadings[i] = Data[i + stratRead];
+                if (i + startRead == Data.Length) break;
+                newReadings[i] = Data[i + startRead];
             }
             return newReadings;
         }

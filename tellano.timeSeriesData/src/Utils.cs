@@ -42,7 +42,7 @@ namespace tellano.timeSeriesData
             throw new Exception("Interval is not constant.");
         }
 
-        public static DateTime GetItervalStart(this DateTime time, types.SummaryInterval interval)
+        public static DateTime GetIntervalStart(this DateTime time, types.SummaryInterval interval)
         {
             switch (interval)
             {
@@ -71,7 +71,7 @@ namespace tellano.timeSeriesData
             throw new Exception("Unknown interval");
         }
 
-        public static DateTime AddIterval(this DateTime time, types.SummaryInterval interval)
+        public static DateTime AddInterval(this DateTime time, types.SummaryInterval interval)
         {
             switch (interval)
             {
@@ -96,7 +96,7 @@ namespace tellano.timeSeriesData
             throw new Exception("Unknown interval");
         }
 
-        public static DateTime SubtractIterval(this DateTime time, types.SummaryInterval interval)
+        public static DateTime SubtractInterval(this DateTime time, types.SummaryInterval interval)
         {
             switch (interval)
             {

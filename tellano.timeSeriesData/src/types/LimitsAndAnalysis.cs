@@ -1,6 +1,4 @@
 using System;
-using FormulaParser;
-using Tellano.Utils;
 
 namespace tellano.timeSeriesData.types
 {

@@ -47,9 +47,9 @@ namespace tellano.timeSeriesData {
 				foreach (long ticks in timeDataBlocks.Keys) {
 					Dictionary<string, DataRecordCollection> timeSet = timeDataBlocks[ticks];
 					DataRecord dataRecord = new DataRecord(ticks);
-					// noData stays true only while every symbol has a usable value, so the
+					// hasData stays true only while every symbol has a usable value, so the
 					// record's NoData is set to its inverse.
-					bool noData = true;
+					bool hasData = true;
 					for (int x = 0; x < formula.Symbols.Length; x++) {
 						symbol = formula.Symbols[x];
 						if (timeSet.ContainsKey(symbol)) {
@@ -62,15 +62,15 @@ namespace tellano.timeSeriesData {
 								// index ties each value to its symbol.
 								formula.Values[x] = currentRecord.Values[0];
 							} else {
-								noData = false;
+								hasData = false;
 								break;
 							}
 						} else {
-							noData = false;
+							hasData = false;
 						}
 					}
-					dataRecord.NoData = !noData;
-					if (noData) {
+					dataRecord.NoData = !hasData;
+					if (hasData) {
 						dataRecord.Values = new double[] {formula.Execute()};
 					}
 					data.Add(dataRecord);
@@ -363,9 +363,9 @@ namespace tellano.timeSeriesData {
 				// the same enumeration GetAxisList uses, so the index matches that array while
 				// unitList is unchanged.
 				int y = -1;
-				foreach (KeyValuePair<int, Limits> obj2 in unitList) {
+				foreach (KeyValuePair<int, Limits> unitEntry in unitList) {
 					y++;
-					if (obj2.Key == dataset.unitId) {
+					if (unitEntry.Key == dataset.unitId) {
 						dataset.axisIndex = y;
 					}
 				}

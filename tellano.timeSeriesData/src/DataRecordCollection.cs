@@ -21,8 +21,8 @@ namespace tellano.timeSeriesData
 		public Tellano.Dat_Strategy Strategy { get; set; }
         public int StatisticalIndex { get; set; }
         public bool InOrder { get; private set; }
-        public tellano.timeSeriesData.types.TimeLimits TimeRange {get; set;}
-        public tellano.timeSeriesData.types.ValueLimits ValueRange { get; set; }
+        public types.TimeLimits TimeRange {get; set;}
+        public types.ValueLimits ValueRange { get; set; }
 		
         protected List<IDataRecord> items;
         /// <summary>
@@ -41,8 +41,8 @@ namespace tellano.timeSeriesData
 			this.StreamID = String.Empty;
 			this.Strategy = Tellano.Dat_Strategy.Dat_ByTimes;
 			this.items = new List<IDataRecord>();
-            this.TimeRange = new tellano.timeSeriesData.types.TimeLimits();
-            this.ValueRange = new tellano.timeSeriesData.types.ValueLimits();
+            this.TimeRange = new types.TimeLimits();
+            this.ValueRange = new types.ValueLimits();
             this.InOrder = true;
         }
 
@@ -220,7 +220,7 @@ namespace tellano.timeSeriesData
         /// per second, are totalled as consumption, and everything else is averaged. Nothing
         /// happens for an empty collection or a zero LoggingRate.
         /// </summary>
-        public void ApplySummary(tellano.timeSeriesData.types.SummaryInterval interval)
+        public void ApplySummary(types.SummaryInterval interval)
         {
             if (items.Count == 0 || LoggingRate.Ticks == 0)
                 return;
@@ -230,7 +230,7 @@ namespace tellano.timeSeriesData
             ValueRange.Max = Double.MinValue;
             
             lastRead = DateTime.MinValue;
-            tellano.timeSeriesData.types.SummaryType summaryType = tellano.timeSeriesData.types.SummaryType.Average;
+            types.SummaryType summaryType = types.SummaryType.Average;
             // go from instantaneous rate to consumption if units are in a rate unit
             int units = (int)Units.ParseUnits();
             double pointsPerRate = 1;
@@ -248,11 +248,11 @@ namespace tellano.timeSeriesData
                     // per-hour unit logged every 15 minutes gives 4, so the summed readings are
                     // divided by 4.
                     pointsPerRate = (double)rateSpan.Ticks / LoggingRate.Ticks;
-                    summaryType = tellano.timeSeriesData.types.SummaryType.Consumption;
+                    summaryType = types.SummaryType.Consumption;
                 }
             }
 
-            if (summaryType == tellano.timeSeriesData.types.SummaryType.Consumption)            
+            if (summaryType == types.SummaryType.Consumption)            
                 this.items = getConsumptionSummary(interval, pointsPerRate);            
             else            
                 this.items = getMeanSummary(interval);
@@ -282,18 +282,18 @@ namespace tellano.timeSeriesData
 
         }
 
-        private List<IDataRecord> getConsumptionSummary(tellano.timeSeriesData.types.SummaryInterval interval, double pointsPerRate)
+        private List<IDataRecord> getConsumptionSummary(types.SummaryInterval interval, double pointsPerRate)
         {
             // This is used for creating summaries when the base units are a rate (i.e. 10L/s summarised over 15 minutes)
             // This function will sum all values for a unit, then divide it by the number of values that were found per rate unit
             List<IDataRecord> newItems = new List<IDataRecord>();
             // The first interval starts at the first boundary at or after the first read, so a
             // partly covered leading interval is dropped.
-            DateTime intervalStart = Utils.GetItervalStart(items[0].ReadTime, interval);
+            DateTime intervalStart = Utils.GetIntervalStart(items[0].ReadTime, interval);
             if (intervalStart < items[0].ReadTime)
-                intervalStart = Utils.AddIterval(intervalStart, interval);
+                intervalStart = Utils.AddInterval(intervalStart, interval);
 
-            DateTime intervalEnd = Utils.AddIterval(intervalStart, interval);
+            DateTime intervalEnd = Utils.AddInterval(intervalStart, interval);
             // The cursor starts one logging step after the boundary, so a reading stamped at the
             // end of a period is counted in that period.
             intervalStart = intervalStart.AddTicks(LoggingRate.Ticks);
@@ -313,8 +313,8 @@ namespace tellano.timeSeriesData
                 if (intervalStart > intervalEnd)
                 {
                     // add the summary to the collection                    
-                    IDataRecord dr = new DataRecord(Utils.SubtractIterval(intervalEnd, interval), ValuesPerRead, hasData);
-                    intervalEnd = Utils.AddIterval(intervalEnd, interval);
+                    IDataRecord dr = new DataRecord(Utils.SubtractInterval(intervalEnd, interval), ValuesPerRead, hasData);
+                    intervalEnd = Utils.AddInterval(intervalEnd, interval);
                     // hasData is true when a missing reading was seen in the interval. In that
                     // case the record keeps no values.
                     if (hasData == false)
@@ -383,7 +383,7 @@ namespace tellano.timeSeriesData
             return newItems;
         }
 
-        private List<IDataRecord> getMeanSummary(tellano.timeSeriesData.types.SummaryInterval interval)
+        private List<IDataRecord> getMeanSummary(types.SummaryInterval interval)
         {
             // This is used for creating summaries when the base units are an integration (i.e. 10m3 summarised over 15 minutes) of the stream 
             // is known to be linear (i.e. Dat_Strategy = Dat_ByTimes). 
@@ -391,9 +391,9 @@ namespace tellano.timeSeriesData
             List<IDataRecord> newItems = new List<IDataRecord>();
             // Intervals are aligned in the same way as for consumption, but here readings stamped
             // from the boundary onward are averaged.
-            DateTime intervalStart = Utils.GetItervalStart(items[0].ReadTime, interval);
+            DateTime intervalStart = Utils.GetIntervalStart(items[0].ReadTime, interval);
             if (intervalStart < items[0].ReadTime)
-                intervalStart = Utils.AddIterval(intervalStart, interval);
+                intervalStart = Utils.AddInterval(intervalStart, interval);
 
             int idx = 0;
             // Skip reads before first complete sample
@@ -405,7 +405,7 @@ namespace tellano.timeSeriesData
             double[] arrVals = new double[ValuesPerRead];
             int readCount = 0;
             DateTime firstReadingStart = intervalStart;
-            DateTime intervalEnd = Utils.AddIterval(intervalStart, interval);
+            DateTime intervalEnd = Utils.AddInterval(intervalStart, interval);
             while (true)
             {
                 // If we're at the end of a block or at the end of the data set...
@@ -416,7 +416,7 @@ namespace tellano.timeSeriesData
                     {
 
                         // add the summary to the collection if so
-                        DataRecord dr = new DataRecord(Utils.SubtractIterval(intervalEnd, interval), ValuesPerRead, hasData);
+                        DataRecord dr = new DataRecord(Utils.SubtractInterval(intervalEnd, interval), ValuesPerRead, hasData);
                         if (hasData == false)
                         {
                             dr.Values = arrVals;
@@ -451,7 +451,7 @@ namespace tellano.timeSeriesData
                     }
                     // The next interval's expected count is measured from this boundary.
                     firstReadingStart = intervalEnd;
-                    intervalEnd = Utils.AddIterval(intervalEnd, interval);
+                    intervalEnd = Utils.AddInterval(intervalEnd, interval);
                     readCount = 0;
                     hasData = false;
                     arrVals = new double[ValuesPerRead];
@@ -604,18 +604,18 @@ namespace tellano.timeSeriesData
         public void Sort() {
 			items.Sort(delegate(IDataRecord r1, IDataRecord r2) { return r1.ReadTime.CompareTo(r2.ReadTime); });
 			// remove duplicate timestamps
-			int i1 = 0;
-			int i2 = items.Count - 1;
-			while(i1 < i2) 
+			int index = 0;
+			int lastIndex = items.Count - 1;
+			while(index < lastIndex) 
 			{
-				if(items[i1].ReadTime == items[i1 + 1].ReadTime) 
+				if(items[index].ReadTime == items[index + 1].ReadTime) 
 				{
-					items.RemoveAt(i1 + 1);
-					i2 --;
+					items.RemoveAt(index + 1);
+					lastIndex --;
 				}
 				else 
 				{
-					i1 ++;
+					index ++;
 				}
 			}
 			InOrder = true;

@@ -15,7 +15,7 @@ namespace tellano.timeSeriesData
         private long readingCount;
         private int blockCount;
         Dictionary<string, List<DataRecordCollection>> streams = new Dictionary<string, List<DataRecordCollection>>();
-        tellano.timeSeriesData.types.TimeLimits dataRange = new tellano.timeSeriesData.types.TimeLimits();
+        types.TimeLimits dataRange = new types.TimeLimits();
 
         public DataHomogenizer()
         {}
@@ -253,7 +253,7 @@ namespace tellano.timeSeriesData
             get { return readingCount; }
         }
 
-        public tellano.timeSeriesData.types.TimeLimits DataRange
+        public types.TimeLimits DataRange
         {
             get { return dataRange; }
         }

@@ -128,7 +128,7 @@ namespace JALVOLIO.TELVOTRO.Types {
             }
             set {
                 var i = techStrucStart + 1 + (alarmIndex * 2);
-                var bytes = Utils.ByteArrayExtentions.WriteUInt16(table.TableBody, i, value);
+                var bytes = Utils.ByteArrayExtensions.WriteUInt16(table.TableBody, i, value);
                 table.LastWrite.StorMemoryChanged(Convert.ToUInt16(i), bytes, indexMask);
                 table.Header.TableEdited |= LGRHeader.EditedFlags.TableEdited;
             }
@@ -141,7 +141,7 @@ namespace JALVOLIO.TELVOTRO.Types {
             }
             set {
                 var i = techStrucStart + 1 + 16 + (alarmIndex * 2);
-                var bytes = Utils.ByteArrayExtentions.WriteUInt16(table.TableBody, i, value);
+                var bytes = Utils.ByteArrayExtensions.WriteUInt16(table.TableBody, i, value);
                 table.LastWrite.StorMemoryChanged(Convert.ToUInt16(i), bytes, indexMask);
                 table.Header.TableEdited |= LGRHeader.EditedFlags.TableEdited;
             }

@@ -1,5 +1,4 @@
 using JALVOLIO.GPS.Types;
-using JALVOLIO.GPS.Utils;
 
 namespace JALVOLIO.GPS
 {

@@ -2,7 +2,7 @@ using System;
 
 namespace JALVOLIO.Utils
 {
-    public static class ByteArrayExtentions
+    public static class ByteArrayExtensions
     {
         /// <summary>
         /// Writes value at pos in machine byte order, as BitConverter reads it back, and returns

@@ -309,7 +309,7 @@ namespace JALVOLIO.GPS
             // The new table's header number is the current table count, and Convert.ToByte throws
             // once there are more than 255 tables.
             int filePos = getFilePos();
-            TableHeader th = new TableHeader(0x12, Convert.ToByte(Tables.Count));
+            TableHeader th = new TableHeader((byte)GPS_TableStrategy.ReguloProfile, Convert.ToByte(Tables.Count));
             // Readings per day. A 15-minute rate gives 96; with 2 bytes per reading the table is 7
             // + 192 = 199 bytes. A zero logging rate throws DivideByZeroException.
             int len = Convert.ToInt32(TimeSpan.TicksPerDay / channel.LoggingRate.Ticks);
@@ -337,7 +337,7 @@ namespace JALVOLIO.GPS
             // At most one cello profiles table is ever added.
             if (celloProfiles != null) return;
             int filePos = getFilePos();
-            GPS_CelloProfilesTable gt = new GPS_CelloProfilesTable(new TableHeader(0x08, Convert.ToByte(Tables.Count)), new byte[0], filePos);
+            GPS_CelloProfilesTable gt = new GPS_CelloProfilesTable(new TableHeader((byte)GPS_TableStrategy.CelloProfiles, Convert.ToByte(Tables.Count)), new byte[0], filePos);
             Tables.Add(gt);
             celloProfiles = gt;
         }

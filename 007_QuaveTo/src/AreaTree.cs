@@ -19,7 +19,7 @@ namespace QuaveTo
 			{
 				if (item == null)
 					continue;
-				var details = IDToHandle.GetDetails(item.handle);
+				var details = siteHandles.GetDetails(item.handle);
 				int function = details.GetFunction();
 				if (function != (int)HandleToSite.Function.AOHIGH_CURRENT && function != (int)HandleToSite.Function.AOLOW_CURRENT)
 					continue;

@@ -11,7 +11,7 @@ using tellano.timeSeriesData;
 using tellano.IXRIVIO;
 using Tellano.IxrivioOPC.IxrivioConnection;
 using Tellano.IxrivioOPC.IxrivioConnection.Interfaces;
-using IDToHandle = QuaveTo.HandleToSite;
+using IxrivioLogManager;
 
 namespace QuaveTo
 {
@@ -24,7 +24,7 @@ namespace QuaveTo
     {
         
         #region Private Fields
-        private HandleToSite IDToHandle;
+        private HandleToSite siteHandles;
         private IIxrivio ixrivio = IxrivioFactory.Create();
         private int maxLgrOpenAttempts = 5;
 
@@ -35,11 +35,11 @@ namespace QuaveTo
         /// Items starts empty, so CreateServerItems adds nothing and WriteItems matches nothing
         /// until Load has run.
         /// </summary>
-        public IxrivioEventSource(ref HandleToSite IDToHandleIN)
+        public IxrivioEventSource(HandleToSite siteHandles)
         {
-            IxrivioLogManager.LogWriter.LogInfo("IxrivioEventSource.Create");
+            LogWriter.LogInfo("IxrivioEventSource.Create");
             this.Items = new ConfigBuilder.ItemData[0];
-            this.IDToHandle = IDToHandleIN;
+            this.siteHandles = siteHandles;
 
         }
         #endregion Public Constructors
@@ -61,45 +61,45 @@ namespace QuaveTo
 
         public ReadOnlyCollection<string[]> GetSiteChannelData()
         {
-            IxrivioLogManager.LogWriter.LogInfo("IxrivioEventSource.GetSiteChannelData");
+            LogWriter.LogInfo("IxrivioEventSource.GetSiteChannelData");
             return ixrivio.GetChannelData();
         }
 
         public ReadOnlyCollection<IxrivioAlarm> GetAlarms(DateTime startDate)
         {
-            IxrivioLogManager.LogWriter.LogInfo("IxrivioEventSource.GetAlarms");
+            LogWriter.LogInfo("IxrivioEventSource.GetAlarms");
             return ixrivio.GetAlarms(startDate);
         }
 
         public ReadOnlyCollection<IxrivioDataPoint> GetData(string siteId, string channel, string line, DateTime start, DateTime end)
         {
-            IxrivioLogManager.LogWriter.LogInfo("IxrivioEventSource.GetAlarms");
+            LogWriter.LogInfo("IxrivioEventSource.GetAlarms");
             return ixrivio.GetData(siteId, channel, line, start, end);
         }
 
         public void InsertNewOutputData(List<object[]> newRecordItems)
         {
-            IxrivioLogManager.LogWriter.LogInfo("IxrivioEventSource.InsertNewOutputData");
+            LogWriter.LogInfo("IxrivioEventSource.InsertNewOutputData");
             ixrivio.InsertNewOutputData(newRecordItems);
         }
 
         public int InsertNewRequest(string siteId, string channel, DateTime requestDate, string deviceType)
         {
-            IxrivioLogManager.LogWriter.LogInfo("IxrivioEventSource.InsertNewRequest  siteId "+ siteId + " channel "+ channel + " requestDate "+ requestDate + " deviceType "+ deviceType);
+            LogWriter.LogInfo("IxrivioEventSource.InsertNewRequest  siteId "+ siteId + " channel "+ channel + " requestDate "+ requestDate + " deviceType "+ deviceType);
 
             return ixrivio.InsertNewRequest(siteId, channel, requestDate, deviceType);
         }
 
         public void InsertNewRequestItem(string channel, string type, int requestId, int value)
         {
-            IxrivioLogManager.LogWriter.LogInfo("IxrivioEventSource.InsertNewRequestItem  requestId "+ requestId + " value "+ value);
+            LogWriter.LogInfo("IxrivioEventSource.InsertNewRequestItem  requestId "+ requestId + " value "+ value);
 
             ixrivio.InsertNewRequestItem(channel, type, requestId, value);
         }
 
         public void UpdateRequestStatus(int requestId, int status)
         {
-            IxrivioLogManager.LogWriter.LogInfo("IxrivioEventSource.InsertNewRequestItem  requestId " + requestId + " status " + status);
+            LogWriter.LogInfo("IxrivioEventSource.InsertNewRequestItem  requestId " + requestId + " status " + status);
 
             ixrivio.UpdateRequestStatus(requestId, status);
         }
@@ -111,7 +111,7 @@ namespace QuaveTo
         internal void Load()
         {
             // This is where we look at the actual files and configuration to create our items and their properties. 
-            IxrivioLogManager.LogWriter.LogInfo("IxrivioEventSource.Load");
+            LogWriter.LogInfo("IxrivioEventSource.Load");
             string TimestampFormat = ConfigurationManager.Configuration.TimeStampFormat;
             // DAT files with these strategies are rejected. The check runs on the header before a
             // full reader is built, so their data is never loaded.
@@ -124,7 +124,7 @@ namespace QuaveTo
             var siteData = GetSiteChannelData();
             ReadOnlyCollection<IxrivioAlarm> alarmsFromUC = new ReadOnlyCollection<IxrivioAlarm>(new List<IxrivioAlarm>());
             if (ixrivioValue == "Cloud") {
-                IxrivioLogManager.LogWriter.LogInfo("ServerAdapt.RefreshThread: Get alarms from UC");
+                LogWriter.LogInfo("ServerAdapt.RefreshThread: Get alarms from UC");
                 // All alarms since the Unix epoch are fetched once for the whole load and then
                 // filtered per channel. This avoids one service call per channel.
                 alarmsFromUC = GetAlarms(new DateTime(1970, 1, 1));
@@ -294,7 +294,7 @@ namespace QuaveTo
                     // and the time items are built. Threshold and enable items stay null.
                     if (ixrivioValue == "Cloud")
                     {
-                        IxrivioLogManager.LogWriter.LogInfo("Handle:" + IDToHandle.GetHandle(siteIdInt, channelInt, (int)IDToHandle.Function.CURRENT));
+                        LogWriter.LogInfo("Handle:" + siteHandles.GetHandle(siteIdInt, channelInt, (int)HandleToSite.Function.CURRENT));
                         // Reads the full "Mean" history from the epoch to now, and the last
                         // element is used as the current value. With no data, curItem stays null,
                         // and then no timestamp items are built either.
@@ -310,14 +310,14 @@ namespace QuaveTo
                             curItem = new ConfigBuilder.ItemData
                             {
                                 name = siteIdPad + ".CUR" + channelPadThree,
-                                handle = IDToHandle.GetHandle(siteIdInt, channelInt, (int)IDToHandle.Function.CURRENT),
+                                handle = siteHandles.GetHandle(siteIdInt, channelInt, (int)HandleToSite.Function.CURRENT),
                                 itemDefs = curConfigDefs,
                                 Value = lastData.Value
                             };
                             curItemAO = new ConfigBuilder.ItemData
                             {
                                 name = siteIdPad + "." + channelPad + ".CurrentValue",
-                                handle = IDToHandle.GetHandle(siteIdInt, channelInt, (int)IDToHandle.Function.AOCUR),
+                                handle = siteHandles.GetHandle(siteIdInt, channelInt, (int)HandleToSite.Function.AOCUR),
                                 itemDefs = curConfigDefs,
                                 Value = lastData.Value
                             };
@@ -361,28 +361,28 @@ namespace QuaveTo
                         alarmHighItem = new ConfigBuilder.ItemData
                         {
                             name = siteIdPad + ".AH" + channelPadThree,
-                            handle = IDToHandle.GetHandle(siteIdInt, channelInt, (int)IDToHandle.Function.HIGH_CURRENT),
+                            handle = siteHandles.GetHandle(siteIdInt, channelInt, (int)HandleToSite.Function.HIGH_CURRENT),
                             itemDefs = configDefsAlarms,
                             Value = curAlarmHigh
                         };
                         alarmLowItem = new ConfigBuilder.ItemData
                         {
                             name = siteIdPad + ".AL" + channelPadThree,
-                            handle = IDToHandle.GetHandle(siteIdInt, channelInt, (int)IDToHandle.Function.LOW_CURRENT),
+                            handle = siteHandles.GetHandle(siteIdInt, channelInt, (int)HandleToSite.Function.LOW_CURRENT),
                             itemDefs = configDefsAlarms,
                             Value = curAlarmLow
                         };
 						curItemAOAH = new ConfigBuilder.ItemData
 						{
 							name = siteIdPad + "." + channelPad + ".AlarmHigh",
-							handle = IDToHandle.GetHandle(siteIdInt, channelInt, (int)IDToHandle.Function.AOHIGH_CURRENT),
+							handle = siteHandles.GetHandle(siteIdInt, channelInt, (int)HandleToSite.Function.AOHIGH_CURRENT),
 							itemDefs = configDefsAlarms,
 							Value = curAlarmHigh
 						};
 						curItemAOAL = new ConfigBuilder.ItemData
 						{
 							name = siteIdPad + "." + channelPad + ".AlarmLow",
-							handle = IDToHandle.GetHandle(siteIdInt, channelInt, (int)IDToHandle.Function.AOLOW_CURRENT),
+							handle = siteHandles.GetHandle(siteIdInt, channelInt, (int)HandleToSite.Function.AOLOW_CURRENT),
 							itemDefs = configDefsAlarms,
 							Value = curAlarmLow
 						};
@@ -406,7 +406,7 @@ namespace QuaveTo
                             localDataDir = IniHelper.IniReader.DatDir;
                             localLGRDir = IniHelper.IniReader.LgrDir;
                         }
-                        IxrivioLogManager.LogWriter.LogInfo("Opening " + localLGRDir + siteIdPad + ".lgr");
+                        LogWriter.LogInfo("Opening " + localLGRDir + siteIdPad + ".lgr");
                         JALVOLIO.LGR lgr;
                         try
                         {
@@ -421,7 +421,7 @@ namespace QuaveTo
                         }
                         catch (Exception e)
                         {
-                            IxrivioLogManager.LogWriter.LogException("There was an error locating/opening the LGR file for site " + siteIdPad, e);
+                            LogWriter.LogException("There was an error locating/opening the LGR file for site " + siteIdPad, e);
                             // Filling 16 nulls keeps itemCount aligned to 16 slots per row for the
                             // skipped channel.
                             for (int i = 0; i < numItemsPerChannel; i++)
@@ -431,7 +431,7 @@ namespace QuaveTo
                             continue;
                         }
                          
-                        IxrivioLogManager.LogWriter.LogInfo("Opening " + localDataDir + siteIdPad + "_" + channelPad + ".dat");
+                        LogWriter.LogInfo("Opening " + localDataDir + siteIdPad + "_" + channelPad + ".dat");
                         DatFileReader datReader = null;
                         try
                         {
@@ -451,7 +451,7 @@ namespace QuaveTo
                         }
                         catch (Exception e)
                         {
-                            IxrivioLogManager.LogWriter.LogException("There was an error locating/opening the DAT file for site " + siteIdPad + ", channel " + channelPad, e);
+                            LogWriter.LogException("There was an error locating/opening the DAT file for site " + siteIdPad + ", channel " + channelPad, e);
                             for (int i = 0; i < numItemsPerChannel; i++)
                             {
                                 Items[itemCount++] = null;
@@ -462,7 +462,7 @@ namespace QuaveTo
                         }
 
                         IDataRecord lastRecord = null;
-                        IxrivioLogManager.LogWriter.LogInfo("Getting last record");
+                        LogWriter.LogInfo("Getting last record");
                         try
                         {
 
@@ -480,7 +480,7 @@ namespace QuaveTo
                         }
                         catch (Exception e)
                         {
-                            IxrivioLogManager.LogWriter.LogException("Unable to access data on DAT file for site " + siteIdPad + ", channel " + channelPad, e);
+                            LogWriter.LogException("Unable to access data on DAT file for site " + siteIdPad + ", channel " + channelPad, e);
                             for (int j = 0; j < numItemsPerChannel; j++)
                             {
                                 Items[itemCount++] = null;
@@ -512,7 +512,7 @@ namespace QuaveTo
                             curItemValue = Math.Round(lastRecord.Values[0], 3);
                         }
 
-                        IxrivioLogManager.LogWriter.LogInfo("Processing ID: " + siteId + " channel: " + channel);
+                        LogWriter.LogInfo("Processing ID: " + siteId + " channel: " + channel);
 
                         // Device types not listed here build no items from the LGR. The channel
                         // then ends up with only nulls.
@@ -529,11 +529,11 @@ namespace QuaveTo
 
                                 if (null == cel4Channel)
                                 {
-                                    IxrivioLogManager.LogWriter.LogInfo("No alarm data for site " + siteIdPad + ", channel " + channelPad);
+                                    LogWriter.LogInfo("No alarm data for site " + siteIdPad + ", channel " + channelPad);
                                     break;
                                 }
 
-                                IxrivioLogManager.LogWriter.LogInfo("Newlog 3 based");
+                                LogWriter.LogInfo("Newlog 3 based");
                                 // Spaces at the ends and all dots are removed, because the name is
                                 // embedded in item names that use dots as separators.
                                 channelName = cel4Channel.Name.Trim(' ').Replace(".", string.Empty);
@@ -543,51 +543,51 @@ namespace QuaveTo
                                 // PS and PF.
                                 if (-1 < channelName.IndexOf("Entrad"))
                                 {
-                                    IxrivioLogManager.LogWriter.LogInfo("Inlet-CH1: Handle:" + IDToHandle.GetHandle(siteIdInt, channelInt, (int)IDToHandle.Function.CURRENT));
+                                    LogWriter.LogInfo("Inlet-CH1: Handle:" + siteHandles.GetHandle(siteIdInt, channelInt, (int)HandleToSite.Function.CURRENT));
 									curItem = new ConfigBuilder.ItemData
 									{
 										name = siteIdPad + ".PE" + channelPadThree + " (" + channelName + ")",
-										handle = IDToHandle.GetHandle(siteIdInt, channelInt, (int)IDToHandle.Function.CURRENT),
+										handle = siteHandles.GetHandle(siteIdInt, channelInt, (int)HandleToSite.Function.CURRENT),
 										itemDefs = curConfigDefs,
 										Value = curItemValue
 									};
 								}
                                 else if (-1 < channelName.IndexOf("Saida"))
                                 {
-                                    IxrivioLogManager.LogWriter.LogInfo("Outlet-CH2: Handle:" + IDToHandle.GetHandle(siteIdInt, channelInt, (int)IDToHandle.Function.CURRENT));
+                                    LogWriter.LogInfo("Outlet-CH2: Handle:" + siteHandles.GetHandle(siteIdInt, channelInt, (int)HandleToSite.Function.CURRENT));
 									curItem = new ConfigBuilder.ItemData
 									{
 										name = siteIdPad + ".PS" + channelPadThree + " (" + channelName + ")",
-										handle = IDToHandle.GetHandle(siteIdInt, channelInt, (int)IDToHandle.Function.CURRENT),
+										handle = siteHandles.GetHandle(siteIdInt, channelInt, (int)HandleToSite.Function.CURRENT),
 										itemDefs = curConfigDefs,
 										Value = curItemValue
 									};
 								}
                                 else if (-1 < channelName.IndexOf("Filtro"))
                                 {
-                                    IxrivioLogManager.LogWriter.LogInfo("Filter-CH3: Handle:" + IDToHandle.GetHandle(siteIdInt, channelInt, (int)IDToHandle.Function.CURRENT));
+                                    LogWriter.LogInfo("Filter-CH3: Handle:" + siteHandles.GetHandle(siteIdInt, channelInt, (int)HandleToSite.Function.CURRENT));
 									curItem = new ConfigBuilder.ItemData
 									{
 										name = siteIdPad + ".PF" + channelPadThree + " (" + channelName + ")",
-										handle = IDToHandle.GetHandle(siteIdInt, channelInt, (int)IDToHandle.Function.CURRENT),
+										handle = siteHandles.GetHandle(siteIdInt, channelInt, (int)HandleToSite.Function.CURRENT),
 										itemDefs = curConfigDefs,
 										Value = curItemValue
 									};
 								}
 
-                                IxrivioLogManager.LogWriter.LogInfo("High Alarm: " + cel4Channel.HighThresholdEngineering + " Low Alarm: " + cel4Channel.LowThresholdEngineering);
-                                IxrivioLogManager.LogWriter.LogInfo("Input Offset: " + cel4Channel.InputOffset + " Input Range: " + cel4Channel.InputRange + " Output Offset: " + cel4Channel.OutputOffset + " Output Range: " + cel4Channel.OutputRange);
+                                LogWriter.LogInfo("High Alarm: " + cel4Channel.HighThresholdEngineering + " Low Alarm: " + cel4Channel.LowThresholdEngineering);
+                                LogWriter.LogInfo("Input Offset: " + cel4Channel.InputOffset + " Input Range: " + cel4Channel.InputRange + " Output Offset: " + cel4Channel.OutputOffset + " Output Range: " + cel4Channel.OutputRange);
                                 // For this family an unmatched name gets the "CUR" prefix, and the
                                 // "P" infix is dropped from the threshold, alarm and enable names.
                                 // Example: "0042.ParAH003 (Flow)" instead of "0042.ParPAH003
                                 // (Flow)".
                                 if (curItem == null)
                                 {
-                                    IxrivioLogManager.LogWriter.LogInfo("SomethingElse: Handle:" + IDToHandle.GetHandle(siteIdInt, channelInt, (int)IDToHandle.Function.CURRENT));
+                                    LogWriter.LogInfo("SomethingElse: Handle:" + siteHandles.GetHandle(siteIdInt, channelInt, (int)HandleToSite.Function.CURRENT));
 									curItem = new ConfigBuilder.ItemData
 									{
 										name = siteIdPad + ".CUR" + channelPadThree + " (" + channelName + ")",
-										handle = IDToHandle.GetHandle(siteIdInt, channelInt, (int)IDToHandle.Function.CURRENT),
+										handle = siteHandles.GetHandle(siteIdInt, channelInt, (int)HandleToSite.Function.CURRENT),
 										itemDefs = curConfigDefs,
 										Value = curItemValue
 									};
@@ -603,42 +603,42 @@ namespace QuaveTo
 								setPointHighItem = new ConfigBuilder.ItemData
 								{
 									name = siteIdPad + ".Par" + item_type + "AH" + channelPadThree + " (" + channelName + ")",
-									handle = IDToHandle.GetHandle(siteIdInt, channelInt, (int)IDToHandle.Function.HIGH),
+									handle = siteHandles.GetHandle(siteIdInt, channelInt, (int)HandleToSite.Function.HIGH),
 									itemDefs = curConfigDefsWritable,
 									Value = cel4Channel.HighThresholdEngineering
 								};
 								setPointLowItem = new ConfigBuilder.ItemData
 								{
 									name = siteIdPad + ".Par" + item_type + "AL" + channelPadThree + " (" + channelName + ")",
-									handle = IDToHandle.GetHandle(siteIdInt, channelInt, (int)IDToHandle.Function.LOW),
+									handle = siteHandles.GetHandle(siteIdInt, channelInt, (int)HandleToSite.Function.LOW),
 									itemDefs = curConfigDefsWritable,
 									Value = cel4Channel.LowThresholdEngineering
 								};
 								alarmHighItem = new ConfigBuilder.ItemData
 								{
 									name = siteIdPad + ".Alarm" + item_type + "AH" + channelPadThree + " (" + channelName + ")",
-									handle = IDToHandle.GetHandle(siteIdInt, channelInt, (int)IDToHandle.Function.HIGH_CURRENT),
+									handle = siteHandles.GetHandle(siteIdInt, channelInt, (int)HandleToSite.Function.HIGH_CURRENT),
 									itemDefs = configDefsAlarms,
 									Value = cel4Channel.InputCurrentlyHigh
 								};
 								alarmLowItem = new ConfigBuilder.ItemData
 								{
 									name = siteIdPad + ".Alarm" + item_type + "AL" + channelPadThree + " (" + channelName + ")",
-									handle = IDToHandle.GetHandle(siteIdInt, channelInt, (int)IDToHandle.Function.LOW_CURRENT),
+									handle = siteHandles.GetHandle(siteIdInt, channelInt, (int)HandleToSite.Function.LOW_CURRENT),
 									itemDefs = configDefsAlarms,
 									Value = cel4Channel.InputCurrentlyLow
 								};
 								enableHighItem = new ConfigBuilder.ItemData
 								{
 									name = siteIdPad + ".En" + item_type + "AH" + channelPadThree + " (" + channelName + ")",
-									handle = IDToHandle.GetHandle(siteIdInt, channelInt, (int)IDToHandle.Function.HIGH_ENABLED),
+									handle = siteHandles.GetHandle(siteIdInt, channelInt, (int)HandleToSite.Function.HIGH_ENABLED),
 									itemDefs = configDefsEnables,
 									Value = cel4Channel.HighAlarmEnabled
 								};
 								enableLowItem = new ConfigBuilder.ItemData
 								{
 									name = siteIdPad + ".En" + item_type + "AL" + channelPadThree + " (" + channelName + ")",
-									handle = IDToHandle.GetHandle(siteIdInt, channelInt, (int)IDToHandle.Function.LOW_ENABLED),
+									handle = siteHandles.GetHandle(siteIdInt, channelInt, (int)HandleToSite.Function.LOW_ENABLED),
 									itemDefs = configDefsEnables,
 									Value = cel4Channel.LowAlarmEnabled
 								};
@@ -646,7 +646,7 @@ namespace QuaveTo
 								curItemAO = new ConfigBuilder.ItemData
 								{
 									name = siteIdPad + "." + channelPad + " (" + channelName + ").CurrentValue",
-									handle = IDToHandle.GetHandle(siteIdInt, channelInt, (int)IDToHandle.Function.AOCUR),
+									handle = siteHandles.GetHandle(siteIdInt, channelInt, (int)HandleToSite.Function.AOCUR),
 									itemDefs = curConfigDefs,
 									Value = curItemValue
 								};
@@ -654,7 +654,7 @@ namespace QuaveTo
 								curItemAOSP = new ConfigBuilder.ItemData
 								{
 									name = siteIdPad + "." + channelPad + " (" + channelName + ").HighAlarm.Threshold",
-									handle = IDToHandle.GetHandle(siteIdInt, channelInt, (int)IDToHandle.Function.AOHIGH),
+									handle = siteHandles.GetHandle(siteIdInt, channelInt, (int)HandleToSite.Function.AOHIGH),
 									itemDefs = curConfigDefsWritable,
 									Value = cel4Channel.HighThresholdEngineering
 								};
@@ -662,7 +662,7 @@ namespace QuaveTo
 								curItemAOSL = new ConfigBuilder.ItemData
 								{
 									name = siteIdPad + "." + channelPad + " (" + channelName + ").LowAlarm.Threshold",
-									handle = IDToHandle.GetHandle(siteIdInt, channelInt, (int)IDToHandle.Function.AOLOW),
+									handle = siteHandles.GetHandle(siteIdInt, channelInt, (int)HandleToSite.Function.AOLOW),
 									itemDefs = curConfigDefsWritable,
 									Value = cel4Channel.LowThresholdEngineering
 								};
@@ -670,7 +670,7 @@ namespace QuaveTo
 								curItemAOAH = new ConfigBuilder.ItemData
 								{
 									name = siteIdPad + "." + channelPad + " (" + channelName + ").HighAlarm.Triggered",
-									handle = IDToHandle.GetHandle(siteIdInt, channelInt, (int)IDToHandle.Function.AOHIGH_CURRENT),
+									handle = siteHandles.GetHandle(siteIdInt, channelInt, (int)HandleToSite.Function.AOHIGH_CURRENT),
 									itemDefs = configDefsAlarms,
 									Value = cel4Channel.InputCurrentlyHigh
 								};
@@ -678,7 +678,7 @@ namespace QuaveTo
 								curItemAOAL = new ConfigBuilder.ItemData
 								{
 									name = siteIdPad + "." + channelPad + " (" + channelName + ").LowAlarm.Triggered",
-									handle = IDToHandle.GetHandle(siteIdInt, channelInt, (int)IDToHandle.Function.AOLOW_CURRENT),
+									handle = siteHandles.GetHandle(siteIdInt, channelInt, (int)HandleToSite.Function.AOLOW_CURRENT),
 									itemDefs = configDefsAlarms,
 									Value = cel4Channel.InputCurrentlyLow
 								};
@@ -686,7 +686,7 @@ namespace QuaveTo
 								curItemAOEH = new ConfigBuilder.ItemData
 								{
 									name = siteIdPad + "." + channelPad + " (" + channelName + ").HighAlarm.Enable",
-									handle = IDToHandle.GetHandle(siteIdInt, channelInt, (int)IDToHandle.Function.AOHIGH_ENABLED),
+									handle = siteHandles.GetHandle(siteIdInt, channelInt, (int)HandleToSite.Function.AOHIGH_ENABLED),
 									itemDefs = configDefsEnables,
 									Value = cel4Channel.HighAlarmEnabled
 								};
@@ -694,7 +694,7 @@ namespace QuaveTo
 								curItemAOEL = new ConfigBuilder.ItemData
 								{
 									name = siteIdPad + "." + channelPad + " (" + channelName + ").LowAlarm.Enable",
-									handle = IDToHandle.GetHandle(siteIdInt, channelInt, (int)IDToHandle.Function.AOLOW_ENABLED),
+									handle = siteHandles.GetHandle(siteIdInt, channelInt, (int)HandleToSite.Function.AOLOW_ENABLED),
 									itemDefs = configDefsEnables,
 									Value = cel4Channel.LowAlarmEnabled
 								};
@@ -707,7 +707,7 @@ namespace QuaveTo
                                 JALVOLIO.GPS.GPS_Channel cel6Channel = cel6LGR.Channels[Int32.Parse(channel) - 1];
                                 if (cel6Channel == null || cel6LGR.Alarms == null)
                                 {
-                                    IxrivioLogManager.LogWriter.LogInfo("No alarm data for site " + siteIdPad + ", channel " + channelPad);
+                                    LogWriter.LogInfo("No alarm data for site " + siteIdPad + ", channel " + channelPad);
                                     break;
                                 }
                                 // Alarm thresholds are stored as raw counts and converted to
@@ -736,49 +736,49 @@ namespace QuaveTo
                                     };
                                 }).ToArray();
 
-                                IxrivioLogManager.LogWriter.LogInfo("Cello 6 based");
+                                LogWriter.LogInfo("Cello 6 based");
                                 channelName = cel6Channel.Name.Trim(' ').Replace(".", string.Empty);
 
                                 if (-1 < channelName.IndexOf("Entrad"))
                                 {
-                                    IxrivioLogManager.LogWriter.LogInfo("Inlet-CH1: Handle:" + IDToHandle.GetHandle(siteIdInt, channelInt, (int)IDToHandle.Function.CURRENT));
+                                    LogWriter.LogInfo("Inlet-CH1: Handle:" + siteHandles.GetHandle(siteIdInt, channelInt, (int)HandleToSite.Function.CURRENT));
 									curItem = new ConfigBuilder.ItemData
 									{
 										name = siteIdPad + ".PE" + channelPadThree + " (" + channelName + ")",
-										handle = IDToHandle.GetHandle(siteIdInt, channelInt, (int)IDToHandle.Function.CURRENT),
+										handle = siteHandles.GetHandle(siteIdInt, channelInt, (int)HandleToSite.Function.CURRENT),
 										itemDefs = curConfigDefs,
 										Value = curItemValue
 									};
 								}
                                 else if (-1 < channelName.IndexOf("Saida"))
                                 {
-                                    IxrivioLogManager.LogWriter.LogInfo("Outlet-CH2: Handle:" + IDToHandle.GetHandle(siteIdInt, channelInt, (int)IDToHandle.Function.CURRENT));
+                                    LogWriter.LogInfo("Outlet-CH2: Handle:" + siteHandles.GetHandle(siteIdInt, channelInt, (int)HandleToSite.Function.CURRENT));
 									curItem = new ConfigBuilder.ItemData
 									{
 										name = siteIdPad + ".PS" + channelPadThree + " (" + channelName + ")",
-										handle = IDToHandle.GetHandle(siteIdInt, channelInt, (int)IDToHandle.Function.CURRENT),
+										handle = siteHandles.GetHandle(siteIdInt, channelInt, (int)HandleToSite.Function.CURRENT),
 										itemDefs = curConfigDefs,
 										Value = curItemValue
 									};
 								}
                                 else if (-1 < channelName.IndexOf("Filtro"))
                                 {
-                                    IxrivioLogManager.LogWriter.LogInfo("Filter-CH3: Handle:" + IDToHandle.GetHandle(siteIdInt, channelInt, (int)IDToHandle.Function.CURRENT));
+                                    LogWriter.LogInfo("Filter-CH3: Handle:" + siteHandles.GetHandle(siteIdInt, channelInt, (int)HandleToSite.Function.CURRENT));
 									curItem = new ConfigBuilder.ItemData
 									{
 										name = siteIdPad + ".PF" + channelPadThree + " (" + channelName + ")",
-										handle = IDToHandle.GetHandle(siteIdInt, channelInt, (int)IDToHandle.Function.CURRENT),
+										handle = siteHandles.GetHandle(siteIdInt, channelInt, (int)HandleToSite.Function.CURRENT),
 										itemDefs = curConfigDefs,
 										Value = curItemValue
 									};
 								}
                                 else
                                 {
-                                    IxrivioLogManager.LogWriter.LogInfo("SomethingElse: Handle:" + IDToHandle.GetHandle(siteIdInt, channelInt, (int)IDToHandle.Function.CURRENT));
+                                    LogWriter.LogInfo("SomethingElse: Handle:" + siteHandles.GetHandle(siteIdInt, channelInt, (int)HandleToSite.Function.CURRENT));
 									curItem = new ConfigBuilder.ItemData
 									{
 										name = siteIdPad + ".P" + channelPadThree + " (" + channelName + ")",
-										handle = IDToHandle.GetHandle(siteIdInt, channelInt, (int)IDToHandle.Function.CURRENT),
+										handle = siteHandles.GetHandle(siteIdInt, channelInt, (int)HandleToSite.Function.CURRENT),
 										itemDefs = curConfigDefs,
 										Value = curItemValue
 									};
@@ -789,42 +789,42 @@ namespace QuaveTo
 								setPointHighItem = new ConfigBuilder.ItemData
 								{
 									name = siteIdPad + ".ParPAH" + channelPadThree + " (" + channelName + ")",
-									handle = IDToHandle.GetHandle(siteIdInt, channelInt, (int)IDToHandle.Function.HIGH),
+									handle = siteHandles.GetHandle(siteIdInt, channelInt, (int)HandleToSite.Function.HIGH),
 									itemDefs = curConfigDefsWritable,
 									Value = alarmChannels[channelInt - 1].HighThreshold
 								};
 								setPointLowItem = new ConfigBuilder.ItemData
 								{
 									name = siteIdPad + ".ParPAL" + channelPadThree + " (" + channelName + ")",
-									handle = IDToHandle.GetHandle(siteIdInt, channelInt, (int)IDToHandle.Function.LOW),
+									handle = siteHandles.GetHandle(siteIdInt, channelInt, (int)HandleToSite.Function.LOW),
 									itemDefs = curConfigDefsWritable,
 									Value = alarmChannels[channelInt - 1].LowThreshold
 								};
 								alarmHighItem = new ConfigBuilder.ItemData
 								{
 									name = siteIdPad + ".AlarmPAH" + channelPadThree + " (" + channelName + ")",
-									handle = IDToHandle.GetHandle(siteIdInt, channelInt, (int)IDToHandle.Function.HIGH_CURRENT),
+									handle = siteHandles.GetHandle(siteIdInt, channelInt, (int)HandleToSite.Function.HIGH_CURRENT),
 									itemDefs = configDefsAlarms,
 									Value = cel6Channel.InputCurrentlyHigh
 								};
 								alarmLowItem = new ConfigBuilder.ItemData
 								{
 									name = siteIdPad + ".AlarmPAL" + channelPadThree + " (" + channelName + ")",
-									handle = IDToHandle.GetHandle(siteIdInt, channelInt, (int)IDToHandle.Function.LOW_CURRENT),
+									handle = siteHandles.GetHandle(siteIdInt, channelInt, (int)HandleToSite.Function.LOW_CURRENT),
 									itemDefs = configDefsAlarms,
 									Value = cel6Channel.InputCurrentlyLow
 								};
 								enableHighItem = new ConfigBuilder.ItemData
 								{
 									name = siteIdPad + ".EnPAH" + channelPadThree + " (" + channelName + ")",
-									handle = IDToHandle.GetHandle(siteIdInt, channelInt, (int)IDToHandle.Function.HIGH_ENABLED),
+									handle = siteHandles.GetHandle(siteIdInt, channelInt, (int)HandleToSite.Function.HIGH_ENABLED),
 									itemDefs = configDefsEnables,
 									Value = cel6Channel.HighAlarmEnabled
 								};
 								enableLowItem = new ConfigBuilder.ItemData
 								{
 									name = siteIdPad + ".EnPAL" + channelPadThree + " (" + channelName + ")",
-									handle = IDToHandle.GetHandle(siteIdInt, channelInt, (int)IDToHandle.Function.LOW_ENABLED),
+									handle = siteHandles.GetHandle(siteIdInt, channelInt, (int)HandleToSite.Function.LOW_ENABLED),
 									itemDefs = configDefsEnables,
 									Value = cel6Channel.LowAlarmEnabled
 								};
@@ -832,7 +832,7 @@ namespace QuaveTo
 								curItemAO = new ConfigBuilder.ItemData
 								{
 									name = siteIdPad + "." + channelPad + " (" + channelName + ").CurrentValue",
-									handle = IDToHandle.GetHandle(siteIdInt, channelInt, (int)IDToHandle.Function.AOCUR),
+									handle = siteHandles.GetHandle(siteIdInt, channelInt, (int)HandleToSite.Function.AOCUR),
 									itemDefs = curConfigDefs,
 									Value = curItemValue
 								};
@@ -840,7 +840,7 @@ namespace QuaveTo
 								curItemAOSP = new ConfigBuilder.ItemData
 								{
 									name = siteIdPad + "." + channelPad + " (" + channelName + ").HighAlarm.Threshold",
-									handle = IDToHandle.GetHandle(siteIdInt, channelInt, (int)IDToHandle.Function.AOHIGH),
+									handle = siteHandles.GetHandle(siteIdInt, channelInt, (int)HandleToSite.Function.AOHIGH),
 									itemDefs = curConfigDefsWritable,
 									Value = alarmChannels[channelInt - 1].HighThreshold
 								};
@@ -848,7 +848,7 @@ namespace QuaveTo
 								curItemAOSL = new ConfigBuilder.ItemData
 								{
 									name = siteIdPad + "." + channelPad + " (" + channelName + ").LowAlarm.Threshold",
-									handle = IDToHandle.GetHandle(siteIdInt, channelInt, (int)IDToHandle.Function.AOLOW),
+									handle = siteHandles.GetHandle(siteIdInt, channelInt, (int)HandleToSite.Function.AOLOW),
 									itemDefs = curConfigDefsWritable,
 									Value = alarmChannels[channelInt - 1].LowThreshold
 								};
@@ -856,7 +856,7 @@ namespace QuaveTo
 								curItemAOAH = new ConfigBuilder.ItemData
 								{
 									name = siteIdPad + "." + channelPad + " (" + channelName + ").HighAlarm.Triggered",
-									handle = IDToHandle.GetHandle(siteIdInt, channelInt, (int)IDToHandle.Function.AOHIGH_CURRENT),
+									handle = siteHandles.GetHandle(siteIdInt, channelInt, (int)HandleToSite.Function.AOHIGH_CURRENT),
 									itemDefs = configDefsAlarms,
 									Value = cel6Channel.InputCurrentlyHigh
 								};
@@ -864,7 +864,7 @@ namespace QuaveTo
 								curItemAOAL = new ConfigBuilder.ItemData
 								{
 									name = siteIdPad + "." + channelPad + " (" + channelName + ").LowAlarm.Triggered",
-									handle = IDToHandle.GetHandle(siteIdInt, channelInt, (int)IDToHandle.Function.AOLOW_CURRENT),
+									handle = siteHandles.GetHandle(siteIdInt, channelInt, (int)HandleToSite.Function.AOLOW_CURRENT),
 									itemDefs = configDefsAlarms,
 									Value = cel6Channel.InputCurrentlyLow
 								};
@@ -872,7 +872,7 @@ namespace QuaveTo
 								curItemAOEH = new ConfigBuilder.ItemData
 								{
 									name = siteIdPad + "." + channelPad + " (" + channelName + ").HighAlarm.Enable",
-									handle = IDToHandle.GetHandle(siteIdInt, channelInt, (int)IDToHandle.Function.AOHIGH_ENABLED),
+									handle = siteHandles.GetHandle(siteIdInt, channelInt, (int)HandleToSite.Function.AOHIGH_ENABLED),
 									itemDefs = configDefsEnables,
 									Value = cel6Channel.HighAlarmEnabled
 								};
@@ -880,7 +880,7 @@ namespace QuaveTo
 								curItemAOEL = new ConfigBuilder.ItemData
 								{
 									name = siteIdPad + "." + channelPad + " (" + channelName + ").LowAlarm.Enable",
-									handle = IDToHandle.GetHandle(siteIdInt, channelInt, (int)IDToHandle.Function.AOLOW_ENABLED),
+									handle = siteHandles.GetHandle(siteIdInt, channelInt, (int)HandleToSite.Function.AOLOW_ENABLED),
 									itemDefs = configDefsEnables,
 									Value = cel6Channel.LowAlarmEnabled
 								};
@@ -893,53 +893,53 @@ namespace QuaveTo
 								JALVOLIO.TELVOTRO.TELVOTRO_AnalogInputTable analogInput = nl4LGR.AnalogInput[Int32.Parse(channel) - 1];
 								if (null == analogInput)
 								{
-									IxrivioLogManager.LogWriter.LogInfo("No alarm data for site " + siteIdPad + ", channel " + channelPad);
+									LogWriter.LogInfo("No alarm data for site " + siteIdPad + ", channel " + channelPad);
 									break;
 								}
 
-								IxrivioLogManager.LogWriter.LogInfo("Newlog 4 based");
+								LogWriter.LogInfo("Newlog 4 based");
 								channelName = analogInput.Measurand.Trim(' ').Replace(".", string.Empty);
 
 								if (-1 < channelName.IndexOf("Entrad"))
 								{
-									IxrivioLogManager.LogWriter.LogInfo("Inlet-CH1: Handle:" + IDToHandle.GetHandle(siteIdInt, channelInt, (int)IDToHandle.Function.CURRENT));
+									LogWriter.LogInfo("Inlet-CH1: Handle:" + siteHandles.GetHandle(siteIdInt, channelInt, (int)HandleToSite.Function.CURRENT));
 									curItem = new ConfigBuilder.ItemData
 									{
 										name = siteIdPad + ".PE" + channelPadThree + " (" + channelName + ")",
-										handle = IDToHandle.GetHandle(siteIdInt, channelInt, (int)IDToHandle.Function.CURRENT),
+										handle = siteHandles.GetHandle(siteIdInt, channelInt, (int)HandleToSite.Function.CURRENT),
 										itemDefs = curConfigDefs,
 										Value = curItemValue
 									};
 								}
 								else if (-1 < channelName.IndexOf("Saida"))
 								{
-									IxrivioLogManager.LogWriter.LogInfo("Outlet-CH2: Handle:" + IDToHandle.GetHandle(siteIdInt, channelInt, (int)IDToHandle.Function.CURRENT));
+									LogWriter.LogInfo("Outlet-CH2: Handle:" + siteHandles.GetHandle(siteIdInt, channelInt, (int)HandleToSite.Function.CURRENT));
 									curItem = new ConfigBuilder.ItemData
 									{
 										name = siteIdPad + ".PS" + channelPadThree + " (" + channelName + ")",
-										handle = IDToHandle.GetHandle(siteIdInt, channelInt, (int)IDToHandle.Function.CURRENT),
+										handle = siteHandles.GetHandle(siteIdInt, channelInt, (int)HandleToSite.Function.CURRENT),
 										itemDefs = curConfigDefs,
 										Value = curItemValue
 									};
 								}
 								else if (-1 < channelName.IndexOf("Filtro"))
 								{
-									IxrivioLogManager.LogWriter.LogInfo("Filter-CH3: Handle:" + IDToHandle.GetHandle(siteIdInt, channelInt, (int)IDToHandle.Function.CURRENT));
+									LogWriter.LogInfo("Filter-CH3: Handle:" + siteHandles.GetHandle(siteIdInt, channelInt, (int)HandleToSite.Function.CURRENT));
 									curItem = new ConfigBuilder.ItemData
 									{
 										name = siteIdPad + ".PF" + channelPadThree + " (" + channelName + ")",
-										handle = IDToHandle.GetHandle(siteIdInt, channelInt, (int)IDToHandle.Function.CURRENT),
+										handle = siteHandles.GetHandle(siteIdInt, channelInt, (int)HandleToSite.Function.CURRENT),
 										itemDefs = curConfigDefs,
 										Value = curItemValue
 									};
 								}
 								else
 								{
-									IxrivioLogManager.LogWriter.LogInfo("SomethingElse: Handle:" + IDToHandle.GetHandle(siteIdInt, channelInt, (int)IDToHandle.Function.CURRENT));
+									LogWriter.LogInfo("SomethingElse: Handle:" + siteHandles.GetHandle(siteIdInt, channelInt, (int)HandleToSite.Function.CURRENT));
 									curItem = new ConfigBuilder.ItemData
 									{
 										name = siteIdPad + ".P" + channelPadThree + " (" + channelName + ")",
-										handle = IDToHandle.GetHandle(siteIdInt, channelInt, (int)IDToHandle.Function.CURRENT),
+										handle = siteHandles.GetHandle(siteIdInt, channelInt, (int)HandleToSite.Function.CURRENT),
 										itemDefs = curConfigDefs,
 										Value = curItemValue
 									};
@@ -947,28 +947,28 @@ namespace QuaveTo
 								setPointHighItem = new ConfigBuilder.ItemData
 								{
 									name = siteIdPad + ".ParPAH" + channelPadThree + " (" + channelName + ")",
-									handle = IDToHandle.GetHandle(siteIdInt, channelInt, (int)IDToHandle.Function.HIGH),
+									handle = siteHandles.GetHandle(siteIdInt, channelInt, (int)HandleToSite.Function.HIGH),
 									itemDefs = curConfigDefsWritable,
 									Value = analogInput.AlarmLevelHigh
 								};
 								setPointLowItem = new ConfigBuilder.ItemData
 								{
 									name = siteIdPad + ".ParPAL" + channelPadThree + " (" + channelName + ")",
-									handle = IDToHandle.GetHandle(siteIdInt, channelInt, (int)IDToHandle.Function.LOW),
+									handle = siteHandles.GetHandle(siteIdInt, channelInt, (int)HandleToSite.Function.LOW),
 									itemDefs = curConfigDefsWritable,
 									Value = analogInput.AlarmLevelLow
 								};
 								alarmHighItem = new ConfigBuilder.ItemData
 								{
 									name = siteIdPad + ".AlarmPAH" + channelPadThree + " (" + channelName + ")",
-									handle = IDToHandle.GetHandle(siteIdInt, channelInt, (int)IDToHandle.Function.HIGH_CURRENT),
+									handle = siteHandles.GetHandle(siteIdInt, channelInt, (int)HandleToSite.Function.HIGH_CURRENT),
 									itemDefs = configDefsAlarms,
 									Value = analogInput.AlarmStatus.AlarmHigh
 								};
 								alarmLowItem = new ConfigBuilder.ItemData
 								{
 									name = siteIdPad + ".AlarmPAL" + channelPadThree + " (" + channelName + ")",
-									handle = IDToHandle.GetHandle(siteIdInt, channelInt, (int)IDToHandle.Function.LOW_CURRENT),
+									handle = siteHandles.GetHandle(siteIdInt, channelInt, (int)HandleToSite.Function.LOW_CURRENT),
 									itemDefs = configDefsAlarms,
 									Value = analogInput.AlarmStatus.AlarmLow
 								};
@@ -977,14 +977,14 @@ namespace QuaveTo
 								enableHighItem = new ConfigBuilder.ItemData
 								{
 									name = siteIdPad + ".EnPAH" + channelPadThree + " (" + channelName + ")",
-									handle = IDToHandle.GetHandle(siteIdInt, channelInt, (int)IDToHandle.Function.HIGH_ENABLED),
+									handle = siteHandles.GetHandle(siteIdInt, channelInt, (int)HandleToSite.Function.HIGH_ENABLED),
 									itemDefs = configDefsEnables,
 									Value = analogInput.AlarmMask.AlarmHigh && analogInput.AlarmDialout.AlarmHigh
 								};
 								enableLowItem = new ConfigBuilder.ItemData
 								{
 									name = siteIdPad + ".EnPAL" + channelPadThree + " (" + channelName + ")",
-									handle = IDToHandle.GetHandle(siteIdInt, channelInt, (int)IDToHandle.Function.LOW_ENABLED),
+									handle = siteHandles.GetHandle(siteIdInt, channelInt, (int)HandleToSite.Function.LOW_ENABLED),
 									itemDefs = configDefsEnables,
 									Value = analogInput.AlarmMask.AlarmLow && analogInput.AlarmDialout.AlarmLow
 								};
@@ -992,7 +992,7 @@ namespace QuaveTo
 								curItemAO = new ConfigBuilder.ItemData
 								{
 									name = siteIdPad + "." + channelPad + " (" + channelName + ").CurrentValue",
-									handle = IDToHandle.GetHandle(siteIdInt, channelInt, (int)IDToHandle.Function.AOCUR),
+									handle = siteHandles.GetHandle(siteIdInt, channelInt, (int)HandleToSite.Function.AOCUR),
 									itemDefs = curConfigDefs,
 									Value = curItemValue
 								};
@@ -1000,7 +1000,7 @@ namespace QuaveTo
 								curItemAOSP = new ConfigBuilder.ItemData
 								{
 									name = siteIdPad + "." + channelPad + " (" + channelName + ").HighAlarm.Threshold",
-									handle = IDToHandle.GetHandle(siteIdInt, channelInt, (int)IDToHandle.Function.AOHIGH),
+									handle = siteHandles.GetHandle(siteIdInt, channelInt, (int)HandleToSite.Function.AOHIGH),
 									itemDefs = curConfigDefsWritable,
 									Value = analogInput.AlarmLevelHigh
 								};
@@ -1008,7 +1008,7 @@ namespace QuaveTo
 								curItemAOSL = new ConfigBuilder.ItemData
 								{
 									name = siteIdPad + "." + channelPad + " (" + channelName + ").LowAlarm.Threshold",
-									handle = IDToHandle.GetHandle(siteIdInt, channelInt, (int)IDToHandle.Function.AOLOW),
+									handle = siteHandles.GetHandle(siteIdInt, channelInt, (int)HandleToSite.Function.AOLOW),
 									itemDefs = curConfigDefsWritable,
 									Value = analogInput.AlarmLevelLow
 								};
@@ -1016,7 +1016,7 @@ namespace QuaveTo
 								curItemAOAH = new ConfigBuilder.ItemData
 								{
 									name = siteIdPad + "." + channelPad + " (" + channelName + ").HighAlarm.Triggered",
-									handle = IDToHandle.GetHandle(siteIdInt, channelInt, (int)IDToHandle.Function.AOHIGH_CURRENT),
+									handle = siteHandles.GetHandle(siteIdInt, channelInt, (int)HandleToSite.Function.AOHIGH_CURRENT),
 									itemDefs = configDefsAlarms,
 									Value = analogInput.AlarmStatus.AlarmHigh
 								};
@@ -1024,7 +1024,7 @@ namespace QuaveTo
 								curItemAOAL = new ConfigBuilder.ItemData
 								{
 									name = siteIdPad + "." + channelPad + " (" + channelName + ").LowAlarm.Triggered",
-									handle = IDToHandle.GetHandle(siteIdInt, channelInt, (int)IDToHandle.Function.AOLOW_CURRENT),
+									handle = siteHandles.GetHandle(siteIdInt, channelInt, (int)HandleToSite.Function.AOLOW_CURRENT),
 									itemDefs = configDefsAlarms,
 									Value = analogInput.AlarmStatus.AlarmLow
 								};
@@ -1032,7 +1032,7 @@ namespace QuaveTo
 								curItemAOEH = new ConfigBuilder.ItemData
 								{
 									name = siteIdPad + "." + channelPad + " (" + channelName + ").HighAlarm.Enable",
-									handle = IDToHandle.GetHandle(siteIdInt, channelInt, (int)IDToHandle.Function.AOHIGH_ENABLED),
+									handle = siteHandles.GetHandle(siteIdInt, channelInt, (int)HandleToSite.Function.AOHIGH_ENABLED),
 									itemDefs = configDefsEnables,
 									Value = analogInput.AlarmMask.AlarmHigh && analogInput.AlarmDialout.AlarmHigh
 								};
@@ -1040,7 +1040,7 @@ namespace QuaveTo
 								curItemAOEL = new ConfigBuilder.ItemData
 								{
 									name = siteIdPad + "." + channelPad + " (" + channelName + ").LowAlarm.Enable",
-									handle = IDToHandle.GetHandle(siteIdInt, channelInt, (int)IDToHandle.Function.AOLOW_ENABLED),
+									handle = siteHandles.GetHandle(siteIdInt, channelInt, (int)HandleToSite.Function.AOLOW_ENABLED),
 									itemDefs = configDefsEnables,
 									Value = analogInput.AlarmMask.AlarmLow && analogInput.AlarmDialout.AlarmLow
 								};
@@ -1070,14 +1070,14 @@ namespace QuaveTo
                         tsItem = new ConfigBuilder.ItemData
 						{
                             name = siteIdPad + ".TIMESTAMP" + channelPadThree + (channelName.Equals(string.Empty) ? "" : " (" + channelName + ")"),
-							handle = IDToHandle.GetHandle(siteIdInt, channelInt, (int)IDToHandle.Function.TIMESTAMP_UNIX),
+							handle = siteHandles.GetHandle(siteIdInt, channelInt, (int)HandleToSite.Function.TIMESTAMP_UNIX),
 							itemDefs = configDefLRT,
 							Value = ts_string
 						};
 						itemLRT = new ConfigBuilder.ItemData
 						{
 							name = siteIdPad + "." + channelPad + (channelName.Equals(string.Empty) ? "" : " (" + channelName + ")") + ".LastReadTime",
-							handle = IDToHandle.GetHandle(siteIdInt, channelInt, (int)IDToHandle.Function.LASTREADTIME),
+							handle = siteHandles.GetHandle(siteIdInt, channelInt, (int)HandleToSite.Function.LASTREADTIME),
 							itemDefs = configDefLRT,
 							Value = ts_string
 						};
@@ -1148,7 +1148,7 @@ namespace QuaveTo
                     {
                         Items[itemCount++] = itemLRT;
                     }
-                    IxrivioLogManager.LogWriter.LogInfo("Channel data added successfully for site " + siteIdPad + ", channel " + channelPad);
+                    LogWriter.LogInfo("Channel data added successfully for site " + siteIdPad + ", channel " + channelPad);
 
                 }
 
@@ -1161,7 +1161,7 @@ namespace QuaveTo
         /// </summary>
         internal void CreateServerItems(AddItem cbAddItem)
         {
-            IxrivioLogManager.LogWriter.LogInfo("IxrivioEventSource.CreateServerItems cbAddItem " + cbAddItem);
+            LogWriter.LogInfo("IxrivioEventSource.CreateServerItems cbAddItem " + cbAddItem);
             foreach (ConfigBuilder.ItemData item in Items)
             {
                 if (item != null)
@@ -1198,7 +1198,7 @@ namespace QuaveTo
                             item.Value = string.Empty;
                         }
                     }
-                    IxrivioLogManager.LogWriter.LogInfo("IxrivioEventSource.CreateServerItems Handle:" + item.handle + " name: " + item.name + " value: " + item.Value);
+                    LogWriter.LogInfo("IxrivioEventSource.CreateServerItems Handle:" + item.handle + " name: " + item.name + " value: " + item.Value);
                     item.Quality = ConfigBuilder.OPCQuality.GOOD;
 
                     int error = 0;
@@ -1224,7 +1224,7 @@ namespace QuaveTo
         /// </summary>
         internal int WriteItems(DeviceItemValue[] values, out int[] errors)
         {
-            IxrivioLogManager.LogWriter.LogInfo("IxrivioEventSource.WriteItems");
+            LogWriter.LogInfo("IxrivioEventSource.WriteItems");
             Dictionary<string, int> requestIdsToSend = new Dictionary<string, int>();
             var appSettingsReader = new AppSettingsReader();
 			var ixrivioValue = appSettingsReader.GetValue("IxrivioType", typeof(String)).ToString();
@@ -1246,34 +1246,34 @@ namespace QuaveTo
             }
             for (int i = 0; i < values.Length; i++)
             {
-                IxrivioLogManager.LogWriter.LogInfo("IxrivioEventSource.WriteItems (handle: " + values[i].Handle + ", value: " + values[i].Value + ")");
+                LogWriter.LogInfo("IxrivioEventSource.WriteItems (handle: " + values[i].Handle + ", value: " + values[i].Value + ")");
                 // The first item with a matching handle is processed. The break that follows
                 // leaves the inner loop, so each value is handled at most once.
                 foreach (ConfigBuilder.ItemData item in Items)
                 {
                     if (null != item && item.handle == values[i].Handle)
                     {
-                        IxrivioLogManager.LogWriter.LogInfo("IxrivioEventSource.WriteItems (found item)");
+                        LogWriter.LogInfo("IxrivioEventSource.WriteItems (found item)");
                         // This requires the site id in the handle map to be numeric, because it is
                         // padded into the LGR file name.
-                        var idmap = IDToHandle.GetDetails(item.handle);
+                        var details = siteHandles.GetDetails(item.handle);
                         //The following is dependent on the ConfigTemplate.XML containing a numeric value rather than 'Site123456'
-                        var siteId = idmap.GetSiteID();
-                        var type = idmap.GetFunction();
-                        var channel = idmap.getChannel();
+                        var siteId = details.GetSiteID();
+                        var type = details.GetFunction();
+                        var channel = details.GetChannel();
                         var siteIdPad = siteId.ToString().PadLeft(4, '0');
 
                         double setPointValue = 0.0;
                         bool enableAlarm = false;
                         object written = values[i].Value;
                         int rawValue = -1;
-                        IxrivioLogManager.LogWriter.LogInfo("IxrivioEventSource.WriteItems (ID:" + siteId + ", channel:" + channel + ", type:" + type + ")");
-                        if (type == (int)IDToHandle.Function.HIGH ||
-                              type == (int)IDToHandle.Function.LOW ||
-                                type == (int)IDToHandle.Function.AOHIGH ||
-                                    type == (int)IDToHandle.Function.AOLOW)
+                        LogWriter.LogInfo("IxrivioEventSource.WriteItems (ID:" + siteId + ", channel:" + channel + ", type:" + type + ")");
+                        if (type == (int)HandleToSite.Function.HIGH ||
+                              type == (int)HandleToSite.Function.LOW ||
+                                type == (int)HandleToSite.Function.AOHIGH ||
+                                    type == (int)HandleToSite.Function.AOLOW)
                         {
-                            IxrivioLogManager.LogWriter.LogInfo("IxrivioEventSource.WriteItems (threshold)");
+                            LogWriter.LogInfo("IxrivioEventSource.WriteItems (threshold)");
                             // Any numeric value is converted to a double, a float (VT_R4) too.
                             written = setPointValue = Convert.ToDouble(values[i].Value);
                             // Values above Int32.MaxValue are refused with E_INVALIDARG before the
@@ -1281,31 +1281,31 @@ namespace QuaveTo
                             if (setPointValue > Int32.MaxValue)
                             {
                                 errors[i] = unchecked((int)0x80070057);
-                                IxrivioLogManager.LogWriter.LogWarning("The value being assigned is too large.");
+                                LogWriter.LogWarning("The value being assigned is too large.");
                                 break;
                             }
                         }
-                        else if (type == (int)IDToHandle.Function.HIGH_ENABLED ||
-                                    type == (int)IDToHandle.Function.LOW_ENABLED ||
-                                        type == (int)IDToHandle.Function.AOHIGH_ENABLED ||
-                                            type == (int)IDToHandle.Function.AOLOW_ENABLED)
+                        else if (type == (int)HandleToSite.Function.HIGH_ENABLED ||
+                                    type == (int)HandleToSite.Function.LOW_ENABLED ||
+                                        type == (int)HandleToSite.Function.AOHIGH_ENABLED ||
+                                            type == (int)HandleToSite.Function.AOLOW_ENABLED)
                         {
-                            IxrivioLogManager.LogWriter.LogInfo("IxrivioEventSource.WriteItems (alarm enable)");
+                            LogWriter.LogInfo("IxrivioEventSource.WriteItems (alarm enable)");
                             written = enableAlarm = Convert.ToBoolean(values[i].Value);
                         }
                         // Value, alarm state and time items are refused with E_INVALIDARG before
                         // any LGR is opened.
-                        if (type == (int)IDToHandle.Function.CURRENT ||
-                                type == (int)IDToHandle.Function.HIGH_CURRENT ||
-                                    type == (int)IDToHandle.Function.LOW_CURRENT ||
-                                        type == (int)IDToHandle.Function.AOCUR ||
-                                            type == (int)IDToHandle.Function.AOHIGH_CURRENT ||
-                                                type == (int)IDToHandle.Function.AOLOW_CURRENT ||
-                                                    type == (int)IDToHandle.Function.TIMESTAMP_UNIX ||
-                                                        type == (int)IDToHandle.Function.LASTREADTIME)
+                        if (type == (int)HandleToSite.Function.CURRENT ||
+                                type == (int)HandleToSite.Function.HIGH_CURRENT ||
+                                    type == (int)HandleToSite.Function.LOW_CURRENT ||
+                                        type == (int)HandleToSite.Function.AOCUR ||
+                                            type == (int)HandleToSite.Function.AOHIGH_CURRENT ||
+                                                type == (int)HandleToSite.Function.AOLOW_CURRENT ||
+                                                    type == (int)HandleToSite.Function.TIMESTAMP_UNIX ||
+                                                        type == (int)HandleToSite.Function.LASTREADTIME)
                         {
                             errors[i] = unchecked((int)0x80070057);
-                            IxrivioLogManager.LogWriter.LogWarning("This item is read-only and cannot be written to.");
+                            LogWriter.LogWarning("This item is read-only and cannot be written to.");
                             break;
                         }
 
@@ -1321,7 +1321,7 @@ namespace QuaveTo
                             }
                             if (attempt == maxLgrOpenAttempts - 1)
                             {
-                                IxrivioLogManager.LogWriter.LogInfo("Failed to attain write lock on LGR after 5 attempts for LGR " + siteIdPad);
+                                LogWriter.LogInfo("Failed to attain write lock on LGR after 5 attempts for LGR " + siteIdPad);
                                 break;
                             }
                             System.Threading.Thread.Sleep(1000);
@@ -1336,22 +1336,22 @@ namespace QuaveTo
 
                         try
                         {
-                            IxrivioLogManager.LogWriter.LogInfo("IxrivioEventSource.WriteItems (LGR open)");
+                            LogWriter.LogInfo("IxrivioEventSource.WriteItems (LGR open)");
                             switch (lgr.DeviceType)
                             {
                                 case Tellano.Device.CELLO4_PDA_LEVEL_METER_LGR:
                                 case Tellano.Device.CELLO4_PDA_PULSE_METER_LGR:
                                 case Tellano.Device.RETRIEVE_OLD_LGR:
                                 case Tellano.Device.PLS_GSM_SATELLITE_LGR:
-                                    IxrivioLogManager.LogWriter.LogInfo("IxrivioEventSource.WriteItems (Cello 4 family)");
+                                    LogWriter.LogInfo("IxrivioEventSource.WriteItems (Cello 4 family)");
                                     JALVOLIO.GPS.GPS_LGR cel4 = (JALVOLIO.GPS.GPS_LGR)lgr;
                                     JALVOLIO.GPS.GPS_Channel cel4Channel = cel4.Channels[channel - 1];
-                                    if (type == (int)IDToHandle.Function.HIGH ||
-                                            type == (int)IDToHandle.Function.LOW ||
-                                                type == (int)IDToHandle.Function.AOHIGH ||
-                                                    type == (int)IDToHandle.Function.AOLOW)
+                                    if (type == (int)HandleToSite.Function.HIGH ||
+                                            type == (int)HandleToSite.Function.LOW ||
+                                                type == (int)HandleToSite.Function.AOHIGH ||
+                                                    type == (int)HandleToSite.Function.AOLOW)
                                     {
-                                        IxrivioLogManager.LogWriter.LogInfo("IxrivioEventSource.WriteItems (threshold - again)");
+                                        LogWriter.LogInfo("IxrivioEventSource.WriteItems (threshold - again)");
                                         rawValue = cel4Channel.GetRawValue(setPointValue);
                                         // The raw form of a GPS threshold must fit in 0 to 65535.
                                         // Values outside that range throw, which is reported as
@@ -1360,13 +1360,13 @@ namespace QuaveTo
                                         {
                                             throw new Exception("Cannot write engineering value " + setPointValue + " to GPS channel " + channel + " at site " + siteIdPad + ". Value outside range");
                                         }
-                                        if (type == (int)IDToHandle.Function.HIGH ||
-                                                type == (int)IDToHandle.Function.AOHIGH)
+                                        if (type == (int)HandleToSite.Function.HIGH ||
+                                                type == (int)HandleToSite.Function.AOHIGH)
                                         {
                                             cel4Channel.HighThresholdEngineering = setPointValue;
                                         }
-                                        else if (type == (int)IDToHandle.Function.LOW ||
-                                                    type == (int)IDToHandle.Function.AOLOW)
+                                        else if (type == (int)HandleToSite.Function.LOW ||
+                                                    type == (int)HandleToSite.Function.AOLOW)
                                         {
                                             cel4Channel.LowThresholdEngineering = setPointValue;
                                         }
@@ -1375,14 +1375,14 @@ namespace QuaveTo
                                     {
                                         // For enables, the request item carries 1 or 0.
                                         rawValue = enableAlarm ? 1 : 0;
-                                        IxrivioLogManager.LogWriter.LogInfo("IxrivioEventSource.WriteItems (enable - again)");
-                                        if (type == (int)IDToHandle.Function.HIGH_ENABLED ||
-                                                type == (int)IDToHandle.Function.AOHIGH_ENABLED)
+                                        LogWriter.LogInfo("IxrivioEventSource.WriteItems (enable - again)");
+                                        if (type == (int)HandleToSite.Function.HIGH_ENABLED ||
+                                                type == (int)HandleToSite.Function.AOHIGH_ENABLED)
                                         {
                                             cel4Channel.HighAlarmEnabled = enableAlarm;
                                         }
-                                        else if (type == (int)IDToHandle.Function.LOW_ENABLED ||
-                                                    type == (int)IDToHandle.Function.AOLOW_ENABLED)
+                                        else if (type == (int)HandleToSite.Function.LOW_ENABLED ||
+                                                    type == (int)HandleToSite.Function.AOLOW_ENABLED)
                                         {
                                             cel4Channel.LowAlarmEnabled = enableAlarm;
                                         }
@@ -1390,15 +1390,15 @@ namespace QuaveTo
                                     break;
                                 case Tellano.Device.CELLO6_PACKEDROUTINE_NO_CALIBRATION_LGR:
                                 case Tellano.Device.CELLO6_UNPACKEDROUTINE_LGR:
-                                    IxrivioLogManager.LogWriter.LogInfo("IxrivioEventSource.WriteItems (Cello 6 family)");
+                                    LogWriter.LogInfo("IxrivioEventSource.WriteItems (Cello 6 family)");
                                     JALVOLIO.Cello6.C6_LGR cel6 = (JALVOLIO.Cello6.C6_LGR)lgr;
                                     JALVOLIO.GPS.GPS_Channel cel6Channel = cel6.Channels[channel - 1];
-                                    if (type == (int)IDToHandle.Function.HIGH ||
-                                            type == (int)IDToHandle.Function.LOW ||
-                                                type == (int)IDToHandle.Function.AOHIGH ||
-                                                    type == (int)IDToHandle.Function.AOLOW)
+                                    if (type == (int)HandleToSite.Function.HIGH ||
+                                            type == (int)HandleToSite.Function.LOW ||
+                                                type == (int)HandleToSite.Function.AOHIGH ||
+                                                    type == (int)HandleToSite.Function.AOLOW)
                                     {
-                                        IxrivioLogManager.LogWriter.LogInfo("IxrivioEventSource.WriteItems (threshold - again)");
+                                        LogWriter.LogInfo("IxrivioEventSource.WriteItems (threshold - again)");
                                         rawValue = cel6Channel.GetRawValue(setPointValue);
                                         if (rawValue < 0 || rawValue > 65535)
                                         {
@@ -1410,8 +1410,8 @@ namespace QuaveTo
                                         // Single throws unless exactly one matches; that exception
                                         // is caught below as E_FAIL.
                                         double volPerPulse = cel6.Installation.Channels.Single(ch => ch.ChannelIndex + 1 == channel).VolumePerPulse;
-                                        if (type == (int)IDToHandle.Function.HIGH
-                                            || type == (int)IDToHandle.Function.AOHIGH)
+                                        if (type == (int)HandleToSite.Function.HIGH
+                                            || type == (int)HandleToSite.Function.AOHIGH)
                                         {
                                             // This is the inverse of the conversion in Load:
                                             // engineering ÷ volumePerPulse ÷ (60 / logRate).
@@ -1420,8 +1420,8 @@ namespace QuaveTo
                                             cel6Channel.HighThresholdEngineering = setPointValue;
                                             cel6.Alarms.Channels[channel - 1].HighThreshold = highRaw;
                                         }
-                                        else if (type == (int)IDToHandle.Function.LOW
-                                                    || type == (int)IDToHandle.Function.AOLOW)
+                                        else if (type == (int)HandleToSite.Function.LOW
+                                                    || type == (int)HandleToSite.Function.AOLOW)
                                         {
                                             ushort lowRaw = (ushort)Math.Round(setPointValue / volPerPulse / (60d / logRate));
                                             cel6Channel.LowThresholdEngineering = setPointValue;
@@ -1434,14 +1434,14 @@ namespace QuaveTo
                                     else
                                     {
                                         rawValue = enableAlarm ? 1 : 0;
-                                        IxrivioLogManager.LogWriter.LogInfo("IxrivioEventSource.WriteItems (enable - again)");
-                                        if (type == (int)IDToHandle.Function.HIGH_ENABLED ||
-                                                type == (int)IDToHandle.Function.AOHIGH_ENABLED)
+                                        LogWriter.LogInfo("IxrivioEventSource.WriteItems (enable - again)");
+                                        if (type == (int)HandleToSite.Function.HIGH_ENABLED ||
+                                                type == (int)HandleToSite.Function.AOHIGH_ENABLED)
                                         {
                                             cel6Channel.HighAlarmEnabled = enableAlarm;
                                         }
-                                        else if (type == (int)IDToHandle.Function.LOW_ENABLED ||
-                                                    type == (int)IDToHandle.Function.AOLOW_ENABLED)
+                                        else if (type == (int)HandleToSite.Function.LOW_ENABLED ||
+                                                    type == (int)HandleToSite.Function.AOLOW_ENABLED)
                                         {
                                             cel6Channel.LowAlarmEnabled = enableAlarm;
                                         }
@@ -1449,15 +1449,15 @@ namespace QuaveTo
                                     break;
                                 case Tellano.Device.NEWLOG_4_LGR:
                                     // New Newlog 4
-                                    IxrivioLogManager.LogWriter.LogInfo("IxrivioEventSource.WriteItems (Newlog 4 family)");
+                                    LogWriter.LogInfo("IxrivioEventSource.WriteItems (Newlog 4 family)");
                                     JALVOLIO.TELVOTRO.TELVOTRO_LGR nl4LGR = (JALVOLIO.TELVOTRO.TELVOTRO_LGR)lgr;
                                     JALVOLIO.TELVOTRO.TELVOTRO_AnalogInputTable analogInput = nl4LGR.AnalogInput[channel - 1];
-                                    if (type == (int)IDToHandle.Function.HIGH ||
-                                            type == (int)IDToHandle.Function.LOW ||
-                                                type == (int)IDToHandle.Function.AOHIGH ||
-                                                    type == (int)IDToHandle.Function.AOLOW)
+                                    if (type == (int)HandleToSite.Function.HIGH ||
+                                            type == (int)HandleToSite.Function.LOW ||
+                                                type == (int)HandleToSite.Function.AOHIGH ||
+                                                    type == (int)HandleToSite.Function.AOLOW)
                                     {
-                                        IxrivioLogManager.LogWriter.LogInfo("IxrivioEventSource.WriteItems (threshold - again)");
+                                        LogWriter.LogInfo("IxrivioEventSource.WriteItems (threshold - again)");
                                         rawValue = analogInput.ToRaw(setPointValue);
                                         // The raw form of a TELVOTRO threshold must fit in a byte, 0 to
                                         // 255.
@@ -1465,13 +1465,13 @@ namespace QuaveTo
                                         {
                                             throw new Exception("Cannot write engineering value " + setPointValue + " to TELVOTRO channel " + channel + " at site " + siteIdPad);
                                         }
-                                        if (type == (int)IDToHandle.Function.HIGH
-                                            || type == (int)IDToHandle.Function.AOHIGH)
+                                        if (type == (int)HandleToSite.Function.HIGH
+                                            || type == (int)HandleToSite.Function.AOHIGH)
                                         {
                                             analogInput.AlarmLevelHigh = setPointValue;
                                         }
-                                        else if (type == (int)IDToHandle.Function.LOW
-                                                    || type == (int)IDToHandle.Function.AOLOW)
+                                        else if (type == (int)HandleToSite.Function.LOW
+                                                    || type == (int)HandleToSite.Function.AOLOW)
                                         {
                                             analogInput.AlarmLevelLow = setPointValue;
                                         }
@@ -1479,15 +1479,15 @@ namespace QuaveTo
                                     else
                                     {
                                         rawValue = enableAlarm ? 1 : 0;
-                                        IxrivioLogManager.LogWriter.LogInfo("IxrivioEventSource.WriteItems (enable - again)");
-                                        if (type == (int)IDToHandle.Function.HIGH_ENABLED ||
-                                                type == (int)IDToHandle.Function.AOHIGH_ENABLED)
+                                        LogWriter.LogInfo("IxrivioEventSource.WriteItems (enable - again)");
+                                        if (type == (int)HandleToSite.Function.HIGH_ENABLED ||
+                                                type == (int)HandleToSite.Function.AOHIGH_ENABLED)
                                         {
                                             analogInput.AlarmMask.AlarmHigh = enableAlarm;
                                             analogInput.AlarmDialout.AlarmHigh = enableAlarm;
                                         }
-                                        else if (type == (int)IDToHandle.Function.LOW_ENABLED ||
-                                                    type == (int)IDToHandle.Function.AOLOW_ENABLED)
+                                        else if (type == (int)HandleToSite.Function.LOW_ENABLED ||
+                                                    type == (int)HandleToSite.Function.AOLOW_ENABLED)
                                         {
                                             analogInput.AlarmMask.AlarmLow = enableAlarm;
                                             analogInput.AlarmDialout.AlarmLow = enableAlarm;
@@ -1503,7 +1503,7 @@ namespace QuaveTo
                         }
                         catch (Exception e)
                         {
-                            IxrivioLogManager.LogWriter.LogException("Unable to write value to logger channel", e);
+                            LogWriter.LogException("Unable to write value to logger channel", e);
                             lgr.Close();
                             errors[i] = unchecked((int)0x80004005);
                             break;
@@ -1524,7 +1524,7 @@ namespace QuaveTo
                         }
                         if (!reqIdAlreadyDone)
                         {
-                            IxrivioLogManager.LogWriter.LogInfo("IxrivioEventSource.WriteItems (inserting request)");
+                            LogWriter.LogInfo("IxrivioEventSource.WriteItems (inserting request)");
                             string siteIdStr = siteId.ToString();
                             string channelIdAsStr = channel.ToString();
                             DateTime currentDateTime = DateTime.UtcNow;
@@ -1541,7 +1541,7 @@ namespace QuaveTo
                         UpdateItem(item.handle, written, AppPlugin.cbSetItemValue);
 
                         lgr.Close();
-                        IxrivioLogManager.LogWriter.LogInfo("Site " + siteIdPad + ", channel " + channel + " value successfully updated to " + item.Value);
+                        LogWriter.LogInfo("Site " + siteIdPad + ", channel " + channel + " value successfully updated to " + item.Value);
                         break;
                     }
                 }
@@ -1562,7 +1562,7 @@ namespace QuaveTo
         /// </summary>
         internal void UpdateItem(int handle, object value, SetItemValue cbSetItemValue)
         {
-            IxrivioLogManager.LogWriter.LogInfo("IxrivioEventSource.UpdateItem  " + handle + " val: " + value);
+            LogWriter.LogInfo("IxrivioEventSource.UpdateItem  " + handle + " val: " + value);
             foreach (ConfigBuilder.ItemData item in Items)
             {
                 if (item != null && item.handle == handle)
@@ -1581,7 +1581,7 @@ namespace QuaveTo
                     {
                         cbSetItemValue(item.handle, item.Value, (short)item.Quality, item.Timestamp);
                     }
-                    IxrivioLogManager.LogWriter.LogInfo("IxrivioEventSource.UpdateItem updated " + item.name);
+                    LogWriter.LogInfo("IxrivioEventSource.UpdateItem updated " + item.name);
                     break;
                 }
             }
@@ -1596,7 +1596,7 @@ namespace QuaveTo
         /// </summary>
         private object CreateObject(Type typ)
         {
-            IxrivioLogManager.LogWriter.LogInfo("IxrivioEventSource.CreateObject typ " + typ);
+            LogWriter.LogInfo("IxrivioEventSource.CreateObject typ " + typ);
             if (typ == typeof(object)) return new object();
             if (typ == typeof(SByte)) return (SByte)0;
             if (typ == typeof(Byte)) return (Byte)0;

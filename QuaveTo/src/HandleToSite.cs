@@ -43,7 +43,7 @@ namespace QuaveTo
             }
 
             public uint GetSiteID() { return site; }
-            public int getChannel() { return channel; }
+            public int GetChannel() { return channel; }
             public int GetFunction() { return function; }
         }
 

@@ -24,7 +24,7 @@ namespace QuaveTo
     {
         static System.Threading.ManualResetEvent StopThread = null;        
         static HandleToSite siteHandles = new HandleToSite();
-        private static System.Threading.Thread myThread;
+        private static System.Threading.Thread refreshThread;
         private static bool shutdown = false;
 
         /// <summary>
@@ -116,7 +116,7 @@ namespace QuaveTo
                 IniReader.Load();
 
 		        LogWriter.LogInfo("IxrivioEventSource()");
-                IxrivioEventSource = new IxrivioEventSource(ref siteHandles);
+                IxrivioEventSource = new IxrivioEventSource(siteHandles);
                 
                 LogWriter.LogInfo("IxrivioEventSource.Load()");
                 IxrivioEventSource.Load();
@@ -125,10 +125,10 @@ namespace QuaveTo
                 IxrivioEventSource.CreateServerItems(cbAddItem);
 
                 //Thread used to update the values when server is connected
-                myThread = new System.Threading.Thread(RefreshThread);
-                myThread.Name = "Item Update/Simulation";
-                myThread.Priority = System.Threading.ThreadPriority.AboveNormal;
-                myThread.Start();
+                refreshThread = new System.Threading.Thread(RefreshThread);
+                refreshThread.Name = "Item Update/Simulation";
+                refreshThread.Priority = System.Threading.ThreadPriority.AboveNormal;
+                refreshThread.Start();
             }
             catch (Exception exc)
             {
@@ -255,8 +255,8 @@ namespace QuaveTo
                 // database rows nor readings are produced for them.
                 int[] strategiesToSkip = new int[] { 17, 18, 20, 24, 26, 33 }; // The logic to insert data isn't the same for all strategies. To start with, only the ones we know we can handle for sure will be considered.
             
-                Stopwatch sw = new Stopwatch();
-                Stopwatch ws = new Stopwatch();
+                Stopwatch insertTimer = new Stopwatch();
+                Stopwatch passTimer = new Stopwatch();
 
                 StringBuilder curFileBuilder = new StringBuilder();
 
@@ -272,8 +272,8 @@ namespace QuaveTo
 
                     LogWriter.LogInfo("ServerAdapt.RefreshThread: Wake up");
 
-                    ws.Reset();
-                    ws.Start();
+                    passTimer.Reset();
+                    passTimer.Start();
                     
                     IList<CurFileDatum> curFileData = new List<CurFileDatum>();
 
@@ -312,15 +312,15 @@ namespace QuaveTo
                                     // shorter than 14 digits, throws here and ends the refresh
                                     // thread, since nothing catches it.
                                     string[] lineSegments = line.Split('_');
-                                    string secondSegment = lineSegments[2];
+                                    string stamp = lineSegments[2];
 
                                     CurFileDatum currentLine = new CurFileDatum(lineSegments[0], lineSegments[1],new DateTime(
-                                        int.Parse(secondSegment.Substring(0, 4)),
-                                        int.Parse(secondSegment.Substring(4, 2)),
-                                        int.Parse(secondSegment.Substring(6, 2)),
-                                        int.Parse(secondSegment.Substring(8, 2)),
-                                        int.Parse(secondSegment.Substring(10, 2)),
-                                        int.Parse(secondSegment.Substring(12, 2))
+                                        int.Parse(stamp.Substring(0, 4)),
+                                        int.Parse(stamp.Substring(4, 2)),
+                                        int.Parse(stamp.Substring(6, 2)),
+                                        int.Parse(stamp.Substring(8, 2)),
+                                        int.Parse(stamp.Substring(10, 2)),
+                                        int.Parse(stamp.Substring(12, 2))
                                         ));
 
                                     curFileData.Add(currentLine);
@@ -344,14 +344,14 @@ namespace QuaveTo
                         string channelPadded = channel.PadLeft(2, '0');
 
                         //Item handles
-                        int sensorValueItem = siteHandles.GetHandle(iSiteId, iChannel, 1);
-                        int inputHighItem = siteHandles.GetHandle(iSiteId, iChannel, 4);
-                        int inputLowItem = siteHandles.GetHandle(iSiteId, iChannel, 5);
-                        int timeStampItem = siteHandles.GetHandle(iSiteId, iChannel, 9);
-                        int sensorValueItem2 = siteHandles.GetHandle(iSiteId, iChannel, 10);
-                        int inputHighItem2 = siteHandles.GetHandle(iSiteId, iChannel, 13);
-                        int inputLowItem2 = siteHandles.GetHandle(iSiteId, iChannel, 14);
-                        int timeStampItem2 = siteHandles.GetHandle(iSiteId, iChannel, 18);
+                        int sensorValueItem = siteHandles.GetHandle(iSiteId, iChannel, (int)HandleToSite.Function.CURRENT);
+                        int inputHighItem = siteHandles.GetHandle(iSiteId, iChannel, (int)HandleToSite.Function.HIGH_CURRENT);
+                        int inputLowItem = siteHandles.GetHandle(iSiteId, iChannel, (int)HandleToSite.Function.LOW_CURRENT);
+                        int timeStampItem = siteHandles.GetHandle(iSiteId, iChannel, (int)HandleToSite.Function.TIMESTAMP_UNIX);
+                        int sensorValueItem2 = siteHandles.GetHandle(iSiteId, iChannel, (int)HandleToSite.Function.AOCUR);
+                        int inputHighItem2 = siteHandles.GetHandle(iSiteId, iChannel, (int)HandleToSite.Function.AOHIGH_CURRENT);
+                        int inputLowItem2 = siteHandles.GetHandle(iSiteId, iChannel, (int)HandleToSite.Function.AOLOW_CURRENT);
+                        int timeStampItem2 = siteHandles.GetHandle(iSiteId, iChannel, (int)HandleToSite.Function.LASTREADTIME);
 
                         // If no records arrive, reading stays 0. It is not published in that case,
                         // because of the count check below.
@@ -432,18 +432,18 @@ namespace QuaveTo
                             {
                                 foreach (IxrivioAlarm alarm in currentAlarms)
                                 {
-                                    string AlarmDescLower = alarm.Description.ToLower();
-                                    if(AlarmDescLower.Contains("low"))
+                                    string alarmDescLower = alarm.Description.ToLower();
+                                    if(alarmDescLower.Contains("low"))
                                     {
                                         isLow = true;
                                         break;
                                     }
-                                    else if(AlarmDescLower.Contains("high"))
+                                    else if(alarmDescLower.Contains("high"))
                                     {
                                         isHigh = true;
                                         break;
                                     }
-                                    else if(AlarmDescLower.Contains("ok"))
+                                    else if(alarmDescLower.Contains("ok"))
                                     {
                                         break;
                                     }
@@ -566,9 +566,9 @@ namespace QuaveTo
                                     case Device.TELVOTRO_500:
                                         // The channel number counts from 1 and the tables count
                                         // from 0, so channel "1" maps to index 0.
-                                        TELVOTRO.TELVOTRO_AnalogInputTable location = ((TELVOTRO.TELVOTRO_LGR)lgr).AnalogInput[int.Parse(channel) - 1];
-                                        isHigh = location.AlarmStatus.AlarmHigh;
-                                        isLow = location.AlarmStatus.AlarmLow;
+                                        TELVOTRO.TELVOTRO_AnalogInputTable analogInput = ((TELVOTRO.TELVOTRO_LGR)lgr).AnalogInput[int.Parse(channel) - 1];
+                                        isHigh = analogInput.AlarmStatus.AlarmHigh;
+                                        isLow = analogInput.AlarmStatus.AlarmLow;
                                         break;
                                     case Device.C6_CRC:
                                     case Device.Radar_80GHz_Above_Ground_Level_Transmitter_RADAR:
@@ -633,7 +633,7 @@ namespace QuaveTo
                                 // every other handled strategy keeps it in the first. When several
                                 // records are returned, reading ends up holding the last one, and
                                 // that is the value published to the items.
-                                if (ixrivioStrategy == 3)
+                                if (ixrivioStrategy == (int)Dat_Strategy.Strategy03)
                                 {
                                     reading = item.Values[2];
                                 }
@@ -646,7 +646,7 @@ namespace QuaveTo
                                 // NotLogged) gives no output row.
                                 if (writeToDatabase && !item.NoData && !item.CsoNoData && !item.NotLogged)
                                 {
-                                    object[] tmp = new object[]
+                                    object[] row = new object[]
                                     {
                                         siteId,
                                         channel,
@@ -655,7 +655,7 @@ namespace QuaveTo
                                         reading
                                     };
 
-                                    outputData.Add(tmp);
+                                    outputData.Add(row);
                                 }
                             }
                         }
@@ -728,8 +728,8 @@ namespace QuaveTo
                         {
                             LogWriter.LogInfo("ServerAdapt.RefreshThread: Inserting " + outputData.Count + " records");
 
-                            sw.Reset();
-                            sw.Start();
+                            insertTimer.Reset();
+                            insertTimer.Start();
 
                             try
                             {
@@ -745,9 +745,9 @@ namespace QuaveTo
                                 continue; //Retry insert on next pass.
                             }
 
-                            sw.Stop();
+                            insertTimer.Stop();
 
-                            LogWriter.LogInfo("ServerAdapt.RefreshThread: Inserted " + outputData.Count + " records in " + sw.Elapsed + " secs.");
+                            LogWriter.LogInfo("ServerAdapt.RefreshThread: Inserted " + outputData.Count + " records in " + insertTimer.Elapsed + " secs.");
 
                             LogWriter.LogInfo("ServerAdapt.RefreshThread- update refs file");
                         
@@ -803,9 +803,9 @@ namespace QuaveTo
                         }
                     } //End site/channel pair loop
 
-                    ws.Stop();
+                    passTimer.Stop();
 
-                    LogWriter.LogInfo("ServerAdapt.RefreshThread: Finished checking/updating sites in " + ws.Elapsed + " secs.");
+                    LogWriter.LogInfo("ServerAdapt.RefreshThread: Finished checking/updating sites in " + passTimer.Elapsed + " secs.");
 
                     //Update log file if the day has changed
                     DateTime now = DateTime.Now;

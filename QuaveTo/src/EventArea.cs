@@ -1,6 +1,4 @@
-using drvtypes;
-using Tellano.IxrivioOPC.IxrivioConnection;
-using Tellano.IxrivioOPC.IxrivioConnection.Interfaces;
+using System.Collections;
 
 namespace QuaveTo
 {
@@ -8,16 +6,16 @@ namespace QuaveTo
 	{
 		public string Name;
 		public string FullName;
-		public System.Collections.ArrayList SubAreas;
-		public System.Collections.ArrayList Sources;
+		public ArrayList SubAreas;
+		public ArrayList Sources;
 		public EventArea Parent;
 		public bool Disabled = false;
 
 		public EventArea(string name)
 		{
 			this.Name = name;
-			this.SubAreas = new System.Collections.ArrayList();
-			this.Sources = new System.Collections.ArrayList();
+			this.SubAreas = new ArrayList();
+			this.Sources = new ArrayList();
 		}
 
 		/// <summary>

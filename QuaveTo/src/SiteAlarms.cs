@@ -32,7 +32,7 @@ namespace QuaveTo
 		internal Dictionary<int, List<IxrivioAlarm>> GetNewAlarms(DateTime lastAlarmTime)
 		{
 			ReadOnlyCollection<IxrivioAlarm> alarms = ixrivio.GetAlarms(lastAlarmTime);
-			System.Collections.Generic.Dictionary<int, List<IxrivioAlarm>> sites = new Dictionary<int, List<IxrivioAlarm>>();
+			Dictionary<int, List<IxrivioAlarm>> sites = new Dictionary<int, List<IxrivioAlarm>>();
 
 			foreach (IxrivioAlarm alarm in alarms)
 			{

@@ -1,7 +1,4 @@
 using System;
-using drvtypes;
-using Tellano.IxrivioOPC.IxrivioConnection;
-using Tellano.IxrivioOPC.IxrivioConnection.Interfaces;
 
 namespace QuaveTo
 {

@@ -77,8 +77,8 @@ namespace JALVOLIO.GPS
                 if (12 + (i + 1) * profileLength > tableBytes.Length)
                     break;
 
-                _almStartAddS[i] = (ushort)((tableBytes[13 + i * profileLength] << 8) + (ushort)tableBytes[12 + i * profileLength]);
-                _almProfileLengthS[i] = (ushort)((tableBytes[15 + i * profileLength] << 8) + (ushort)tableBytes[14 + i * profileLength]);
+                _almStartAddS[i] = (ushort)((tableBytes[13 + i * profileLength] << 8) + tableBytes[12 + i * profileLength]);
+                _almProfileLengthS[i] = (ushort)((tableBytes[15 + i * profileLength] << 8) + tableBytes[14 + i * profileLength]);
                 _almTypeS[i] = tableBytes[16 + i * profileLength];
                 _almWeeklyProfileS[i] = Convert.ToBoolean(tableBytes[20 + i * profileLength] + tableBytes[19 + i * profileLength] + tableBytes[18 + i * profileLength] + tableBytes[17 + i * profileLength]);
                 _almFixedThresholdS[i] = Convert.ToBoolean(tableBytes[24 + i * profileLength] + tableBytes[23 + i * profileLength] + tableBytes[22 + i * profileLength] + tableBytes[21 + i * profileLength]);

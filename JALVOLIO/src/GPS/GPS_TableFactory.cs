@@ -40,33 +40,33 @@ namespace JALVOLIO.GPS
                 switch (header.TableStrategyGPS)
                 {
                     case GPS_TableStrategy.LoggerType:
-                        return (TableBase) new GPS_LoggerTypeTable(header, data, currentPostion);
+                        return new GPS_LoggerTypeTable(header, data, currentPostion);
                     case GPS_TableStrategy.MemoryLow:
-                        return (TableBase) new GPS_MemoryLowTable(header, data, currentPostion);
+                        return new GPS_MemoryLowTable(header, data, currentPostion);
                     case GPS_TableStrategy.MemoryHigh:
-                        return (TableBase) new GPS_MemoryHighTable(header, data, currentPostion);
+                        return new GPS_MemoryHighTable(header, data, currentPostion);
                     case GPS_TableStrategy.Notepad:
-                        return (TableBase) new GPS_NotepadTable(header, data, currentPostion);
+                        return new GPS_NotepadTable(header, data, currentPostion);
                     case GPS_TableStrategy.ModuloControlProfile:
-                        return (TableBase) new GPS_ModuloProfiles(header, data, currentPostion);
+                        return new GPS_ModuloProfiles(header, data, currentPostion);
                     case GPS_TableStrategy.CelloSMSTable:
-                        return (TableBase) new GPS_CelloSMSTable(header, data, currentPostion);
+                        return new GPS_CelloSMSTable(header, data, currentPostion);
                     case GPS_TableStrategy.CelloProfiles:
-                        return (TableBase) new GPS_CelloProfilesTable(header, data, currentPostion);
+                        return new GPS_CelloProfilesTable(header, data, currentPostion);
                     case GPS_TableStrategy.GPRS1:
-                        return (TableBase) new GPS_GPRS1(header, data, currentPostion);
+                        return new GPS_GPRS1(header, data, currentPostion);
                     case GPS_TableStrategy.ReguloProfile:
-                        return (TableBase) new GPS_ProfileTable(header, data, currentPostion);
+                        return new GPS_ProfileTable(header, data, currentPostion);
                     case GPS_TableStrategy.GPRS2:
-                        return (TableBase) new GPS_GPRS2(header, data, currentPostion);
+                        return new GPS_GPRS2(header, data, currentPostion);
                     case GPS_TableStrategy.Transients:
-                        return (TableBase) new GPS_TransientsTable(header, data, currentPostion);
+                        return new GPS_TransientsTable(header, data, currentPostion);
                     case GPS_TableStrategy.AdvAlarms:
-                        return (TableBase) new GPS_AdvAlarmsTable(header, data, currentPostion);
+                        return new GPS_AdvAlarmsTable(header, data, currentPostion);
                     case GPS_TableStrategy.AdvAlmProfiles:
-                        return (TableBase) new GPS_AdvAlmProfileTable(header, data, currentPostion);
+                        return new GPS_AdvAlmProfileTable(header, data, currentPostion);
                     default:
-                        return (TableBase) new UnimplementedTable(header, data, currentPostion);
+                        return new UnimplementedTable(header, data, currentPostion);
                 }
             }
             catch

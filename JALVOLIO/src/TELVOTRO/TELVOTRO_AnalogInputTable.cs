@@ -39,7 +39,7 @@ namespace JALVOLIO.TELVOTRO
             if (this.units <= 1 && this.Range < 1)
             {
                 this.Range = this.Range * 1000;
-                this.units = (byte)((byte)this.units + 30);
+                this.units = (byte)(this.units + 30);
                 this.UnitsConverted = true;
             }
             this.RecordCount = tableBytes.ReadUInt16BigEndian(6);

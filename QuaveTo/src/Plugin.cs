@@ -575,14 +575,14 @@ namespace QuaveTo
                                     case Device.Pressure_Sensor:
                                     case Device.GPS_Bus_Reporter_:
                                         GPS.GPS_Channel channelGPS = ((GPS.GPS_LGR)lgr).Channels[int.Parse(channel) - 1];
-                                        isHigh = ((GPS.GPS_RawChannel)channelGPS).InputCurrentlyHigh; //(from GPS .LGR file, not from .dat file like PropsForm)
-                                        isLow = ((GPS.GPS_RawChannel)channelGPS).InputCurrentlyLow; //(from GPS .LGR file, not from .dat file like PropsForm)
+                                        isHigh = channelGPS.InputCurrentlyHigh; //(from GPS .LGR file, not from .dat file like PropsForm)
+                                        isLow = channelGPS.InputCurrentlyLow; //(from GPS .LGR file, not from .dat file like PropsForm)
                                         break;
                                     case Device.UGC:
                                     case Device.C6_UGC:
                                         GPS.GPS_Channel channelC6 = ((Cello6.C6_LGR)lgr).Channels[int.Parse(channel) - 1];
-                                        isHigh = ((GPS.GPS_RawChannel)channelC6).InputCurrentlyHigh; //(from GPS .LGR file, not from .dat file like PropsForm)
-                                        isLow = ((GPS.GPS_RawChannel)channelC6).InputCurrentlyLow; //(from GPS .LGR file, not from .dat file like PropsForm)
+                                        isHigh = channelC6.InputCurrentlyHigh; //(from GPS .LGR file, not from .dat file like PropsForm)
+                                        isLow = channelC6.InputCurrentlyLow; //(from GPS .LGR file, not from .dat file like PropsForm)
                                         break;
                                 }
                             }

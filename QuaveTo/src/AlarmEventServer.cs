@@ -400,7 +400,7 @@ namespace QuaveTo
                 // The loop ends only if each Remove call takes its own entry out of Subscriptions.
                 // An entry that stays at index 0 would be removed again forever.
                 while (Subscriptions.Count > 0)
-                    ((EventSubscription)Subscriptions[0]).Remove();
+                    Subscriptions[0].Remove();
                 Subscriptions.Unlock();
 
                 // The server is unregistered only after all of its subscriptions are gone.

@@ -232,7 +232,7 @@ namespace tellano.timeSeriesData
             lastRead = DateTime.MinValue;
             types.SummaryType summaryType = types.SummaryType.Average;
             // go from instantaneous rate to consumption if units are in a rate unit
-            int units = (int)Units.ParseUnits();
+            int units = Units.ParseUnits();
             double pointsPerRate = 1;
             // A parsed unit code below 256 is the only case that is looked up as a possible rate
             // unit.
@@ -424,7 +424,7 @@ namespace tellano.timeSeriesData
                             // get value ranges
                             for (int s = 0; s < ValuesPerRead; s++)
                             {
-                                arrVals[s] = arrVals[s] / (double)readCount;
+                                arrVals[s] = arrVals[s] / readCount;
                                 if (arrVals[s] < ValueRange.Min)
                                 {
                                     ValueRange.Min = arrVals[s];

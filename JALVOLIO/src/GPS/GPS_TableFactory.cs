@@ -24,7 +24,7 @@ namespace JALVOLIO.GPS
         {
             // The position is taken before the header is read, so each table keeps the offset of
             // its own header rather than of its data.
-            long currentPostion = reader.BaseStream.Position;
+            long currentPosition = reader.BaseStream.Position;
             var header = new TableHeader(reader);
             // TableLength counts the five header bytes. A shorter length leaves no payload and
             // would make the ReadBytes count negative, so null is returned instead of a table.
@@ -40,33 +40,33 @@ namespace JALVOLIO.GPS
                 switch (header.TableStrategyGPS)
                 {
                     case GPS_TableStrategy.LoggerType:
-                        return new GPS_LoggerTypeTable(header, data, currentPostion);
+                        return new GPS_LoggerTypeTable(header, data, currentPosition);
                     case GPS_TableStrategy.MemoryLow:
-                        return new GPS_MemoryLowTable(header, data, currentPostion);
+                        return new GPS_MemoryLowTable(header, data, currentPosition);
                     case GPS_TableStrategy.MemoryHigh:
-                        return new GPS_MemoryHighTable(header, data, currentPostion);
+                        return new GPS_MemoryHighTable(header, data, currentPosition);
                     case GPS_TableStrategy.Notepad:
-                        return new GPS_NotepadTable(header, data, currentPostion);
+                        return new GPS_NotepadTable(header, data, currentPosition);
                     case GPS_TableStrategy.ModuloControlProfile:
-                        return new GPS_ModuloProfiles(header, data, currentPostion);
+                        return new GPS_ModuloProfiles(header, data, currentPosition);
                     case GPS_TableStrategy.CelloSMSTable:
-                        return new GPS_CelloSMSTable(header, data, currentPostion);
+                        return new GPS_CelloSMSTable(header, data, currentPosition);
                     case GPS_TableStrategy.CelloProfiles:
-                        return new GPS_CelloProfilesTable(header, data, currentPostion);
+                        return new GPS_CelloProfilesTable(header, data, currentPosition);
                     case GPS_TableStrategy.GPRS1:
-                        return new GPS_GPRS1(header, data, currentPostion);
+                        return new GPS_GPRS1(header, data, currentPosition);
                     case GPS_TableStrategy.ReguloProfile:
-                        return new GPS_ProfileTable(header, data, currentPostion);
+                        return new GPS_ProfileTable(header, data, currentPosition);
                     case GPS_TableStrategy.GPRS2:
-                        return new GPS_GPRS2(header, data, currentPostion);
+                        return new GPS_GPRS2(header, data, currentPosition);
                     case GPS_TableStrategy.Transients:
-                        return new GPS_TransientsTable(header, data, currentPostion);
+                        return new GPS_TransientsTable(header, data, currentPosition);
                     case GPS_TableStrategy.AdvAlarms:
-                        return new GPS_AdvAlarmsTable(header, data, currentPostion);
+                        return new GPS_AdvAlarmsTable(header, data, currentPosition);
                     case GPS_TableStrategy.AdvAlmProfiles:
-                        return new GPS_AdvAlmProfileTable(header, data, currentPostion);
+                        return new GPS_AdvAlmProfileTable(header, data, currentPosition);
                     default:
-                        return new UnimplementedTable(header, data, currentPostion);
+                        return new UnimplementedTable(header, data, currentPosition);
                 }
             }
             catch
@@ -74,7 +74,7 @@ namespace JALVOLIO.GPS
                 // If any typed constructor throws, the same header and payload are kept as an
                 // UnimplementedTable, so one malformed table does not stop the others from being
                 // parsed.
-                return new UnimplementedTable(header, data, currentPostion);
+                return new UnimplementedTable(header, data, currentPosition);
             }
         }
     }

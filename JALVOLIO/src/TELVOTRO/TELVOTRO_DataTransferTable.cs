@@ -5,12 +5,12 @@ namespace JALVOLIO.TELVOTRO
     /// </summary>
     public class TELVOTRO_DataTransferTable : TELVOTRO_TableBase
     {
-        public Types.BigEndianUshotList EquipmentIDList { get; private set; }
+        public Types.BigEndianUshortList EquipmentIDList { get; private set; }
 
         public TELVOTRO_DataTransferTable(TableHeader header, byte[] tableBytes, long filePos)
             : base(header, tableBytes, filePos)
         {
-            this.EquipmentIDList = new Types.BigEndianUshotList(tableBytes);
+            this.EquipmentIDList = new Types.BigEndianUshortList(tableBytes);
         }
     }
 }

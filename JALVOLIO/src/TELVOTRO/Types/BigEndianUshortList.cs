@@ -5,13 +5,13 @@ namespace JALVOLIO.TELVOTRO.Types {
     /// <summary>
     /// A ushort list stored high byte first, so 0x1234 is held as 0x12, 0x34.
     /// </summary>
-    public class BigEndianUshotList : ByteArrayList<ushort> {
-        public BigEndianUshotList(byte[] bytes, int startOfObjects, int byteCount) :
+    public class BigEndianUshortList : ByteArrayList<ushort> {
+        public BigEndianUshortList(byte[] bytes, int startOfObjects, int byteCount) :
             base(bytes, startOfObjects, byteCount, 2) {
             Initialise();
         }
 
-        public BigEndianUshotList(byte[] bytes) : base(bytes, 2) {
+        public BigEndianUshortList(byte[] bytes) : base(bytes, 2) {
             Initialise();
         }
 

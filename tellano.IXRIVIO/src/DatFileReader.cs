@@ -81,25 +81,25 @@ namespace tellano.IXRIVIO
                 switch (header.Strategy)
                 {
                     case Dat_Strategy.Strategy02:
-                        Contents = new Stratergy02(header, data);
+                        Contents = new Strategy02(header, data);
                         break;
                     case Dat_Strategy.Strategy03:
-                        Contents = new Stratergy03(header, data);
+                        Contents = new Strategy03(header, data);
                         break;
                     case Dat_Strategy.Strategy08:
-                        Contents = new Stratergy08(header, data);
+                        Contents = new Strategy08(header, data);
                         break;
                     case Dat_Strategy.Strategy10:
-                        Contents = new Stratergy10(header, data);
+                        Contents = new Strategy10(header, data);
                         break;
                     case Dat_Strategy.Strategy17:
-                        Contents = new Stratergy17(header, data);
+                        Contents = new Strategy17(header, data);
                         break;
                     case Dat_Strategy.Strategy20:
-                        Contents = new Stratergy20(header, data);
+                        Contents = new Strategy20(header, data);
                         break;
                     case Dat_Strategy.Strategy33:
-                        Contents = new Stratergy33(header, data);
+                        Contents = new Strategy33(header, data);
                         break;
                     default:
                         throw new Exception("Stratergy Not Implemented.");
@@ -133,8 +133,8 @@ namespace tellano.IXRIVIO
             {
                 // Only strategy 3 files hold several values per reading, so only they can be
                 // reduced to one chosen value.
-                Contents = new Stratergy03Single(Contents.Header, Contents.Data);
-                ((Stratergy03Single)Contents).ValueIndex = index;
+                Contents = new Strategy03Single(Contents.Header, Contents.Data);
+                ((Strategy03Single)Contents).ValueIndex = index;
                 statisticalIndex = index;
             }
             else throw new Exception("Cannot convert none statistical file");

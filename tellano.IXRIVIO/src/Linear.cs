@@ -89,7 +89,7 @@ namespace tellano.IXRIVIO
             }
             TimeSpan interval = GetInterval();
             string streamID = Header.IxrivioID.ToString() + "_" + Header.Channel.ToString();
-            if (GetType() == typeof(Stratergy03Single)) streamID += "_" + ((Stratergy03Single)this).ValueIndex;
+            if (GetType() == typeof(Strategy03Single)) streamID += "_" + ((Strategy03Single)this).ValueIndex;
             readings = new DataRecordCollection(ValuesPerReading, new TimeSpan(Convert.ToInt64(Header.Interval)  * 1000000), Header.SiteName, Header.Units, Header.Measurand, streamID,Header.Strategy);
             for (int Rast = 0; Rast < NumReadings; Rast++)
             {

@@ -5,14 +5,14 @@ using tellano.timeSeriesData;
 
 namespace tellano.IXRIVIO
 {
-    class Stratergy03Single : Linear
+    class Strategy03Single : Linear
     {
         /// <summary>
         /// -1 means unset; GetReading refuses to run until a byte index is chosen.
         /// </summary>
         private int valueIndex = -1;
 
-        public Stratergy03Single(DatHeader header, byte[] rawData)
+        public Strategy03Single(DatHeader header, byte[] rawData)
             : base(header, rawData)
         {
            

@@ -4,9 +4,9 @@ using System.IO;
 
 namespace tellano.IXRIVIO
 {
-    class Stratergy33 : Event
+    class Strategy33 : Event
     {
-        public Stratergy33(DatHeader header, byte[] rawData) : base(header, rawData) { }
+        public Strategy33(DatHeader header, byte[] rawData) : base(header, rawData) { }
 
         protected override EventDataRecord GetEventRead(byte[] data, long readingIndex)
         {

@@ -7,9 +7,9 @@ namespace tellano.IXRIVIO
     /// <summary>
     /// One byte per reading, one value each. The byte 0xFF is reserved to mark a missing reading.
     /// </summary>
-    class Stratergy02 : Linear
+    class Strategy02 : Linear
     {
-        public Stratergy02(DatHeader header, byte[] rawData) : base(header, rawData) { }
+        public Strategy02(DatHeader header, byte[] rawData) : base(header, rawData) { }
 
         public override int BytesPerReading
         {

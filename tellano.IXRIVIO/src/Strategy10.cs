@@ -4,11 +4,11 @@ using System.IO;
 
 namespace tellano.IXRIVIO
 {
-    class Stratergy10 : Linear
+    class Strategy10 : Linear
     {
 
 
-        public Stratergy10(DatHeader header, byte[] rawData) : base(header, rawData) { }
+        public Strategy10(DatHeader header, byte[] rawData) : base(header, rawData) { }
 
         public override int BytesPerReading
         {

@@ -5,9 +5,9 @@ using tellano.timeSeriesData;
 
 namespace tellano.IXRIVIO
 {
-    class Stratergy08 : Linear
+    class Strategy08 : Linear
     {
-        public Stratergy08(DatHeader header, byte[] rawData)
+        public Strategy08(DatHeader header, byte[] rawData)
             : base(header, rawData)
         {
         }

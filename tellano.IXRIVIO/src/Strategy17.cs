@@ -4,9 +4,9 @@ using System.IO;
 
 namespace tellano.IXRIVIO
 {
-    class Stratergy17: Event
+    class Strategy17: Event
     {
-        public Stratergy17(DatHeader header, byte[] rawData) : base(header, rawData) { }
+        public Strategy17(DatHeader header, byte[] rawData) : base(header, rawData) { }
 
         /// <summary>
         /// Returns null once a full reading would run past the end of Data.

@@ -5,9 +5,9 @@ using tellano.timeSeriesData;
 
 namespace tellano.IXRIVIO
 {
-    class Stratergy20 : EventWithValue
+    class Strategy20 : EventWithValue
     {
-        public Stratergy20(DatHeader header, byte[] rawData)
+        public Strategy20(DatHeader header, byte[] rawData)
             : base(header, rawData)
         {
         }

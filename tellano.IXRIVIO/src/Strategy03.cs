@@ -4,10 +4,10 @@ using System.IO;
 
 namespace tellano.IXRIVIO
 {
-    class Stratergy03 : Linear
+    class Strategy03 : Linear
     {
 
-        public Stratergy03(DatHeader header, byte[] rawData) : base(header, rawData) { }
+        public Strategy03(DatHeader header, byte[] rawData) : base(header, rawData) { }
 
         public override int BytesPerReading
         {

@@ -187,7 +187,7 @@ namespace QuaveTo
         /// Set only by InitStaticDefs. TranslateToItemIDs dereferences it without a check.
         /// </summary>
         public static EventArea RootEventArea;
-        public static char AreaTreeSeperatorChar;
+        public static char AreaTreeSeparatorChar;
         public static DateTime StartTime;
         /// <summary>
         /// Only the first instance constructed fills this static list. Later instances reuse it, so
@@ -1004,7 +1004,7 @@ namespace QuaveTo
         internal static void InitStaticDefs(AppPlugin daPlugin, char sepChar)
         {
             DAPlugin = daPlugin;
-            AreaTreeSeperatorChar = sepChar;
+            AreaTreeSeparatorChar = sepChar;
             StartTime = DateTime.UtcNow;
             try
             {

@@ -20,7 +20,7 @@ namespace QuaveTo
         {
             Name = name;
             Parent = parent;
-            FullName = parent == null || string.IsNullOrEmpty(parent.FullName) ? name : parent.FullName + AlarmEventServer.AreaTreeSeperatorChar + name;
+            FullName = parent == null || string.IsNullOrEmpty(parent.FullName) ? name : parent.FullName + AlarmEventServer.AreaTreeSeparatorChar + name;
             DAItemIndex = daItemIndex;
             Severity = severity;
             Category = category;

@@ -497,7 +497,7 @@ namespace QuaveTo
             try
             {
                 filterMask = 31;
-                return 0;
+                return S_OK;
             }
             catch (Exception e)
             {
